@@ -1,0 +1,172 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+
+/// <summary>
+/// A frame-driven timer that calls each subscriber every Interval seconds. A handler that returns
+/// false is removed.
+/// </summary>
+public class SVTimer : MonoBehaviour
+{
+	public enum EventType
+	{
+		IntervalElapsed,
+		TimerDisabled
+	};
+	
+	private struct Subscriber
+	{
+		private float interval;
+		private TimerEventHandler eventHandler;
+		private float timer;
+		
+		public Subscriber(float _interval, TimerEventHandler _eventHandler)
+		{
+			interval = _interval;
+			eventHandler = _eventHandler;
+			timer = 0;
+		}
+		
+		public bool Valid { get {return interval > 0 && eventHandler != null;} private set {} }
+		public float Interval { get {return interval;} set {interval = value;} }
+		public TimerEventHandler EventHandler { get {return eventHandler;} set {eventHandler = value;} }
+		public float Timer { get {return timer;} set {timer = value;} }
+	};
+
+	private List<Subscriber> subscribers = new List<Subscriber>();
+	
+	public delegate bool TimerEventHandler(SVTimer sender, EventType eventType);
+
+	
+	private static SVTimer instance = null;
+	private static GameObject instanceObject = null;
+	
+	private bool isActiveInstance = false;
+	
+	private SVTimer()
+	{
+		
+	}
+
+
+	private void Start()
+	{
+		
+	} // start
+	
+	// Update is called once per frame
+	private void Update ()
+	{
+		for (int i = 0 ; i < subscribers.Count ; ++i)
+		{
+			Subscriber subscriber = subscribers[i];
+
+			// Subscriber is a struct, so the local copy is changed and written back at the end of
+			// the loop.
+			subscriber.Timer = subscriber.Timer + Time.deltaTime;
+
+			if (subscriber.Timer >= subscriber.Interval)
+			{
+				if (!subscriber.EventHandler(this, EventType.IntervalElapsed))
+				{
+					// The index is stepped back after removal so the element that shifted into
+					// this slot is not skipped.
+					subscribers.RemoveAt(i);
+					--i;
+
+					continue;
+				}
+				else
+				{
+					// The timer resets to 0 instead of subtracting the interval, so any overshoot
+					// past the interval is dropped.
+					subscriber.Timer = 0;
+				}
+			}
+
+			subscribers[i] = subscriber;
+		}
+	} // update
+	
+	
+	
+
+	/// <summary>
+	/// Returns the list index as a handle, or null when the interval is not positive or the handler
+	/// is null. Indices shift whenever an earlier subscriber is removed.
+	/// </summary>
+	public object AddSubscriber(float interval, TimerEventHandler eventHandler)
+	{
+		Subscriber subscriber = new Subscriber(interval, eventHandler);
+		object result = null;
+
+		if (subscriber.Valid)
+		{
+			subscribers.Add(subscriber);
+			result = subscribers.Count - 1;
+		}
+
+		return result;
+	}
+
+	public void RemoveSubscriber(object subscriber)
+	{
+		if (subscriber != null && subscriber is int)
+		{
+			int index = (int) subscriber;
+
+			if (index >= 0 && index < subscribers.Count)
+			{
+				subscribers.RemoveAt(index);
+			}
+		}
+	}
+	
+	private void OnDisable()
+	{
+		for (int i = 0 ; i < subscribers.Count ; ++i)
+		{
+			subscribers[i].EventHandler(this, EventType.TimerDisabled);
+		}
+	}
+	
+	
+	/// <summary>
+	/// Creates a persistent host object on first access. The object survives scene loads through
+	/// DontDestroyOnLoad.
+	/// </summary>
+	public static SVTimer Instance 
+	{
+		get 
+		{
+			if (instanceObject == null) 
+			{
+				instanceObject = new GameObject("TeldeTix Timer Object");
+				DontDestroyOnLoad(instanceObject);
+				instance = instanceObject.AddComponent(typeof(SVTimer)) as SVTimer;
+				
+				instance.isActiveInstance = true;
+			}
+			
+			return instance;
+		}
+	}
+	
+	void Awake()
+	{
+		// The first instance to wake is kept, and later duplicates destroy their own GameObject.
+		if (instance == null)
+		{
+			instanceObject = this.gameObject;
+			DontDestroyOnLoad(instanceObject);
+			instance = this;
+			
+			isActiveInstance = true;
+		}
+		else if (!isActiveInstance)
+		{
+			Debug.Log("Destroying duplicated SVTimer object");
+			Destroy(this.gameObject);
+		}
+	}
+}

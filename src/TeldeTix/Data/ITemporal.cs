@@ -1,0 +1,10 @@
+namespace TeldeTix.Data
+{
+    /// <summary>
+    /// Anything that carries an optional timestamp.
+    /// </summary>
+    public interface ITemporal
+    {
+        float? Time { get; }
+    }
+}

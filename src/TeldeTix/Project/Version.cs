@@ -1,0 +1,10 @@
+namespace TeldeTix.Project
+{
+	/// <summary>
+	/// Project version selector.
+	/// </summary>
+	public enum Version
+	{
+        Alive,
+    }
+}

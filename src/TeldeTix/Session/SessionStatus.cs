@@ -1,0 +1,12 @@
+namespace TeldeTix.Session
+{
+    /// <summary>
+    /// Recording state of a session.
+    /// </summary>
+    public enum SessionStatus
+    {
+        Stopped,
+        Recording,
+        Paused,
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Axis of a zoom bar, same values as SwipeGestureControllerType.
+/// </summary>
+public enum ZoomBarType
+{
+    Vertical,
+    Horizontal
+}
