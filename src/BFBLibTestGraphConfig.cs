@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TeldeTix.Math;
+using static TeldeTix.Math;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,7 @@ using System;
 using TeldeTix;
 using TeldeTix.Biofeedback;
 using TeldeTix.Localization;
-using TeldeTix.Math;
+using static TeldeTix.Math;
 using TeldeTix.Mobile;
 using UnityEngine;
 
@@ -110,9 +110,9 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 														                                       	ShortUnits = "pts"
 														                                       } );
 
-		timeZoneNumber1Descr = ( "Longest Time " + Project.Config.Current.SmoothnessWordingAsAdjective + ", sec" );
-		timeZoneNumber2Descr = ( "Total Time " + Project.Config.Current.SmoothnessWordingAsAdjective + ", sec" );
-		timeZoneNumber3Descr = ( "Average Time " + Project.Config.Current.SmoothnessWordingAsAdjective + ", sec" );
+		timeZoneNumber1Descr = ( "Longest Time " + TeldeTix.Project.Config.Current.SmoothnessWordingAsAdjective + ", sec" );
+		timeZoneNumber2Descr = ( "Total Time " + TeldeTix.Project.Config.Current.SmoothnessWordingAsAdjective + ", sec" );
+		timeZoneNumber3Descr = ( "Average Time " + TeldeTix.Project.Config.Current.SmoothnessWordingAsAdjective + ", sec" );
 
 		absHRGraph = HeartRateGraph.Create( GameObject.Find( "/GUI Layout/Line Graphs" ), "Main HR Line Graph",
 		                                    HeartRateGraph.Measurement.Smooth );
@@ -143,7 +143,7 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 
 		accumulatedScoreGraph.AxisMin = new Vector2( 0, -5 );
 		accumulatedScoreGraph.AxisMax = new Vector2( 180, 100 );
-		accumulatedScoreGraph.LabelText = "Accumulated " + Project.Config.Current.SmoothnessWordingCapitalized;
+		accumulatedScoreGraph.LabelText = "Accumulated " + TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized;
 		accumulatedScoreGraph.DrawBorder = true;
 		accumulatedScoreGraph.AxisLabelPrecision = new Vector2( 2, 0 );
 		accumulatedScoreGraph.YAxisRangeMode = LineGraphTraining.AxisRangeMode.Fixed;
@@ -154,7 +154,7 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 
 		// ***********
 
-		lineGraphHolder = new GameObject( Project.Config.Current.SmoothnessWordingCapitalized + " Bar Graph" );
+		lineGraphHolder = new GameObject( TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized + " Bar Graph" );
 
 		lineGraphHolder.transform.parent = GameObject.Find( "/GUI Layout/Line Graphs" ).transform;
 		CreateCameraForTheGraph( lineGraphHolder );
@@ -165,7 +165,7 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 		smoothnessRatioBarGraph.AxisMin = new Vector2( 0, 0 );
 		smoothnessRatioBarGraph.AxisMax = new Vector2( 1, 100 );
 		smoothnessRatioBarGraph.LabelText = "Your Time in Different Zones of " +
-		                                    Project.Config.Current.SmoothnessWordingCapitalized;
+		                                    TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized;
 		smoothnessRatioBarGraph.DrawBorder = true;
 		smoothnessRatioBarGraph.XAxisLabelInterval = 1f;
 		smoothnessRatioBarGraph.AxisLabelPrecision = new Vector2( 0, 0 );

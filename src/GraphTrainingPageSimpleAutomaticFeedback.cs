@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TeldeTix;
 using TeldeTix.Extensions;
 using TeldeTix.Mobile;
-using TeldeTix.Mobile.GUIUtilities;
+using static TeldeTix.Mobile.GUIUtilities;
 using UnityEngine;
 
 /// <summary>

@@ -159,7 +159,7 @@ public class MMDefaultComponentFactory : MMComponentFactory
 			// that has one.
 			if(ActiveUser.instance != null)
 			{
-				buttons[(int)ButtonEnum.SmoothnessDifficulty].Title = Project.Config.Current.SmoothnessWordingCapitalized.ToLower() + " difficulty: " + ActiveUser.instance.CurrentDifficultyLevelString;
+				buttons[(int)ButtonEnum.SmoothnessDifficulty].Title = TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized.ToLower() + " difficulty: " + ActiveUser.instance.CurrentDifficultyLevelString;
 				needsLayout = true;
 			}
 		}
@@ -222,7 +222,7 @@ public class MMDefaultComponentFactory : MMComponentFactory
 		/// </summary>
 		private void ShowSmoothnessDifficultiesDialog() {
 			if(smoothnessDifficultiesDlg == null) {
-				string title = "Choose " + Project.Config.Current.SmoothnessWordingCapitalized + " Difficulty";
+				string title = "Choose " + TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized + " Difficulty";
 				smoothnessDifficultiesDlg =
 						GUIUtilities.Instance.PromptDialog(string.Empty,
 		                                                   title,
@@ -244,7 +244,7 @@ public class MMDefaultComponentFactory : MMComponentFactory
 			// Catches level changes made elsewhere, such as by the connected client, and refreshes
 			// the title only when the level differs from the last one shown.
 			if(buttons[(int)ButtonEnum.Quit].Visible && ActiveUser.instance != null && SVClient.instance != null && ActiveUser.DifficultyLevel.Count > 0 && lastDifficultyLevel != ActiveUser.instance.CurrentDifficultyLevel) {
-				buttons[(int)ButtonEnum.SmoothnessDifficulty].Title = Project.Config.Current.SmoothnessWordingCapitalized.ToLower() + " difficulty: " + ActiveUser.instance.CurrentDifficultyLevelString;
+				buttons[(int)ButtonEnum.SmoothnessDifficulty].Title = TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized.ToLower() + " difficulty: " + ActiveUser.instance.CurrentDifficultyLevelString;
 				lastDifficultyLevel = ActiveUser.instance.CurrentDifficultyLevel;
 				needsLayout = true;
 			}
@@ -255,7 +255,7 @@ public class MMDefaultComponentFactory : MMComponentFactory
 				if(value >= 0) {
 					if((ActiveUser.DifficultyLevel)value != ActiveUser.instance.CurrentDifficultyLevel) {
 						ActiveUser.instance.CurrentDifficultyLevel = (ActiveUser.DifficultyLevel)value;
-                        buttons[(int)ButtonEnum.SmoothnessDifficulty].Title = Project.Config.Current.SmoothnessWordingCapitalized.ToLower() + " difficulty: " + ActiveUser.instance.CurrentDifficultyLevelString;
+                        buttons[(int)ButtonEnum.SmoothnessDifficulty].Title = TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized.ToLower() + " difficulty: " + ActiveUser.instance.CurrentDifficultyLevelString;
 						// The new level is pushed to the client only while connected; otherwise it
 						// stays local.
 						if(SVClient.instance != null && SVClient.instance.IsConnected()) {

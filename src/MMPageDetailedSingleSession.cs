@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using TeldeTix.Mobile;
 using TeldeTix;
-using TeldeTix.Math;
+using static TeldeTix.Math;
 
 public class MMPageDetailedSingleSession : MMPageBase
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Game;
+using static Game;
 using Sports;
 using TeldeTix;
 using TeldeTix.Mobile;

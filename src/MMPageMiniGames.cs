@@ -1,6 +1,6 @@
 using UnityEngine;
 using TeldeTix.Mobile;
-using Game;
+using static Game;
 using GUIElement = TeldeTix.Mobile.GUIElement;
 
 public class MMPageMiniGames : MMPageBase

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Game;
+using static Game;
 using TeldeTix;
 using TeldeTix.Biofeedback;
 using TeldeTix.Biofeedback.Extensions;

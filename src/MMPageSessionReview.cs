@@ -81,7 +81,7 @@ public class MMPageSessionReview : MMPageBase
 			// one slot for itself plus one per item, so three non-separator items take four slots.
 			int size = 1;
 			// include All, the first category is the All category, the default
-			IEnumerable<string> items = Project.Config.Current.InterestingTrainingCategories;
+			IEnumerable<string> items = TeldeTix.Project.Config.Current.InterestingTrainingCategories;
 			foreach (string uiCategoryName in items)
 			{
 				ITrainingCategory category = source.FindCategory(uiCategoryName);

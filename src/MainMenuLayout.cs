@@ -34,7 +34,7 @@ public class MainMenuLayout : MonoBehaviour
     #region Unity
     void Start()
     {
-        var version = Project.Config.CurrentVersion.Value;
+        var version = TeldeTix.Project.Config.CurrentVersion.Value;
 
         // Clears review and GUI state left over from the previous scene before the first layout.
         SessionReview.Clear();

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using TeldeTix.Math;
+using static TeldeTix.Math;
 
 /// <summary>
 /// Static lookup of graph display settings, keyed by graph kind. Every setting is built once in the

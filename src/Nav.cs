@@ -117,7 +117,7 @@ using UnityEngine;
 
             public void Run()
             {
-                Application.LoadLevel(Project.Config.Current.CoachScene);
+                Application.LoadLevel(TeldeTix.Project.Config.Current.CoachScene);
             }
 
             public override string ToString()

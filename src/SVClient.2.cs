@@ -16,6 +16,7 @@ using TeldeTix.Extensions;
 using TeldeTix.SessionStatistics;
 using TeldeTix.Alive.Links.Enumeration;
 using BFBLibLocalDataSourceId = System.UInt32;
+using BFBLibInterop = TeldeTix.BFBLibInterop;
 
 public partial class SVClient : Singleton<SVClient>,
 	IDeviceManager,
@@ -404,6 +405,7 @@ public partial class SVClient : Singleton<SVClient>,
 					} else {
 						channel.Clear();
 					}
+					OnDataChannelUpdated( measurementId, channel );
 				}
 
 				iter = new IntPtr( iter.ToInt64() + entrySize );
@@ -467,6 +469,7 @@ public partial class SVClient : Singleton<SVClient>,
 					iter2 = new IntPtr( iter2.ToInt64() + spectrumBinSize );
 					++count;
 				}
+				OnSpectralDataChannelUpdated( measurementId, channel );
 				channel = null;
 				iter = new IntPtr( iter.ToInt64() + entrySize );
 			}
@@ -602,10 +605,10 @@ public partial class SVClient : Singleton<SVClient>,
 
 	private void OnHeartBeatDetected( Measurement measurement, IDataChannel dataChannel )
 	{
-		if( this.OnHeartBeat != null ){
+		if( this.HeartBeatEventImpl != null ){
 			// Time is cast from a nullable value; this handler relies on being fed from urgent
 			// samples, which always set Time.
-			OnHeartBeat( (float) dataChannel.Data, (float) dataChannel.Time );
+			HeartBeatEventImpl( (float) dataChannel.Data, (float) dataChannel.Time );
 		}
 	}
 
@@ -692,6 +695,7 @@ public partial class SVClient : Singleton<SVClient>,
 						channel.Data = (float)this.scalarMeasurementReadingBufferSamples[i].Value;
 						channel.Time =
 							(float)this.scalarMeasurementReadingBufferSamples[i].TimeStamp;
+						OnDataChannelUpdated( pair.Key, channel );
 						// Each sample overwrites the same channel before subscribers are invoked,
 						// so a handler sees one sample at a time and must copy Data and Time if it
 						// needs them later.

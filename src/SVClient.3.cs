@@ -12,18 +12,13 @@ using TeldeTix;
 using TeldeTix.Activation;
 using TeldeTix.BFBLibInterop;
 using TeldeTix.Biofeedback;
-using TeldeTix.Collections;
 using TeldeTix.Input;
 using TeldeTix.Links;
 using TeldeTix.Links.Enumeration;
-using TeldeTix.Protocol;
 using TeldeTix.Session;
 using TeldeTix.SessionStatistics;
-using TeldeTix.Utilities;
-using TeldeTix.Math;
+using Range = TeldeTix.Math.Range;
 using TeldeTix.Mobile;
-using AliveSessionCategory = TeldeTix.Alive.SessionCategory;
-using AliveSessionSubtype = TeldeTix.Alive.SessionSubtype;
 using AliveLegacyLinkProperty = TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty;
 
 public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMonitor, IFeedbackActivationManager,
@@ -768,8 +763,8 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
             SVString.TryFree(ref userNameStr);
         }
 
-        if (OnBreathTimeChanged != null)
-            OnBreathTimeChanged(this, ActiveUser.instance.BreathTime);
+        if (BreathTimeChanged != null)
+            BreathTimeChanged(this, ActiveUser.instance.BreathTime);
     }
 
     public void SVIncBreathTime()
@@ -794,8 +789,8 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
             SVString.TryFree(ref userNameStr);
         }
 
-        if (OnBreathTimeChanged != null)
-            OnBreathTimeChanged(this, ActiveUser.instance.BreathTime);
+        if (BreathTimeChanged != null)
+            BreathTimeChanged(this, ActiveUser.instance.BreathTime);
     }
 
     public void SVSetUseTotalBreathTime(bool set)
@@ -906,12 +901,17 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
 
     public void SVSetDifficultyLevel(int difficultyLevel)
     {
-        using (AndroidJavaObject unityClass = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
+        var userNameStr = SVString.Alloc(ActiveUser.instance.GetName());
+        var difficultyLevelStr = SVString.Alloc(ActiveUser.GetDifficultyLevelString((ActiveUser.DifficultyLevel)difficultyLevel));
+        try
         {
-            using (AndroidJavaObject currentActivityObject = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
-            {
-                currentActivityObject.Call("setDefaultUserDifficultyLevel", ActiveUser.GetDifficultyLevelString((ActiveUser.DifficultyLevel)difficultyLevel));
-            }
+            new BFBLibResult(SVPrototypeApplicationSetUserDifficultyLevel(appHandle, userNameStr, difficultyLevelStr));
+            new BFBLibResult(SVPrototypeApplicationSetDifficultyLevel(appHandle, difficultyLevelStr));
+        }
+        finally
+        {
+            SVString.TryFree(ref userNameStr);
+            SVString.TryFree(ref difficultyLevelStr);
         }
 
         LoadCurrentUserFeedback();

@@ -9,6 +9,10 @@ using TeldeTix.Input;
 using TeldeTix.Links;
 using TeldeTix.Links.Enumeration;
 using TeldeTix.Session;
+using System.Runtime.InteropServices;
+using BFBLibInterop = TeldeTix.BFBLibInterop;
+using SessionReview = TeldeTix.SessionReview;
+using SessionStatistics = TeldeTix.SessionStatistics;
 
 public partial class SVClient : Singleton<SVClient>,
                         System.Collections.IEnumerable,
@@ -508,38 +512,62 @@ public partial class SVClient : Singleton<SVClient>,
         StartCoroutine(DoRequestSummaries(filteringParameters));
     }
 
+    /// <summary>
+    /// Reads the summaries of the requested sessions from the engine one frame after the request
+    /// and hands each one to the session review as its attribute names and values.
+    /// </summary>
     private System.Collections.IEnumerator DoRequestSummaries(SessionReview.FilteringParameters filteringParameters)
     {
+        BFBLibInterop.SVString userName = BFBLibInterop.SVString.Alloc(ActiveUser.instance.GetName());
         SVPrototypeApplicationSessionFilterBasicParameters basicParameters = ConvertFilteringParameters(filteringParameters);
         SVPrototypeApplicationSessionFilterTrainingCategory convertedTrainingCategoryFilter = ConvertTrainingCategoryFilter(filteringParameters.TrainingCategoryFilter);
-        virtualDevice.RequestSessionReviewSummaries(appHandle, ActiveUser.instance.GetName(), basicParameters, convertedTrainingCategoryFilter, filteringParameters.SessionStartIndex, filteringParameters.SessionCount, filteringParameters.AscendingOrder);
-        // The converted filter strings are released as soon as the request has been issued. They
-        // are not used by the polling below.
-        BFBLibInterop.SVString.Free(ref basicParameters.SessionFeedbackClassName);
-        BFBLibInterop.SVString.Free(ref basicParameters.StatisticFeedbackClassName);
-        BFBLibInterop.SVString.Free(ref convertedTrainingCategoryFilter.TrainingCategoryName);
-        BFBLibInterop.SVString.Free(ref convertedTrainingCategoryFilter.TrainingCategoryItemName);
-        // Polls until the summaries arrive, waiting flashSyncUpdatePeriod seconds between fetches.
-        // The result is checked immediately after the first fetch, before any wait.
-        while (true)
+        System.IntPtr summaryListHandle = System.IntPtr.Zero;
+        try
         {
-            virtualDevice.FetchSessionReviewSummaries();
-            if (virtualDevice.isSessionReviewSummariesReceived)
+            yield return null;
+
+            BFBLibResult result = SVPrototypeApplicationGetSessionSummaryList(appHandle, userName, basicParameters, convertedTrainingCategoryFilter, filteringParameters.SessionStartIndex, filteringParameters.SessionCount, out summaryListHandle);
+            if (!result || summaryListHandle == System.IntPtr.Zero)
             {
-                break;
+                yield break;
             }
-            yield return new UnityEngine.WaitForSeconds(flashSyncUpdatePeriod);
+            var summaryList = (SVPrototypeApplicationSessionSummaryList)Marshal.PtrToStructure(summaryListHandle, typeof(SVPrototypeApplicationSessionSummaryList));
+            int summarySize = Marshal.SizeOf(typeof(SVPrototypeApplicationSessionSummary));
+            int attributeSize = Marshal.SizeOf(typeof(SVPrototypeApplicationSessionSummaryAttribute));
+            System.IntPtr iter = summaryList.Entries;
+            System.IntPtr endIter = new System.IntPtr(summaryList.Entries.ToInt64() + (long)summaryList.Size * summarySize);
+            for (; iter != endIter; iter = new System.IntPtr(iter.ToInt64() + summarySize))
+            {
+                var summary = (SVPrototypeApplicationSessionSummary)Marshal.PtrToStructure(iter, typeof(SVPrototypeApplicationSessionSummary));
+                var summaryAttributes = new Dictionary<string, string>();
+                System.IntPtr attributeIter = summary.Attributes;
+                System.IntPtr attributeEnd = new System.IntPtr(summary.Attributes.ToInt64() + (long)summary.NumAttributes * attributeSize);
+                for (; attributeIter != attributeEnd; attributeIter = new System.IntPtr(attributeIter.ToInt64() + attributeSize))
+                {
+                    var attribute = (SVPrototypeApplicationSessionSummaryAttribute)Marshal.PtrToStructure(attributeIter, typeof(SVPrototypeApplicationSessionSummaryAttribute));
+                    var name = (string)(BFBLibInterop.SVString)Marshal.PtrToStructure(attribute.Name, typeof(BFBLibInterop.SVString));
+                    if (!string.IsNullOrEmpty(name))
+                    {
+                        summaryAttributes[name] = (string)(BFBLibInterop.SVString)Marshal.PtrToStructure(attribute.Value, typeof(BFBLibInterop.SVString));
+                    }
+                }
+                TeldeTix.Mobile.SessionReview.AddSummary(summaryAttributes);
+            }
         }
-
-        var sessionReview = virtualDevice.sessionReviewSummaries;
-        Error error = default(Error);
-        // An empty error string means success, so the default Error is passed on.
-        if (!string.IsNullOrEmpty(sessionReview.error))
+        finally
         {
-            error = new Error(sessionReview.errorCode, sessionReview.error);
+            // Also runs when the coroutine is stopped while waiting, so the converted filter
+            // strings and the list are always released.
+            BFBLibInterop.SVString.TryFree(ref userName);
+            BFBLibInterop.SVString.TryFree(ref basicParameters.SessionFeedbackClassName);
+            BFBLibInterop.SVString.TryFree(ref basicParameters.StatisticFeedbackClassName);
+            BFBLibInterop.SVString.TryFree(ref convertedTrainingCategoryFilter.TrainingCategoryName);
+            BFBLibInterop.SVString.TryFree(ref convertedTrainingCategoryFilter.TrainingCategoryItemName);
+            if (summaryListHandle != System.IntPtr.Zero)
+            {
+                SVPrototypeApplicationReleaseSessionSummaryList(appHandle, ref summaryListHandle);
+            }
         }
-
-        OnSummariesReceived(filteringParameters, error, sessionReview.sessions);
     }
 
     private void ReloadFeedbackSet()

@@ -11,7 +11,7 @@ using TeldeTix.Input;
 using TeldeTix.Links;
 using TeldeTix.Links.Enumeration;
 using TeldeTix.Mobile;
-using TeldeTix.Mobile.Calc;
+using static TeldeTix.Mobile.Calc;
 using TeldeTix.Session;
 using TeldeTix.SessionStatistics;
 using UnityEngine;
@@ -348,45 +348,17 @@ public partial class SVClient : Singleton<SVClient>,
     }
 
     /// <summary>
-    /// The service is told to disconnect from the device before the application quits.
+    /// Quitting lets the connection disconnect the client and release the engine.
     /// </summary>
     public void Close()
     {
-        using (AndroidJavaClass jc = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
-        {
-            using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
-            {
-                jo.Call("disconnectServiceFromDevice");
-            }
-        }
-
         Application.Quit();
     }
 
     private void LoadDifficultyLevels()
     {
+        // The engine names no difficulty levels, so the built-in names stay.
         string[] difficultyLevelStrings = null;
-
-        using (AndroidJavaClass jc = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
-        {
-            using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
-            {
-                using (AndroidJavaObject joo = jo.Call<AndroidJavaObject>("getDifficultyLevels"))
-                {
-                    // Non-breaking spaces in the level names are turned into ordinary spaces. A
-                    // null array is passed on unchanged.
-                    difficultyLevelStrings = AndroidJNIHelper.ConvertFromJNIArray<string[]>(joo.GetRawObject());
-
-                    if (difficultyLevelStrings != null)
-                    {
-                        for (int i = 0; i < difficultyLevelStrings.Length; i++)
-                        {
-                            difficultyLevelStrings[i] = difficultyLevelStrings[i].Replace('\u00A0', ' ');
-                        }
-                    }
-                }
-            }
-        }
 
         ActiveUser.SetDifficultyLevels(difficultyLevelStrings, 0);
     }
@@ -655,9 +627,9 @@ public partial class SVClient : Singleton<SVClient>,
         }
         if (statusCode == 10)
         {
-            if (aw != null)
+            if (UserSystemEventHandler != null)
             {
-                aw(deviceName, description);
+                UserSystemEventHandler(deviceName, description);
             }
         }
         else

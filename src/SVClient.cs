@@ -12,20 +12,19 @@ using System.Xml.Serialization;
 using System.Timers;
 using System.Diagnostics;
 using TeldeTix.Biofeedback;
-using TeldeTix.Biofeedback.IOMechanisms;
 using TeldeTix.Input;
 using TeldeTix.Links;
 using TeldeTix.Links.Enumeration;
 using TeldeTix.Alive.Links.Enumeration;
 
-using TeldeTix.Biofeedback.Video3DGame;
 using TeldeTix;
 using TeldeTix.Activation;
 using TeldeTix.Session;
 using TeldeTix.Extensions;
 using System.Runtime.CompilerServices;
-using Session = TeldeTix.Session.Session;
-using Nav = Navigation;
+using System.Runtime.InteropServices;
+using TeldeTix.BFBLibInterop;
+using Navigation = Nav;
 using String = TeldeTix.Localization.String;
 using TeldeTix.Mobile;
 using TeldeTix.SessionStatistics;
@@ -115,9 +114,187 @@ public partial class SVClient : Singleton<SVClient>, IKeyboardMonitor, IFeedback
         subSessionReviews = new Dictionary<string, AdvancedMutableSubSessionReview>();
     }
 
+    /// <summary>
+    /// Fills the cached review of the session file with the engine's sub-session statistics of the
+    /// measurement (all measurements when empty). The query runs one frame after the start.
+    /// </summary>
     IEnumerator RequestSubSessionReviewData(string sessionFileName, string measurementId, int subsessionStartIndex, int subsessionCount)
     {
-        yield break;
+        yield return null;
+
+        // The review must already be registered under this session file name. Results for
+        // unknown sessions are dropped.
+        AdvancedMutableSubSessionReview review;
+        if (!subSessionReviews.TryGetValue(sessionFileName, out review))
+        {
+            UnityEngine.Debug.LogError("Unknown session filename detected while processing subsession review (" + sessionFileName + ")");
+            yield break;
+        }
+        // Handles start out empty so that the finally block only releases what was actually
+        // allocated.
+        IntPtr list = IntPtr.Zero;
+        var userName = default(SVString);
+        var fileName = default(SVString);
+        var id = default(SVString);
+        try
+        {
+            userName = SVString.Alloc(ActiveUser.instance.GetName());
+            fileName = SVString.Alloc(sessionFileName);
+            // An empty measurementId leaves id as the default SVString. In the same way, the
+            // sub-session name is always passed as an empty SVString.
+            if (!string.IsNullOrEmpty(measurementId))
+            {
+                id = SVString.Alloc(measurementId);
+            }
+            BFBLibResult result = SVPrototypeApplicationGetSubsessionList(appHandle, userName, fileName, default(SVString), id, subsessionStartIndex, subsessionCount, out list);
+            if (!result || list == IntPtr.Zero)
+            {
+                yield break;
+            }
+            var subsessions = (SVPrototypeApplicationSubsessionList)Marshal.PtrToStructure(list, typeof(SVPrototypeApplicationSubsessionList));
+            int subsessionSize = Marshal.SizeOf(typeof(SVPrototypeApplicationSubsession));
+            int statisticListSize = Marshal.SizeOf(typeof(SVPrototypeApplicationMeasurementStatisticList));
+            int statisticSize = Marshal.SizeOf(typeof(SVPrototypeApplicationMeasurementStatisticData));
+            // End pointer = start + Size * entry size. For example, 3 entries of 40 bytes starting
+            // at 0x1000 end at 0x1078. The loop walks by the entry size until it reaches this
+            // address, so Size 0 runs no iterations.
+            IntPtr iter = subsessions.Entries;
+            IntPtr endIter = new IntPtr(subsessions.Entries.ToInt64() + (long)subsessions.Size * subsessionSize);
+            for (; iter != endIter; iter = new IntPtr(iter.ToInt64() + subsessionSize))
+            {
+                var entry = (SVPrototypeApplicationSubsession)Marshal.PtrToStructure(iter, typeof(SVPrototypeApplicationSubsession));
+                var name = (string)(SVString)Marshal.PtrToStructure(entry.Name, typeof(SVString));
+                // Subsessions are created lazily by their index within the session. PutSubSession
+                // grows the array if the index is past its current length.
+                var subsession = review[entry.IndexWithinSession] as MutableSubSessionReview.MutableSubSession;
+                if (subsession == null)
+                {
+                    subsession = new MutableSubSessionReview.MutableSubSession(name);
+                    review.PutSubSession(entry.IndexWithinSession, subsession);
+                }
+                // Name and times are overwritten only while the subsession is still pending. Once
+                // it is complete or partially complete, its metadata stays fixed.
+                if (subsession.CurrentState == SubSessionReview.SubSession.State.None || subsession.CurrentState == SubSessionReview.SubSession.State.PendingCompletion || subsession.CurrentState == SubSessionReview.SubSession.State.PendingPartialCompletion)
+                {
+                    subsession.StartTime = (float)entry.StartTime;
+                    subsession.EndTime = (float)entry.EndTime;
+                    subsession.Name = name;
+                }
+                // Counts the measurements reported for this subsession. Entries with an empty ID
+                // are not counted. It is compared with CompletedMeasurementsCount afterwards to
+                // decide completeness.
+                int measurementCount = 0;
+                IntPtr statisticListIter = entry.StatisticTable.Entries;
+                IntPtr statisticListEnd = new IntPtr(entry.StatisticTable.Entries.ToInt64() + (long)entry.StatisticTable.Size * statisticListSize);
+                for (; statisticListIter != statisticListEnd; statisticListIter = new IntPtr(statisticListIter.ToInt64() + statisticListSize))
+                {
+                    var statisticList = (SVPrototypeApplicationMeasurementStatisticList)Marshal.PtrToStructure(statisticListIter, typeof(SVPrototypeApplicationMeasurementStatisticList));
+                    var statisticMeasurementId = (string)statisticList.MeasurementId;
+                    if (string.IsNullOrEmpty(statisticMeasurementId))
+                    {
+                        continue;
+                    }
+                    var measurement = subsession[statisticMeasurementId] as MutableSubSessionReview.MutableSubSession.MutableMeasurement;
+                    if (measurement == null)
+                    {
+                        measurement = new MutableSubSessionReview.MutableSubSession.MutableMeasurement(statisticMeasurementId);
+                        measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.Existent;
+                        subsession.AddMeasurement(measurement);
+                    }
+                    else if (measurement.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
+                    {
+                        measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.PendingExistent;
+                    }
+                    measurementCount++;
+                    // A measurement with no statistic entries is recorded as existing but not
+                    // Ready. The subsession then stays partially complete.
+                    if (statisticList.Entries == IntPtr.Zero || statisticList.Size == 0)
+                    {
+                        continue;
+                    }
+                    // The Ready guard makes each measurement add to the completion counter only
+                    // once, even when the same subsession is reported again.
+                    if (measurement.CurrentState != SubSessionReview.SubSession.Measurement.State.Ready)
+                    {
+                        measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.Ready;
+                        subsession.CompletedMeasurementsCount = subsession.CompletedMeasurementsCount + 1;
+                    }
+                    IntPtr statisticIter = statisticList.Entries;
+                    IntPtr statisticEnd = new IntPtr(statisticList.Entries.ToInt64() + (long)statisticList.Size * statisticSize);
+                    for (; statisticIter != statisticEnd; statisticIter = new IntPtr(statisticIter.ToInt64() + statisticSize))
+                    {
+                        var statistic = (SVPrototypeApplicationMeasurementStatisticData)Marshal.PtrToStructure(statisticIter, typeof(SVPrototypeApplicationMeasurementStatisticData));
+                        var statisticType = (string)statistic.StatisticType;
+                        if (string.IsNullOrEmpty(statisticType))
+                        {
+                            continue;
+                        }
+                        // Count acts as the "unrecognised type" marker returned by the parser. Such
+                        // statistics are skipped.
+                        var statisticKind = GetSubSessionMeasurementStatisticFromString(statisticType);
+                        if (statisticKind != SubSessionReview.SubSession.Measurement.Statistic.Count)
+                        {
+                            measurement[statisticKind] = (float)statistic.StatisticValue;
+                        }
+                    }
+                    // If the engine did not supply Change, it is derived as End minus Start. A
+                    // missing Start or End counts as 0; for example, Start 62 and End 70 gives 8.
+                    float change;
+                    if (!measurement.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Change, out change))
+                    {
+                        float start = 0f;
+                        float end = 0f;
+                        measurement.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Start, out start);
+                        measurement.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.End, out end);
+                        measurement[SubSessionReview.SubSession.Measurement.Statistic.Change] = end - start;
+                    }
+                }
+                // Measurements still Pending after this pass were not in the engine's reply, so
+                // they are marked NonExistent.
+                for (int i = 0; i < subsession.MeasurementCount; ++i)
+                {
+                    var measurement = subsession[i] as MutableSubSessionReview.MutableSubSession.MutableMeasurement;
+                    if (measurement.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
+                    {
+                        measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.NonExistent;
+                    }
+                }
+                // The subsession is complete once every reported measurement is Ready. The review
+                // as a whole becomes complete when the number of completed subsessions reaches
+                // SubSessionCount. The state guard keeps a subsession from being counted twice.
+                if (subsession.CompletedMeasurementsCount >= measurementCount)
+                {
+                    if (subsession.CurrentState != SubSessionReview.SubSession.State.Complete)
+                    {
+                        subsession.CurrentState = SubSessionReview.SubSession.State.Complete;
+                        review.CompletedSubSessionsCount = review.CompletedSubSessionsCount + 1;
+                        if (review.CompletedSubSessionsCount >= review.SubSessionCount)
+                        {
+                            review.CurrentState = AdvancedMutableSubSessionReview.State.Complete;
+                        }
+                    }
+                }
+                else
+                {
+                    subsession.CurrentState = SubSessionReview.SubSession.State.PartiallyComplete;
+                }
+                // Runs after each subsession so that waiting result sets can pick up the
+                // statistics that just arrived.
+                review.CheckPendingResultSets();
+            }
+        }
+        finally
+        {
+            // Runs on every exit from the try, including the early breaks, so the native strings
+            // and the list are always released.
+            SVString.TryFree(ref userName);
+            SVString.TryFree(ref fileName);
+            SVString.TryFree(ref id);
+            if (list != IntPtr.Zero)
+            {
+                SVPrototypeApplicationReleaseSubsessionList(appHandle, ref list);
+            }
+        }
     }
     
     /// <summary>
@@ -319,8 +496,6 @@ public partial class SVClient : Singleton<SVClient>, IKeyboardMonitor, IFeedback
     /// Current state of keys reported by the application.
     /// </summary>
     private IDictionary<KeyCode, KeyStatus> keys = new Dictionary<KeyCode, KeyStatus>();
-
-    private List<KeyValuePair<int, ButtonsQueue>> joystickButtonsByFrame = new List<KeyValuePair<int, ButtonsQueue>>();
 
     public bool GetKeyDown(KeyCode key)
     {

@@ -7,6 +7,7 @@ using System.Collections;
 using TeldeTix.Biofeedback;
 using TeldeTix;
 using TeldeTix.Links;
+using BFBLibInterop = TeldeTix.BFBLibInterop;
 using UnityEngine;
 
 public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, TeldeTix.Input.IKeyboardMonitor, TeldeTix.Biofeedback.IMeasurementRegistry, TeldeTix.IFeedbackClassRegistry, TeldeTix.Biofeedback.IDeviceManager, TeldeTix.ITrainingCategoryManager, TeldeTix.Activation.IFeedbackActivationManager, TeldeTix.IBreathPacer, TeldeTix.Session.ISessionManager, TeldeTix.Activation.IProductActivationManager,
@@ -51,7 +52,7 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
 
 #elif UNITY_IPHONE || UNITY_IOS || UNITY_XBOX360 || UNITY_WINRT
 
-#elif UNITY_ANDROID || UNITY_PS3
+#else
     // Currently, our native message server is built and injected into Unity as a static lib beacause that
     // was far easier than struggling with JNI with Unity.
     const string BFBLIB_DLL = "BFBLib";
@@ -385,6 +386,14 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
 	private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationReleaseCurrentSessionAttributes(System.IntPtr app,
         ref IntPtr sessionAttributes);
 
+	[DllImport(BFBLIB_DLL, CallingConvention = CallingConvention.Cdecl)]
+	private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationStartSession(System.IntPtr app,
+        BFBLibInterop.SVString sessionType,
+        BFBLibInterop.SVString sessionSubtype);
+
+	[DllImport(BFBLIB_DLL, CallingConvention = CallingConvention.Cdecl)]
+	private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationStopCurrentSession(System.IntPtr app);
+
     public const int NUM_JOYSTICK_AXES = 8;
     // defines maximum buttons that you will ever use
     public const int MAXBUTTONS = 18;
@@ -405,7 +414,14 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
     private bool logoDrawnAtLeastOnce = false;
 
     private ConcreteLinkPropertyProvider<TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty> legacyLinkPropertyProvider;
-    private readonly static IDictionary<TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty, LinkPropertyConfigurationSettings> legacyLinkPropertyConfigurationSettings = new Dictionary<TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty, LinkPropertyConfigurationSettings>();
+    private readonly static IDictionary<TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty, LinkPropertyConfigurationSettings> legacyLinkPropertyConfigurationSettings = new Dictionary<TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty, LinkPropertyConfigurationSettings>
+    {
+        { TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty.ECG, new LinkPropertyConfigurationSettings { MeasurementId = "WDBVP" } },
+        { TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty.AbsHeartRate, new LinkPropertyConfigurationSettings { MeasurementId = "WDHR" } },
+        { TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty.HeartRateSmooth, new LinkPropertyConfigurationSettings { MeasurementId = "WDHRS" } },
+        { TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty.HRV, new LinkPropertyConfigurationSettings { MeasurementId = "WDHRVLFP" } },
+        { TeldeTix.Alive.Links.Enumeration.LegacyLinkProperty.SCL, new LinkPropertyConfigurationSettings { MeasurementId = "WDSCL" } }
+    };
 
     private float[] joystickAxis = new float[NUM_JOYSTICK_AXES];
     private UInt32 joystickButtons = 0;
@@ -429,56 +445,6 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
 
     private TeldeTix.Biofeedback.GenericDevice genericDevice;
 
-    private readonly static IDictionary<string, string> SummaryAttributeMonikers = new Dictionary<string, string>
-    {
-        { "path", "filePath" },
-        { "date", "dateTime" },
-        { "dateTime", "dateTime" },
-        { "protocolType", "feedbackType" },
-        { "protocolSubtype", "feedbackSubtype" },
-        { "classname", "classname" },
-        { "channels", "classname" },
-        { "effectiveness", "effectiveness" },
-        { "time", "durationInSeconds" },
-        { "comments", "comments" },
-        { "tags", "tags" },
-        { "isBreath", Alive.Session.SessionAttributeContract.IS_BREATH },
-        { "breathRateMinimum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MINIMUM },
-        { "breathRateAverage", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_AVERAGE },
-        { "breathRateMaximum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MAXIMUM },
-        { "overallSuccess", Alive.Session.SessionAttributeContract.OVERALL_SUCCESS },
-        { "avgBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_AVERAGE },
-        { "avgBreathAmplitude", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_AVERAGE },
-        { "avgBreathIndex", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INDEX_AVERAGE },
-        { "maxLowBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_LOW_MAXIMUM },
-        { "maxHighBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_HIGH_MAXIMUM },
-        { "avgLowBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_LOW_AVERAGE },
-        { "avgHighBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_HIGH_AVERAGE },
-        { "sequenceNum", "sequenceNumber" },
-        { "lowestSecondsPerBreath", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MINIMUM },
-        { "highestSecondsPerBreath", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MAXIMUM },
-        { "averageSecondsPerBreath", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_AVERAGE },
-        { "breathSmoothnessMinimum", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MINIMUM },
-        { "breathSmoothnessAverage", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_AVERAGE },
-        { "breathSmoothnessMaximum", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MAXIMUM },
-        { "breathAmplitudeMinimum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MINIMUM },
-        { "breathAmplitudeAverage", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_AVERAGE },
-        { "breathAmplitudeMaximum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MAXIMUM },
-        { "durationInSeconds", Alive.Session.SessionAttributeContract.DURATION_SECONDS },
-        { "longestPauseInSeconds", Alive.Session.SessionAttributeContract.LONGEST_PAUSE_SECONDS },
-        { "calories", Alive.Session.SessionAttributeContract.CALORIES_BURNED },
-        { "feedbackSubtype", Alive.Session.SessionAttributeContract.FEEDBACK_SUBTYPE },
-        { "feedbackType", Alive.Session.SessionAttributeContract.FEEDBACK_TYPE },
-        { "filePath", Alive.Session.SessionAttributeContract.FILE_PATH },
-        { "heartRateMinimum", Alive.Session.SessionAttributeContract.HEART_RATE_MINIMUM },
-        { "heartRateAverage", Alive.Session.SessionAttributeContract.HEART_RATE_AVERAGE },
-        { "heartRateMaximum", Alive.Session.SessionAttributeContract.HEART_RATE_MAXIMUM },
-        { "sessionSubtype", Alive.Session.SessionAttributeContract.SESSION_SUBTYPE },
-        { "sessionType", Alive.Session.SessionAttributeContract.SESSION_TYPE },
-        { "trainingCategory", Alive.Session.SessionAttributeContract.TRAINING_CATEGORY },
-        { "user", Alive.Session.SessionAttributeContract.USER_NAME }
-    };
-    
     private TeldeTix.Session.SessionAudioMode? sessionAudioModePreference = null;
 
     private TeldeTix.Session.SessionAudioMode? currentSessionAudioMode = null;
@@ -489,156 +455,67 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
 
     private ConcreteSession currentSession;
 
-    private readonly static IDictionary<string, IDictionary<TeldeTix.Links.Enumeration.FeedbackLinkProperty, LinkPropertyConfigurationSettings>> feedbackLinkPropertyProviderConfigurationSettingsDictionary = new Dictionary<string, IDictionary<TeldeTix.Links.Enumeration.FeedbackLinkProperty, LinkPropertyConfigurationSettings>>();
+    private readonly static IDictionary<string, IDictionary<TeldeTix.Links.Enumeration.FeedbackLinkProperty, LinkPropertyConfigurationSettings>> feedbackLinkPropertyProviderConfigurationSettingsDictionary = new Dictionary<string, IDictionary<TeldeTix.Links.Enumeration.FeedbackLinkProperty, LinkPropertyConfigurationSettings>>
+    {
+        { "SimpleHRV", FeedbackLinkProperties("SimpleHRV", "WDZ41") },
+        { "HRV", FeedbackLinkProperties("HRV", "WDZ41") },
+        { "SCL", FeedbackLinkProperties("SCL", null) },
+        { "Valence", FeedbackLinkProperties("Valence", "WDZ41") },
+        { "HRRange", FeedbackLinkProperties("HRRange", "WDZ41") },
+        { "HRVRaw", FeedbackLinkProperties("HRVRaw", "WDZ41") },
+        { "SCLStability", FeedbackLinkProperties("SCLStability", null) }
+    };
 
-    private readonly static IDictionary<string, IDictionary<TeldeTix.Links.Enumeration.GenericLinkProperty, LinkPropertyConfigurationSettings>> genericLinkPropertyProviderConfigurationSettingsDictionary = new Dictionary<string, IDictionary<TeldeTix.Links.Enumeration.GenericLinkProperty, LinkPropertyConfigurationSettings>>();
+    private readonly static IDictionary<string, IDictionary<TeldeTix.Links.Enumeration.GenericLinkProperty, LinkPropertyConfigurationSettings>> genericLinkPropertyProviderConfigurationSettingsDictionary = new Dictionary<string, IDictionary<TeldeTix.Links.Enumeration.GenericLinkProperty, LinkPropertyConfigurationSettings>>
+    {
+        { "SimpleHRV", GenericLinkProperties("SimpleHRV", "WDZ41") },
+        { "HRV", GenericLinkProperties("HRV", "WDZ41") },
+        { "SCL", GenericLinkProperties("SCL", null) },
+        { "Valence", GenericLinkProperties("Valence", "WDZ41") },
+        { "HRRange", GenericLinkProperties("HRRange", "WDZ41") },
+        { "HRVRaw", GenericLinkProperties("HRVRaw", "WDZ41") },
+        { "SCLStability", GenericLinkProperties("SCLStability", null) }
+    };
 
     private ConcreteLinkPropertyProvider<TeldeTix.Links.Enumeration.UtilLinkProperty> utilLinkPropertyProvider;
-    private readonly static IDictionary<TeldeTix.Links.Enumeration.UtilLinkProperty, LinkPropertyConfigurationSettings> utilLinkPropertyConfigurationSettings = new Dictionary<TeldeTix.Links.Enumeration.UtilLinkProperty, LinkPropertyConfigurationSettings>();
-
-    private static Dictionary<string, int> summaryFieldOffsetMap;
-
-    #region Events and Event Delegates (for things that historically exist in the GUI layer)
-
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public delegate void HeartBeatEventDelegate(long system , int op , string db , string col , string dat, string docid);
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public delegate void UserSystemEventDelegate(string user);
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public delegate void NewSessionEventDelegate(string sessionType, string sessionSubtype, string trainingCategory, string trainingCategoryType);
+    private readonly static IDictionary<TeldeTix.Links.Enumeration.UtilLinkProperty, LinkPropertyConfigurationSettings> utilLinkPropertyConfigurationSettings = new Dictionary<TeldeTix.Links.Enumeration.UtilLinkProperty, LinkPropertyConfigurationSettings>
+    {
+        { TeldeTix.Links.Enumeration.UtilLinkProperty.BreathPacer, new LinkPropertyConfigurationSettings { MeasurementId = "BREATHPACER" } },
+        { TeldeTix.Links.Enumeration.UtilLinkProperty.SecondsPerBreath, new LinkPropertyConfigurationSettings { MeasurementId = "BREATHTIME" } }
+    };
 
     /// <summary>
-    /// Register to receive relevant client heartbeat events: THREAD AFFINITY!
+    /// A feedback class rewards its primary measurement and is inhibited by the measurement that
+    /// flags its errors (none for skin conductance).
     /// </summary>
-    /// <remarks>
-    /// Adding an event will create a new one, once created the event contents will remain constant for the life of the event.
-    /// Upon event being fired the delegating class will generally pop an event from there own queue and feed it to the invocation 
-    /// list. Note, events may self delete during this processing. Once the invocation list has been neutralized the event 
-    /// completes.
-    /// </remarks>
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public event HeartBeatEventDelegate OnHeartBeat;
+    private static IDictionary<TeldeTix.Links.Enumeration.FeedbackLinkProperty, LinkPropertyConfigurationSettings> FeedbackLinkProperties(string feedback, string errorMeasurementId)
+    {
+        return new Dictionary<TeldeTix.Links.Enumeration.FeedbackLinkProperty, LinkPropertyConfigurationSettings>
+        {
+            { TeldeTix.Links.Enumeration.FeedbackLinkProperty.Reward, new LinkPropertyConfigurationSettings { MeasurementId = new FeedbackClassPrimaryMeasurementId(feedback) } },
+            { TeldeTix.Links.Enumeration.FeedbackLinkProperty.Inhibit, new LinkPropertyConfigurationSettings { MeasurementId = errorMeasurementId } }
+        };
+    }
 
     /// <summary>
-    /// Invoked when the current user changes: THREAD AFFINITY!
+    /// The graphs of a feedback class show its primary measurement, the number as a percentage,
+    /// with the measurement that flags its errors.
     /// </summary>
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public event UserSystemEventDelegate OnUserChange;
-
-    /// <summary>
-    /// Invoked when a new session has been created, user training category subtype and type are made available.
-    /// </summary>
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public event NewSessionEventDelegate OnNewSession;
-
-    #endregion
+    private static IDictionary<TeldeTix.Links.Enumeration.GenericLinkProperty, LinkPropertyConfigurationSettings> GenericLinkProperties(string feedback, string errorMeasurementId)
+    {
+        MeasurementId primary = new FeedbackClassPrimaryMeasurementId(feedback);
+        return new Dictionary<TeldeTix.Links.Enumeration.GenericLinkProperty, LinkPropertyConfigurationSettings>
+        {
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.TopGraphLine, new LinkPropertyConfigurationSettings { MeasurementId = primary } },
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.TopGraphLineError, new LinkPropertyConfigurationSettings { MeasurementId = errorMeasurementId } },
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.TopGraphNumber, new LinkPropertyConfigurationSettings { MeasurementId = primary, LabelText = "%", DataFormatter = value => Mathf.RoundToInt(value * 100).ToString() } },
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.PercentToTarget, new LinkPropertyConfigurationSettings { MeasurementId = primary } },
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.StartingLevel, new LinkPropertyConfigurationSettings { MeasurementId = primary } },
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.TargetLevel, new LinkPropertyConfigurationSettings { MeasurementId = primary } }
+        };
+    }
 
     #region Keyboard Monitor Definitions
     private TeldeTix.Input.KeyboardEventHandler keyCombinationHandler;
-    #endregion
-    #region Old GUI Events (shouldn't exist, but historically did)
-
-    /// <summary>
-    /// Data transfer structure for heartbeat events originating from the client: THREAD AFFINITY!
-    /// </summary>
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public class HeartBeatEvent 
-    {
-        /// <summary>
-        /// Timestamp
-        /// </summary>
-        public long system;
-
-        /// <summary>
-        /// Client event code
-        /// </summary>
-        public int op;
-
-        /// <summary>
-        /// Interested database
-        /// </summary>
-        public string db;
-
-        /// <summary>
-        /// Interested Mongo DB Collection
-        /// </summary>
-        public string col;
-
-        /// <summary>
-        /// Secondary text associated with event
-        /// </summary>
-        public string dat;
-
-        /// <summary>
-        /// Document ID associated with event
-        /// </summary>
-        public string docid;
-
-    }
-
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public class UserSystemEvent
-    {
-        /// <summary>
-        /// Name of the current user
-        /// </summary>
-        public string user;
-    }
-
-    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
-    public class NewSessionEvent
-    {
-        public string trainingCategory;
-        public string trainingCategoryType;
-        public string sessionType;
-        public string sessionSubtype;
-    }
-
-	#endregion
-
-    #region Statistics Summariser Methods
-
-    public static Dictionary<string, int> GetSummaryFieldOffsetMap()
-    {
-        if (null == summaryFieldOffsetMap)
-        {
-            summaryFieldOffsetMap = new Dictionary<string, int>
-            {
-                { "dateTime", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "dateTime").ToInt32() },
-                { "filePath", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "filePath").ToInt32() },
-                { Alive.Session.SessionAttributeContract.USER_NAME, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "user").ToInt32() },
-                { "classname", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "classname").ToInt32() },
-                { Alive.Session.SessionAttributeContract.FEEDBACK_TYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "feedbackType").ToInt32() },
-                { Alive.Session.SessionAttributeContract.FEEDBACK_SUBTYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "feedbackSubtype").ToInt32() },
-                { Alive.Session.SessionAttributeContract.SESSION_TYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "sessionType").ToInt32() },
-                { Alive.Session.SessionAttributeContract.SESSION_SUBTYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "sessionSubtype").ToInt32() },
-                { Alive.Session.SessionAttributeContract.TRAINING_CATEGORY, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "trainingCategory").ToInt32() },
-                { "effectiveness", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "effectiveness").ToInt32() },
-                { "tags", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "tags").ToInt32() },
-                { "comments", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "comments").ToInt32() },
-                { Alive.Session.SessionAttributeContract.DURATION_SECONDS, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "time").ToInt32() },
-                { Alive.Session.SessionAttributeContract.IS_BREATH, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "isBreath").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathRateMinimum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathRateAverage").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathRateMaximum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "lowestSecondsPerBreath").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "highestSecondsPerBreath").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "averageSecondsPerBreath").ToInt32() },
-                { Alive.Session.SessionAttributeContract.OVERALL_SUCCESS, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "overallSuccess").ToInt32() },
-                { Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathSmoothnessMinimum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathSmoothnessAverage").ToInt32() },
-                { Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathSmoothnessMaximum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathAmplitudeMinimum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathAmplitudeAverage").ToInt32() },
-                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathAmplitudeMaximum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.CALORIES_BURNED, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "calories").ToInt32() },
-                { Alive.Session.SessionAttributeContract.HEART_RATE_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "hearRateMinimum").ToInt32() },
-                { Alive.Session.SessionAttributeContract.HEART_RATE_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "heartRateAverage").ToInt32() },
-                { Alive.Session.SessionAttributeContract.HEART_RATE_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "heartRateMaximum").ToInt32() }
-            };
-        }
-
-        return summaryFieldOffsetMap;
-    }
     #endregion
 }

@@ -4,7 +4,7 @@ namespace TeldeTix {
     /// <summary>
     /// Keeps the localizable string next to the Unity content that shows its localized value.
     /// </summary>
-    public struct GUIContent {
+    public struct LocalizedGUIContent {
         private TeldeTix.Localization.String internalText;
 
         private UnityEngine.GUIContent wrappedObject;
@@ -30,7 +30,7 @@ namespace TeldeTix {
         /// <summary>
         /// Lets this struct be passed anywhere Unity expects its own GUIContent.
         /// </summary>
-        public static implicit operator UnityEngine.GUIContent(GUIContent other) {
+        public static implicit operator UnityEngine.GUIContent(LocalizedGUIContent other) {
             return other.WrappedObject;
         }
     }
@@ -44,7 +44,7 @@ namespace TeldeTix {
     public class GUIText {
         private Mobile.FontProvider fontProvider;
 
-        private GUIContent content = new GUIContent();
+        private LocalizedGUIContent content = new LocalizedGUIContent();
 
         private int? maximalFontSize;
 

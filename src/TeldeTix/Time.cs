@@ -7,7 +7,7 @@ namespace TeldeTix {
 	/// Wraps Unity's timeScale and fixedDeltaTime so that values requested by the game can be kept
 	/// separately from those Unity is actually using.
 	/// </summary>
-	public static class Time {
+	public static class WrappedTime {
 		#region Properties
 		/// <summary>
 		/// While this is false, setters always write through to Unity and the alert event handlers
@@ -67,7 +67,7 @@ namespace TeldeTix {
 		}
 		#endregion
 
-		static Time() {
+		static WrappedTime() {
 			targetTimeScale = 1f;
 			targetFixedDeltaTime = float.NaN;
 			if (PAUSE_TIME_WHEN_STATUS_ALERT_SHOWN) {

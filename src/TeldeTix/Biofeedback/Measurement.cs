@@ -1,6 +1,7 @@
+using Range = TeldeTix.Math.Range;
 using System;
 using TeldeTix.Data;
-using TeldeTix.Math;
+using static TeldeTix.Math;
 
 namespace TeldeTix.Biofeedback {
 	/// <summary>

@@ -6,9 +6,8 @@ using TeldeTix;
 using TeldeTix.Biofeedback;
 using TeldeTix.Biofeedback.Extensions;
 using TeldeTix.Data;
-using TeldeTix.Math;
+using static TeldeTix.Math;
 using TeldeTix.Session;
-using TeldeTix.Utilities;
 
 
 

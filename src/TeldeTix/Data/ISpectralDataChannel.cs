@@ -1,4 +1,3 @@
-using TeldeTix.Translation;
 using UnityEngine;
 
 namespace TeldeTix.Data

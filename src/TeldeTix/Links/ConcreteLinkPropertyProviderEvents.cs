@@ -28,6 +28,24 @@ namespace TeldeTix.Links
         ILinkPropertyEvents<T> ILinkPropertyProviderEvents<T>.this[T link] { get { return this[link]; } }
 
         /// <summary>
+        /// The events of one link, created on first use.
+        /// </summary>
+        public ConcreteLinkPropertyEvents<T> this[T link]
+        {
+            get
+            {
+                ConcreteLinkPropertyEvents<T> events;
+                if (!this.eventCollection.TryGetValue(link, out events))
+                {
+                    events = new ConcreteLinkPropertyEvents<T>(link);
+                    events.UseStateChanged += OnUseStateChanged;
+                    this.eventCollection.Add(link, events);
+                }
+                return events;
+            }
+        }
+
+        /// <summary>
         /// Called when one link's in-use state flips; the provider counts as in use while at least
         /// one link has subscribers.
         /// </summary>

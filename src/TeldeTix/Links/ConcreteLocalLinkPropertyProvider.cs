@@ -12,8 +12,26 @@ using TeldeTix.Data;
 namespace TeldeTix.Links
 {
 	/// <summary>Concrete implementation of a local link property provider.</summary>
-	public class ConcreteLocalLinkPropertyProvider<T> : ILinkPropertyProvider<T>
+	public class ConcreteLinkPropertyProvider<T> : ILinkPropertyProvider<T>
 	{
+		/// <summary>Creates the provider for the given links, reading the measurements of the specified device.</summary>
+		public ConcreteLinkPropertyProvider(IDevice device, IMeasurementRegistry measurementRegistry, IDictionary<T, LinkPropertyConfigurationSettings> configurationSettings)
+		{
+			this.device = device;
+			this.measurementRegistry = measurementRegistry;
+			linkData = new Dictionary<T, LinkData>();
+			measurementLinks = new Dictionary<string, IList<T>>();
+			linkPropertyProviderEvents = new ConcreteLinkPropertyProviderEvents<T>();
+			linkPropertyProviderEvents.UseStateChanged += OnLinkPropertyProviderEventsUseStateChanged;
+			// Links update from the start; nothing else turns them on.
+			linkPropertiesUpdating = true;
+			foreach (var entry in configurationSettings)
+			{
+				linkPropertyProviderEvents[entry.Key].UseStateChanged += OnLinkPropertyEventsUseStateChanged;
+				SetLinkPropertyConfigurationSettings(entry.Key, entry.Value);
+			}
+		}
+
 		/// <summary>Find a link property for the specified link.</summary>
 		/// <param name="link">The link to find a link property for.</param>
 		/// <returns>The link property instance associated with the specified link property key or null if it does not exist.</returns>
@@ -485,7 +503,7 @@ namespace TeldeTix.Links
 			
 			// With no range, Low and High keep their previous or default values; a reversed range
 			// swaps them so High holds Min, for example a 0 to 100 range gives Low 100 and High 0.
-			if (measurement.Range.Type != ScalarRange.ScalarRangeType.None)
+			if (measurement.Range.Type != Math.RangeType.Empty)
 			{
 				if (!measurement.ReverseRange)
 				{
@@ -606,9 +624,9 @@ namespace TeldeTix.Links
 		/// <summary>A class that exposes methods to update link update state through the indexer interface that accepts links.</summary>
 		public class IsUpdating
 		{
-			private ConcreteLocalLinkPropertyProvider<T> parent;
+			private ConcreteLinkPropertyProvider<T> parent;
 			
-			public IsUpdating(ConcreteLocalLinkPropertyProvider<T> parent)
+			public IsUpdating(ConcreteLinkPropertyProvider<T> parent)
 			{
 				this.parent = parent;
 			}
@@ -672,7 +690,7 @@ namespace TeldeTix.Links
 		}
 		
 		/// <summary>Get an invokable object that can update the in-use status of a link property.</summary>
-		public ConcreteLocalLinkPropertyProvider<T>.IsUpdating IsLinkPropertyUpdating
+		public ConcreteLinkPropertyProvider<T>.IsUpdating IsLinkPropertyUpdating
 		{
 			get
 			{

@@ -1,4 +1,3 @@
-using TeldeTix.Config;
 using System;
 using UnityEngine;
 

@@ -8,9 +8,9 @@ namespace TeldeTix.Links
 	/// Adapts the provider dictionary's enumerator, pairing each feedback class name with its
 	/// provider as one registry entry.
 	/// </summary>
-	public class LocalLinkPropertyProviderRegistryEnumerator<T> : IEnumerator<LinkPropertyProviderRegistryEntry<T>>
+	public class LinkPropertyProviderRegistryEnumerator<T> : IEnumerator<LinkPropertyProviderRegistryEntry<T>>
 	{
-		public LocalLinkPropertyProviderRegistryEnumerator(System.Collections.Generic.IEnumerator<KeyValuePair<string, ConcreteLocalLinkPropertyProvider<T>>> wrappedEnumerator)
+		public LinkPropertyProviderRegistryEnumerator(System.Collections.Generic.IEnumerator<KeyValuePair<string, ConcreteLinkPropertyProvider<T>>> wrappedEnumerator)
 		{
 			this.wrappedEnumerator = wrappedEnumerator;
 		}
@@ -46,6 +46,6 @@ namespace TeldeTix.Links
 			wrappedEnumerator.Reset();
 		}
 		
-		private readonly IEnumerator<KeyValuePair<string, ConcreteLocalLinkPropertyProvider<T>>> wrappedEnumerator;
+		private readonly IEnumerator<KeyValuePair<string, ConcreteLinkPropertyProvider<T>>> wrappedEnumerator;
 	}
 }

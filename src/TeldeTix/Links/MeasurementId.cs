@@ -1,4 +1,3 @@
-using TeldeTix.Config;
 using UnityEngine;
 
 namespace TeldeTix.Links

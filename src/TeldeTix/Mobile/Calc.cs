@@ -11,13 +11,13 @@ namespace TeldeTix.Mobile
 		{
 			// Turns y measured from the bottom into y measured from the top, or back again.
 			// Example: a height of 800, y of 100 and a rect height of 50 give 650.
-			screenRect.y = Screen.Height-screenRect.y-screenRect.height;
+			screenRect.y = TeldeTix.Screen.Height-screenRect.y-screenRect.height;
 			return screenRect;
 		}
 		
 		public static Rect GUIToRect(Rect screenRect) 
 		{
-			screenRect.y = Screen.Height-screenRect.y-screenRect.height;
+			screenRect.y = TeldeTix.Screen.Height-screenRect.y-screenRect.height;
 			return screenRect;
 		}
 		
@@ -243,10 +243,10 @@ namespace TeldeTix.Mobile
 		
 	public static bool MouseInRect(Rect inRect)
 	{
-	    Vector2 mousePos = Screen.Input.MousePosition;
+	    Vector2 mousePos = TeldeTix.Screen.Input.MousePosition;
 	    // Mouse y is measured from the bottom, so it is flipped to GUI space before the test.
 	    // Points on the border count as outside.
-	    mousePos.y = ((float)Screen.Height)-mousePos.y;
+	    mousePos.y = ((float)TeldeTix.Screen.Height)-mousePos.y;
 	    if(mousePos.x > inRect.x && mousePos.x < inRect.x + inRect.width && mousePos.y > inRect.y && mousePos.y < inRect.y + inRect.height)
 	    {
 	      return true;

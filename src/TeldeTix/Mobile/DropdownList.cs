@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SomaticFramework;
 using UnityEngine;
 
 namespace TeldeTix.Mobile
@@ -374,7 +373,7 @@ namespace TeldeTix.Mobile
             style.padding.left = style.border.left + textMargin;
             style.padding.right = textMargin;
             style.padding.top = textMargin;
-            style.padding.bottom = Math.Max(textMargin, Screen.ScalePixelsY(16));
+            style.padding.bottom = System.Math.Max(textMargin, Screen.ScalePixelsY(16));
         }
 
 	    private static GUIStyle separatorStyle;
@@ -1043,7 +1042,7 @@ namespace TeldeTix.Mobile
 			// max(9 - (5 - 2), 0) = 6.
 			if (firstItemIndexToDraw + totalItemCountToDraw - itemsStoleCount >= visibleItems.Count - 1)
 			{
-				firstItemIndexToDraw = Math.Max(visibleItems.Count - 1 - (totalItemCountToDraw - itemsStoleCount), 0);
+				firstItemIndexToDraw = System.Math.Max(visibleItems.Count - 1 - (totalItemCountToDraw - itemsStoleCount), 0);
 			}
 			else if (firstItemIndexToDraw < 0)
 			{

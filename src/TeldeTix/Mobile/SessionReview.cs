@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using Util;
+using static Util;
 using TeldeTix.SessionStatistics;
 
 namespace TeldeTix.Mobile
@@ -43,7 +43,7 @@ namespace TeldeTix.Mobile
 			public TrainingCategoryFilter TrainingCategoryFilter { get; set;}
 			
 			
-			public override bool Equals(Object obj)
+			public override bool Equals(object obj)
 			{
 				if(obj == null)
 					return false;
@@ -113,7 +113,7 @@ namespace TeldeTix.Mobile
 				public StatisticType StatisticType { get; set;}
 				public string StatisticFeedback { get; set;}
 
-				public override bool Equals(Object obj)
+				public override bool Equals(object obj)
 				{
 					if(obj == null)
 						return false;
@@ -1377,12 +1377,12 @@ namespace TeldeTix.Mobile
 					summary.SessionSubType = sessionSubType;
 					summary.SubSessionCount = subSessionCount;
 
-					if (summaryAttributes.TryGetValue(TeldeTix.SVXml.ATT_SESSION_NAME.ToString(), out value))
+					if (summaryAttributes.TryGetValue(SVXml.ATT_SESSION_NAME.ToString(), out value))
 					{
 						summary.SessionName = value;
 					}
 
-					if (summaryAttributes.TryGetValue(TeldeTix.SVXml.ATT_FILENAME.ToString(), out value))
+					if (summaryAttributes.TryGetValue(SVXml.ATT_FILENAME.ToString(), out value))
 					{
 						summary.FileName = value;
 					}
@@ -1476,12 +1476,12 @@ namespace TeldeTix.Mobile
 
 		private static object timerEventSubscriber = null;
 		/// <summary>
-		/// Returning true presumably keeps the subscription. Only OneSecond ticks advance
+		/// Returning true presumably keeps the subscription. Only interval ticks advance
 		/// preloading.
 		/// </summary>
 		static bool TimerEventHandler(SVTimer sender, SVTimer.EventType eventType)
 		{
-			if (eventType == SVTimer.EventType.OneSecond)
+			if (eventType == SVTimer.EventType.IntervalElapsed)
 			{
 				CheckPreloadBatch();
 			}

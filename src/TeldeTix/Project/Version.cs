@@ -6,5 +6,7 @@ namespace TeldeTix.Project
 	public enum Version
 	{
         Alive,
+        Clinical,
+        Consumer,
     }
 }

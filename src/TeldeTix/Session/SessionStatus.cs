@@ -8,5 +8,8 @@ namespace TeldeTix.Session
         Stopped,
         Recording,
         Paused,
+        // Not reported by the engine: no session known yet, and a session not started yet.
+        None,
+        New,
     }
 }

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using TeldeTix.SessionStatistics;
-using TeldeTix.Sessions.Unity;
 
 namespace TeldeTix.SessionReview
 {

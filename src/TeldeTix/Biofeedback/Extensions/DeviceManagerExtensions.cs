@@ -1,7 +1,6 @@
 using TeldeTix.Biofeedback;
 using TeldeTix.Data;
-using TeldeTix.Math;
-using TeldeTix.Utilities;
+using static TeldeTix.Math;
 
 namespace TeldeTix.Biofeedback.Extensions {
 	public static class DeviceManagerExtensions {
