@@ -36,6 +36,28 @@ public class ActiveUser
 
 	public bool IsBreathsPerMinute { get; set; }
 
+	/// <summary>
+	/// The range the set-pacer slider offers: 8 to 4 breaths per minute.
+	/// </summary>
+	public float MinSecondsPerBreath { get { return 7.5f; } }
+
+	public float MaxSecondsPerBreath { get { return 15f; } }
+
+	/// <summary>
+	/// Adaptive: the engine's pacer moves the breath time itself; constant: it keeps BreathTime.
+	/// </summary>
+	public bool UsesAdaptiveBreathPacer
+	{
+		get { return usesAdaptiveBreathPacer; }
+		set
+		{
+			usesAdaptiveBreathPacer = value;
+			if (SVClient.instance != null && SVClient.instance.IsConnected())
+				SVClient.instance.AdaptiveBehaviourAllowed = value;
+		}
+	}
+	private bool usesAdaptiveBreathPacer;
+
 	public DifficultyLevel CurrentDifficultyLevel { get; set; }
 
 	public string LastGraphingScreen { get; private set; }
@@ -109,6 +131,54 @@ public class ActiveUser
 				throw new FormatException("Invalid user flag '" + pair + "'");
 			flags[pair.Substring(0, separator)] = pair.Substring(separator + 1);
 		}
+	}
+
+	public string CurrentDifficultyLevelString
+	{
+		get { return GetDifficultyLevelString(CurrentDifficultyLevel); }
+	}
+
+	/// <summary>
+	/// The units of a breath time as the user reads it.
+	/// </summary>
+	public string GetSecondsPerBreathLabel()
+	{
+		return IsBreathsPerMinute ? "breaths/min" : "sec/breath";
+	}
+
+	/// <summary>
+	/// A breath time in seconds, as breaths per minute when the user reads it so: 7.5 gives 8.
+	/// </summary>
+	public float GetBPMIfNeeded(float secondsPerBreath)
+	{
+		return IsBreathsPerMinute && secondsPerBreath > 0 ? 60f / secondsPerBreath : secondsPerBreath;
+	}
+
+	public string GetBPMStringIfNeeded(float secondsPerBreath)
+	{
+		return GetBPMIfNeeded(secondsPerBreath).ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>
+	/// Sets one of the user's flags and stores the flags with the user in the engine.
+	/// </summary>
+	public void SetUserFlag(string flagName, int value)
+	{
+		flags[flagName] = value.ToString();
+		var pairs = new List<string>();
+		foreach (var flag in flags)
+			pairs.Add(flag.Key + "=" + flag.Value);
+		if (SVClient.instance != null && SVClient.instance.IsConnected())
+			SVClient.instance.SVSetUserFlags(name, string.Join(";", pairs.ToArray()));
+	}
+
+	/// <summary>
+	/// The user's flag UseCoherence (1) has the graphs show the coherence ratio instead of LF / other.
+	/// </summary>
+	public bool IsUsingCoherence()
+	{
+		string value;
+		return flags.TryGetValue("UseCoherence", out value) && value == "1";
 	}
 
 	public static string GetDifficultyLevelString(DifficultyLevel level)

@@ -137,7 +137,7 @@ public class BreathPacerControlPanel : Singleton<BreathPacerControlPanel>
             dialogWindow = null;
         }
 
-        dialogWindow = GUIUtilities.Instance.AdvancedPromptDialog("Breath Pacer Control Panel", string.Empty, GUIUtilities.DialogWindowModalityClass.High, forceAdvanced: true);
+        dialogWindow = GUIUtilities.Instance.AdvancedPromptDialog("Breath Pacer Control Panel", string.Empty, GUIUtilities.DialogWindowModalityClass.High, _isModal: true);
         dialogWindow.SetButtonMaxHeight(TeldeTix.Screen.ScalePixelsY(123));
         // Button order here defines the indices Update switches on: 0 units, 1 mode, 2 breath time
         // (constant only), then Close.
@@ -153,7 +153,7 @@ public class BreathPacerControlPanel : Singleton<BreathPacerControlPanel>
             }
             dialogWindow.AddButton(GetBreathPacerRateString(ActiveUser.instance.BreathTime) + " " + ActiveUser.instance.GetSecondsPerBreathLabel(), constantPacerTimeValues);
         }
-        dialogWindow.AddButton("Close");
+        dialogWindow.AddButton("Close", null);
 
         dialogWindow.ParentRect = new Rect(0, 0, TeldeTix.Screen.Width, TeldeTix.Screen.Height);
     }

@@ -33,6 +33,27 @@ public static class Game
     }
 
     /// <summary>
+    /// A display program that is not part of this code (InnerTube, ParticleEditor), shown with a settings file.
+    /// </summary>
+    public class Display : IRunnable
+    {
+        public string Name;
+        public string SettingsFile;
+
+        public bool CanRun { get { return !string.IsNullOrEmpty(Name); } }
+
+        public void Run()
+        {
+            DisplayProgram.DisplayHost.Show(Name, SettingsFile);
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+
+    /// <summary>
     /// The parameters of what was opened last.
     /// </summary>
     public static Parameters<IRunnable> Current { get; private set; }

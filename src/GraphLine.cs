@@ -786,7 +786,7 @@ public class GraphLine : GraphLineBase {
 		// Whitens a half-disc at each end, using x = sqrt(r² - h²) per row, to round the caps.
 		for (int y = 0; y < lineWidth; y++) {
 			float h = y - halfLineWidth;
-			float sqrtV = (float) Math.Sqrt(halfLineWidth * halfLineWidth - h * h);
+			float sqrtV = (float) System.Math.Sqrt(halfLineWidth * halfLineWidth - h * h);
 			
 			int startX = Mathf.CeilToInt(halfLineWidth - sqrtV);
 			

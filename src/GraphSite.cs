@@ -3,12 +3,10 @@ using UnityEngine;
 using System.Text;
 using System;
 
-using GLib;
 
 using TeldeTix;
 using TeldeTix.Localization;
 using TeldeTix.Mobile;
-using TeldeTix.Mobile.Dispatchers;
 
 [RequireComponent(typeof(Camera))]
 public class GraphSite : MonoBehaviour, IGraphSite

@@ -4,7 +4,7 @@ using System;
 using TeldeTix;
 using TeldeTix.Biofeedback;
 using TeldeTix.Localization;
-using static TeldeTix.Math;
+using Range = TeldeTix.Math.Range;
 using TeldeTix.Mobile;
 using UnityEngine;
 

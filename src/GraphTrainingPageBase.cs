@@ -1,7 +1,9 @@
 using UnityEngine;
 using System;
 using System.Linq;
+using TeldeTix;
 using TeldeTix.Activation;
+using TeldeTix.Data;
 
 using TeldeTix.Diagnostics;
 

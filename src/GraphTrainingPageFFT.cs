@@ -1,12 +1,7 @@
 using UnityEngine;
-using BRARILIN;
 using TeldeTix;
 using TeldeTix.Mobile;
-using TeldeTix.Mobile.Touch;
-using TeldeTix.Mobile.DataLogger;
-using TeldeTix.Mobile.Networking;
 using TeldeTix.Data;
-using TeldeTix.Persistence;
 using TeldeTix.Biofeedback;
 using TeldeTix.Localization;
 using Screen = TeldeTix.Screen;

@@ -118,6 +118,9 @@ using UnityEngine;
                 SetButtonUp(button);
                 button.CustomPushButtonChangeHandler += OnCustomPushButtonChange;
                 buttons.Add(button);
+                Array.Resize(ref buttonsDesiredWidth, buttons.Count);
+                Array.Resize(ref buttonsActualWidth, buttons.Count);
+                buttonsDesiredWidth[buttons.Count - 1] = -1;
                 buttonByTagDictionary.Add(tag, button);
                 // Layout is deferred to the next pass rather than done per added button.
                 needsLayout = true;

@@ -202,7 +202,8 @@ public class IntroBehaviour : MonoBehaviour
 		                                                  statusMessage,
 		                                                  type,
 		                                                  StatusAlert.IsSessionStatus() ? GUIUtilities.DialogWindowModalityClass.Low
-		                                                                                : GUIUtilities.DialogWindowModalityClass.High);
+		                                                                                : GUIUtilities.DialogWindowModalityClass.High,
+		                                                  false);
 		
 		if (type == DialogWindow.Type.CustomButtons)
 		{
@@ -268,7 +269,7 @@ public class IntroBehaviour : MonoBehaviour
 
 			// Any button press dismisses the alert and resumes the graphs. Only the first button
 			// also asks the device to restart.
-			if (result != DialogWindow.ButtonType.None)
+			if (result != DialogWindow.ButtonType.Unknown)
 			{
 				HideStatusAlert();
 				bottomGraphsManager.Resume();
@@ -378,7 +379,7 @@ public class IntroBehaviour : MonoBehaviour
 		// null, so later status events are ignored.
 		if (SVClient.instance.CurrentSession.Status == SessionStatus.Stopped)
 		{
-			GUIUtilities.Instance.MessageBox("Error", "Session not started", DialogWindow.Type.OK, GUIUtilities.DialogWindowModalityClass.Low);
+			GUIUtilities.Instance.MessageBox("Error", "Session not started", DialogWindow.Type.OK, GUIUtilities.DialogWindowModalityClass.Low, false);
 		}
 		else
 		{
@@ -530,10 +531,9 @@ public class IntroBehaviour : MonoBehaviour
 			object selection = difficultyLevelsButton.Render();
 			GUI.color = oldColor;
 			
-			// A null selection maps to -1. Only Count is filtered out below, so -1 still reaches
-			// the comparison with the current level.
+			// A null selection maps to Count, which is filtered out below.
 			ActiveUser.DifficultyLevel level = (ActiveUser.DifficultyLevel) (selection == null ?
-			                                                                 -1 :
+			                                                                 (int)ActiveUser.DifficultyLevel.Count :
 			                                                                 (int)selection);
 			// Selections are ignored while input is locked, for example under an alert or an open
 			// feedback list.

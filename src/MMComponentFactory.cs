@@ -2,10 +2,7 @@ using System;
 
 using UnityEngine;
 
-using TeldeTix.Measurement;
 using TeldeTix.Mobile;
-using TeldeTix.Mobile.UI.Default;
-using TeldeTix.Mobile.UI.Modern;
 using TeldeTix.Project;
 
 public abstract class MMComponentFactory {
@@ -55,16 +52,16 @@ public abstract class MMComponentFactory {
 				result = new MMPageSetPacer();
 				break;
 			case MainMenuNav.MMPage.SessionReview:
-				result = new MMPageSessionReview();
+				//PENDING result = new MMPageSessionReview();
 				break;
 			case MainMenuNav.MMPage.MultiSession:
-				result = new MMPageMultiSession();
+				//PENDING result = new MMPageMultiSession();
 				break;
 			case MainMenuNav.MMPage.DetailedSingleSession:
-				result = new MMPageDetailedSingleSession();
+				//PENDING result = new MMPageDetailedSingleSession();
 				break;
 			case MainMenuNav.MMPage.DetailedMultiSession:
-				result = new MMPageDetailedMultiSession();
+				//PENDING result = new MMPageDetailedMultiSession();
 				break;
 			case MainMenuNav.MMPage.Environments:
 				result = new MMPageEnvironments();

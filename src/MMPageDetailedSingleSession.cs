@@ -5,6 +5,7 @@ using UnityEngine;
 using TeldeTix.Mobile;
 using TeldeTix;
 using static TeldeTix.Math;
+using Range = TeldeTix.Math.Range;
 
 public class MMPageDetailedSingleSession : MMPageBase
 {
@@ -401,6 +402,97 @@ public class MMPageDetailedSingleSession : MMPageBase
     }
 
     /// <summary>
+    /// The page spans the whole background (the left bar is hidden on this page). Main stacks, in
+    /// a scroll view, each graph with its title and averages on its left and its sub-session table
+    /// below it; the title, the training text and the back button (with the audio bar) stay put.
+    /// </summary>
+    public override void LayoutPage()
+    {
+        Rect area = mainBackgroundRect;
+        switch (currentSection)
+        {
+            case PageSection.Loading:
+                {
+                    Vector2 textSize = loadingTextStyle.CalcSize(new GUIContent(loadingText));
+                    loadingRect = Calc.AlignRectInRect(new Rect(0, 0, textSize.x, textSize.y), area, Calc.Align.CenterCenter, Vector2.zero, true);
+                }
+                break;
+            case PageSection.Main:
+                {
+                    swipeGestureController.AreaRectToTrack = null;
+                    titleRect = Calc.SizeRectInRect(area, 0.95f, 0.12f, Calc.Align.TopCenter, Vector2.zero, 0, true);
+                    leftSideTextRect = titleRect;
+                    leftSideTextRect.width = titleRect.width * 0.5f;
+
+                    float backButtonWidth = area.width * backButtonPercentX;
+                    float backButtonHeight = backButtonWidth / backButtonRatio;
+                    scrollRect = new Rect(titleRect.x, titleRect.yMax, titleRect.width, area.yMax - titleRect.yMax - backButtonHeight - TeldeTix.Screen.ScalePixelsY(16));
+                    backButton.Init(RollButton.Type.Default, "back");
+                    backButton.rect = new Rect(scrollRect.xMax - backButtonWidth, scrollRect.yMax + TeldeTix.Screen.ScalePixelsY(8), backButtonWidth, backButtonHeight);
+                    backButton.Build();
+                    if (audioResource != null)
+                    {
+                        this.AudioPlayer.Build(new Rect(scrollRect.x, backButton.rect.y, scrollRect.width - backButtonWidth - 16f, backButtonHeight));
+                    }
+
+                    graphRectHeight = scrollRect.height / graphNumPerScroll;
+                    graphMarginY = graphRectHeight * graphMarginsYPercent;
+                    statTableMarginY = area.height * statTableMarginYPercent;
+                    float contentWidth = scrollRect.width - 16f;
+                    float y = 0f;
+                    for (int i = 0; i < graphNum; ++i)
+                    {
+                        graphRects[i] = new Rect(contentWidth * (1f - graphMarginRight - graphRectXPercent), y, contentWidth * graphRectXPercent, graphRectHeight);
+                        graphTitleRect[i] = new Rect(0f, y, graphRects[i].x * 0.95f, graphRectHeight * 0.2f);
+                        graphStatsRect[i] = new Rect(0f, graphTitleRect[i].yMax, graphTitleRect[i].width, graphRectHeight - graphTitleRect[i].height);
+
+                        plotGraph[i].measureType = measurementTypes[i];
+                        plotGraph[i].init(session, SessionReview.CurrentSummary);
+                        plotGraph[i].mainRect = Calc.SizeRectInRect(graphRects[i], 0.94f, 0.8f, Calc.Align.CenterCenter, Vector2.zero, 0, true);
+                        plotGraph[i].layout();
+
+                        // Title and averages of the recorded measurement, or a note that none was recorded.
+                        string measurementId = PlotGraph.GetMeasurementId(measurementTypes[i]);
+                        SVSession.RecordedMeasurement recorded = session.GetMeasurement(measurementId);
+                        graphLegend[0, i] = recorded == null ? measurementTypes[i].ToString() : recorded.Name.Replace("Smoothness", TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized);
+                        graphLegend[1, i] = string.Empty;
+                        graphStatusRect[i].height = 0;
+                        if (recorded == null || recorded.Values.Count == 0)
+                        {
+                            graphStatus[i] = "No data were recorded for this channel";
+                            graphStatusRect[i] = graphRects[i];
+                        }
+                        else
+                        {
+                            string[] trends = { "Avg", "First15", "LastThird" };
+                            string[] trendNames = { "Average", "First 15%", "Last third" };
+                            for (int j = 0; j < trends.Length; ++j)
+                            {
+                                float? value = session.GetTrendValue(measurementId, trends[j]);
+                                if (value.HasValue)
+                                {
+                                    graphLegend[1, i] += trendNames[j] + ": " + (recorded.Range.Min == 0f && recorded.Range.Max == 1f
+                                        ? Mathf.RoundToInt(value.Value * 100f) + "%"
+                                        : value.Value.ToString("F1") + " " + recorded.ShortUnits) + "\n";
+                                }
+                            }
+                        }
+
+                        y = graphRects[i].yMax;
+                        if (subSessionStatTables != null && subSessionStatTables[i] != null)
+                        {
+                            subSessionStatTables[i].Frame = new Rect(graphRects[i].x, y + statTableMarginY, graphRects[i].width, graphRectHeight);
+                            y = subSessionStatTables[i].Frame.y + subSessionStatTables[i].Bounds.height;
+                        }
+                        y += graphMarginY;
+                    }
+                    scrollAreaRect = new Rect(0f, 0f, contentWidth, y - graphMarginY);
+                }
+                break;
+        }
+    }
+
+    /// <summary>
     /// Writes the buffered Max and Min into a finished row, then always resets both to null so they
     /// do not carry into the next row. Nothing is written if the row or either value is missing.
     /// With a range of a type other than None, both values are clamped, swapped if out of order,
@@ -413,7 +505,7 @@ public class MMPageDetailedSingleSession : MMPageBase
         {
             if (range.HasValue)
             {
-                if (range.Value.Type != Range.Types.None)
+                if (range.Value.Type != RangeType.Empty)
                 {
                     maxStatistic = range.Value.Clamp(maxStatistic.Value);
                     minStatistic = range.Value.Clamp(minStatistic.Value);
@@ -637,7 +729,7 @@ public class MMPageDetailedSingleSession : MMPageBase
                                                 if (yAxisRange != null)
                                                 {
                                                     statisticString = string.Empty;
-                                                    if (yAxisRange.Value.Type != Range.Types.None)
+                                                    if (yAxisRange.Value.Type != RangeType.Empty)
                                                     {
                                                         // A Change is a difference, so it is clamped as a
                                                         // delta instead of as a value inside the range.

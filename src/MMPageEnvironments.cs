@@ -1,8 +1,8 @@
 using UnityEngine;
 using static Game;
-using Sports;
 using TeldeTix;
 using TeldeTix.Mobile;
+using TrainingCategoryItem = SVClient.TrainingCategoryItem;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using static Game;
-using Sports;
 using TeldeTix;
 using TeldeTix.Mobile;
 

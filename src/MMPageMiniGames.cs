@@ -1,5 +1,6 @@
 using UnityEngine;
 using TeldeTix.Mobile;
+using TrainingCategoryItem = SVClient.TrainingCategoryItem;
 using static Game;
 using GUIElement = TeldeTix.Mobile.GUIElement;
 

@@ -1,3 +1,5 @@
+using TeldeTix.Mobile;
+
 public class MMPageMultiSession : MMPageBase {
 
 	#region nested type definitions
@@ -111,7 +113,7 @@ public class MMPageMultiSession : MMPageBase {
 			// The raw statistic is used only when a feedback menu exists. LayoutPage and
 			// GetTotalsSuggestion then look up "SimpleHRVRaw" instead of the filter's
 			// StatisticFeedback.
-			return feedbackMenu == null ? TeldeTix.SessionStatistics.StatisticType.SimpleHRVAverage : TeldeTix.SessionStatistics.StatisticType.RawSimpleHRVAverage;
+			return feedbackMenu == null ? TeldeTix.SessionStatistics.StatisticType.PercentToTargetAverage : TeldeTix.SessionStatistics.StatisticType.RawSimpleHRVAverage;
 		}
 	}
 
@@ -579,7 +581,7 @@ public class MMPageMultiSession : MMPageBase {
 					}
 				}
 				else {
-					historySection.button.GUIButtonAsBox(TeldeTix.Screen.Input.TouchSupported ? TeldeTix.Mobile.RollButton.BoxType.UpList : TeldeTix.Mobile.RollButton.BoxType.UpMotionless);
+					historySection.button.GUIButtonAsBox(TeldeTix.Screen.Input.TouchSupported ? TeldeTix.Mobile.RollButton.BoxType.AsIfHovered : TeldeTix.Mobile.RollButton.BoxType.Normal);
 				}
 
 				UnityEngine.GUI.Label(avgTextRect, textHRVAvg.LocalizedValue, avgTextStyle);
@@ -677,7 +679,7 @@ public class MMPageMultiSession : MMPageBase {
 					navBar.AcceptsUserInput = true;
 					// Controls in front of this section will now receive events
 					navBar.OnGUI();
-					if (navBar.LastClickedButton == MMReviewNavigationBar.ButtonEnum.Questionnaire) {
+					if (navBar.LastClickedButton == MMReviewNavigationBar.ButtonEnum.ClinicalView) {
 						MainMenuNav.instance.Open(MainMenuNav.MMPage.DetailedMultiSession);
 					}
 				}

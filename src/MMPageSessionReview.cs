@@ -5,6 +5,7 @@ using TeldeTix;
 using TeldeTix.Mobile;
 using Screen = TeldeTix.Screen;
 using GUIElement = TeldeTix.Mobile.GUIElement;
+using SessionStatistics = TeldeTix.SessionStatistics;
 
 
 public class MMPageSessionReview : MMPageBase
@@ -626,8 +627,8 @@ public class MMPageSessionReview : MMPageBase
 				else
 				{
 					historySection.button.GUIButtonAsBox(Screen.Input.TouchSupported
-						? RollButton.BoxType.Clicked
-						: RollButton.BoxType.Over);
+						? RollButton.BoxType.AsIfHovered
+						: RollButton.BoxType.Normal);
 				}
 
 				// bottom page navigation bar
@@ -710,7 +711,7 @@ public class MMPageSessionReview : MMPageBase
 					{
 						MainMenuNav.instance.Open(MainMenuNav.MMPage.MultiSession);
 					}
-					else if (navBar.LastClickedButton == MMReviewNavigationBar.ButtonEnum.Export)
+					else if (navBar.LastClickedButton == MMReviewNavigationBar.ButtonEnum.ClinicalView)
 					{
 						MainMenuNav.instance.Open(MainMenuNav.MMPage.DetailedSingleSession);
 					}

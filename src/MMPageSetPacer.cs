@@ -73,6 +73,9 @@ public class MMPageSetPacer : MMPageBase
 		
 		Texture btnLeftCaret = (Texture)Resources.Load("Mobile/Textures/MMCaretLeft");
 		Texture btnLeftCaretHover = (Texture)Resources.Load("Mobile/Textures/MMCaretLeftOver");
+		PushButton backButton = pacerButtons.AddButton("main menu", PacerButtonEnum.Back);
+		backButton.Icon = btnLeftCaret;
+		backButton.IconHover = btnLeftCaretHover;
 
 		sliderLabelStyle.font = TeldeTix.Mobile.Calc.DefaultFontProvider.GetFont(TeldeTix.Screen.AdjustFontSize(24));
 		sliderLabelUnitsStyle.font = TeldeTix.Mobile.Calc.DefaultFontProvider.GetFont(TeldeTix.Screen.AdjustFontSize(12));

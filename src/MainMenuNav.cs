@@ -35,7 +35,8 @@ public class MainMenuNav
 		ParticleEditor,
 		Relax,
 		Resilience,
-		Perform
+		Perform,
+		Invalid = Unknown
 	};
 
 	/// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using TeldeTix.Animations;
 using TeldeTix.Project;
 using Color = UnityEngine.Color;
 using String = System.String;
@@ -197,7 +196,7 @@ public class ResourceLoader : MonoBehaviour
                             nLoadBundleState = State.Empty;
                         }
                     }
-                    else if(bundleLoadContentList.State == AssetBundleManager.AssetBundleRequest.AssetBundleRequestState.Failed)
+                    else if(bundleLoadContentList.State == AssetBundleManager.AssetBundleRequest.AssetBundleRequestState.Invalid)
                     {
                         Debug.LogError("Failed to load skin for the " + Config.CurrentVersion.Value + " version");
                         nLoadBundleState = State.Invalid;

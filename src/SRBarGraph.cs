@@ -5,6 +5,8 @@ using TeldeTix.Mobile;
 
 using Touch = UnityEngine.Touch;
 using Mobile = TeldeTix.Mobile;
+using SessionStatistics = TeldeTix.SessionStatistics;
+using Math = System.Math;
 
 [RequireComponent (typeof (Camera))]
 public class SRBarGraph : MonoBehaviour
@@ -913,7 +915,7 @@ public class SRBarGraph : MonoBehaviour
 		{
 			bars[index] = CreateBar(summary);
 		}
-		else if (summary.CurrentState == Mobile.SessionReview.Summary.State.Invalid)
+		else if (summary.CurrentState == Mobile.SessionReview.Summary.State.None)
 		{
 			bars[index] = new BarData("loading...");
 		}
@@ -1542,7 +1544,7 @@ public class SRBarGraph : MonoBehaviour
 						// moves to 59 before GetGraphAxisParams rounds the axis.
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1575,7 +1577,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1604,7 +1606,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1633,7 +1635,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1662,7 +1664,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;

@@ -105,6 +105,8 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
         }
 
         isMeasurementRegistryReady = true;
+        if (MeasurementAdded != null)
+            MeasurementAdded();
     }
 
     private void CheckNonActualMeasurements()
@@ -166,6 +168,8 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
             }
         }
         measurementByIdMap = null;
+        if (MeasurementRemoved != null)
+            MeasurementRemoved();
     }
 
     public IntPtr AppHandle
@@ -240,6 +244,9 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
     {
         UnityEngine.Debug.Log("Connect.");
         Disconnect();
+
+        if (!checkedAuthentication)
+            CheckDeviceAuthentication();
 
         if(deviceAuthenticated)
         { 
@@ -320,6 +327,27 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
     {
         var result = CreateSocketAuthenticationResponse(query);
         return (result == response);
+    }
+
+    /// <summary>
+    /// Asks the launcher app to answer an authentication query and verifies the answer. Without
+    /// an answer the user needs the launcher app; without a verified answer, a purchase.
+    /// </summary>
+    private void CheckDeviceAuthentication()
+    {
+        long query = CreateSocketAuthenticationQuery();
+        long response;
+        bool answered = Launcher.LauncherApp.TryAnswerAuthenticationQuery(query, out response);
+        deviceAuthenticated = answered && VerifySocketAuthenticationResponse(query, response);
+        needLauncher = !answered;
+        needPurchaseLink = !deviceAuthenticated;
+        if (!deviceAuthenticated)
+        {
+            deviceAuthenticationMessage = answered
+                ? "This device is not licensed to run this program."
+                : "This device could not be authenticated: the launcher app did not answer. Please install and start the launcher app.";
+        }
+        checkedAuthentication = true;
     }
 
 
@@ -575,7 +603,8 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
         }
         finally
         {
-            SVString.Free(ref userNameStr);
+            // An empty name is the shared SVString.Empty, which is never freed.
+            SVString.TryFree(ref userNameStr);
         }
 
         LoadUserList();

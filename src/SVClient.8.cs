@@ -1,12 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using UnityEngine;
 using TeldeTix;
 using TeldeTix.BFBLibInterop;
 using TeldeTix.Biofeedback;
 using TeldeTix.Data;
-using TeldeTix.Extensions;
 using TeldeTix.Links;
 using TeldeTix.Links.Enumeration;
 using TeldeTix.Session;

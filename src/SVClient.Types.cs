@@ -327,7 +327,7 @@ public partial class SVClient
 		}
 	}
 
-	private class TrainingCategoryItem : ITrainingCategoryItem
+	public class TrainingCategoryItem : ITrainingCategoryItem, Game.IRunnable
 	{
 		public new bool IsActive { get { return base.IsActive; } set { base.IsActive = value; } }
 		public new string Name { get { return base.Name; } set { base.Name = value; } }
@@ -340,6 +340,21 @@ public partial class SVClient
 		public override bool Equals(ITrainingCategoryItem other)
 		{
 			return other != null && other.Name == Name && other.Category != null && other.Category.Equals(Category);
+		}
+
+		public bool CanRun { get { return IsActive; } }
+
+		/// <summary>
+		/// The item's game is the scene of its own name.
+		/// </summary>
+		public void Run()
+		{
+			Application.LoadLevel(Name);
+		}
+
+		public override string ToString()
+		{
+			return Name;
 		}
 	}
 

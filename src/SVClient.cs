@@ -336,7 +336,8 @@ public partial class SVClient : Singleton<SVClient>, IKeyboardMonitor, IFeedback
 
     private void OnConnected()
     {
-        Nav.instance.OpenSection(Nav.Section.MultiSessionReview);
+        // Without a current user the engine's users are listed first.
+        Nav.instance.OpenSection(ActiveUser.instance.GetUserDataLoaded() ? Nav.Section.MultiSessionReview : Nav.Section.ChooseUser);
     }
 
     /// <summary>

@@ -92,7 +92,7 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
     private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationReleaseScalarMeasurementReadingBuffer(IntPtr app, ref IntPtr buffer);
 
     [DllImport(BFBLIB_DLL, CallingConvention = CallingConvention.Cdecl)]
-    private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationConsumeScalarMeasurementReadingBufferSamples(IntPtr app, IntPtr buffer, [MarshalAs(UnmanagedType.LPArray)] SVPrototypeApplicationScalarMeasurementReadingBufferSample[] samples, ref int numSamples, out int numSamplesLeft);
+    private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationConsumeScalarMeasurementReadingBufferSamples(IntPtr app, IntPtr buffer, [In, Out, MarshalAs(UnmanagedType.LPArray)] SVPrototypeApplicationScalarMeasurementReadingBufferSample[] samples, ref int numSamples, out int numSamplesLeft);
 
     [DllImport(BFBLIB_DLL, CallingConvention = CallingConvention.Cdecl)]
     private static extern BFBLibInterop.SVPrototypeApplicationResultCode SVPrototypeApplicationGetMeasurementRegistry(IntPtr app, out IntPtr registry);

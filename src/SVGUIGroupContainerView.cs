@@ -84,6 +84,8 @@ public class SVGUIGroupContainerView {
     public void AddElements(GUIElement[] elements)
     {
         containedElements.AddRange(elements);
+        // Drawing and layout read only groups, so the elements go in as a group without caption.
+        containedGroups.Add(new SVGUIElementGroup(string.Empty, elements));
         guiNeedsLayout = true;
     }
 

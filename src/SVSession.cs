@@ -17,6 +17,24 @@ public class SVSession
 
 	private readonly Dictionary<string, string> attributes = new Dictionary<string, string>();
 	private readonly Dictionary<string, List<KeyValuePair<float, float>>> measurements = new Dictionary<string, List<KeyValuePair<float, float>>>();
+	private readonly Dictionary<string, RecordedMeasurement> recordedMeasurements = new Dictionary<string, RecordedMeasurement>();
+
+	/// <summary>
+	/// A measurement as the session file records it: its name, short units, the range the engine
+	/// registered for it and its (seconds, value) pairs.
+	/// </summary>
+	public class RecordedMeasurement
+	{
+		public string Name;
+		public string ShortUnits;
+		public TeldeTix.Math.Range Range;
+		public List<KeyValuePair<float, float>> Values;
+	}
+
+	/// <summary>
+	/// The comments entered during the session: (seconds of recording, text).
+	/// </summary>
+	public readonly List<KeyValuePair<float, string>> Comments = new List<KeyValuePair<float, string>>();
 
 	/// <summary>
 	/// Reads a session file; false when the text holds no session.
@@ -39,7 +57,16 @@ public class SVSession
 				values.Add(new KeyValuePair<float, float>(float.Parse(timeAndValue[0], CultureInfo.InvariantCulture), float.Parse(timeAndValue[1], CultureInfo.InvariantCulture)));
 			}
 			measurements[measurement.GetAttribute("Id")] = values;
+			recordedMeasurements[measurement.GetAttribute("Id")] = new RecordedMeasurement
+			{
+				Name = measurement.GetAttribute("Name"),
+				ShortUnits = measurement.GetAttribute("ShortUnits"),
+				Range = new TeldeTix.Math.Range(float.Parse(measurement.GetAttribute("Low"), CultureInfo.InvariantCulture), float.Parse(measurement.GetAttribute("High"), CultureInfo.InvariantCulture)),
+				Values = values
+			};
 		}
+		foreach (XmlElement comment in session.GetElementsByTagName("Comment"))
+			Comments.Add(new KeyValuePair<float, string>(float.Parse(comment.GetAttribute("Time"), CultureInfo.InvariantCulture), comment.InnerText));
 		return true;
 	}
 
@@ -112,6 +139,15 @@ public class SVSession
 			++count;
 		}
 		return count == 0 ? (float?)null : sum / count;
+	}
+
+	/// <summary>
+	/// The recorded measurement, or null when the session holds none with that id.
+	/// </summary>
+	public RecordedMeasurement GetMeasurement(string measurementId)
+	{
+		RecordedMeasurement measurement;
+		return measurementId != null && recordedMeasurements.TryGetValue(measurementId, out measurement) ? measurement : null;
 	}
 
 	private string GetAttribute(string name)

@@ -88,6 +88,14 @@ namespace TeldeTix
 
 		public int Count { get { return handles.Count; } }
 
+		/// <summary>
+		/// Adds a further channel to load with the set; a handle already in it is not added twice.
+		/// </summary>
+		public void Add(FeedbackChannelHandle handle)
+		{
+			if (!handles.Contains(handle)) handles.Add(handle);
+		}
+
 		public IEnumerator<FeedbackChannelHandle> GetEnumerator() { return handles.GetEnumerator(); }
 
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -220,7 +220,7 @@ static locale_t g_cloc; /* numbers in files and summaries always use '.' */
 enum { M_HBM, M_HR, M_HRS, M_HRA, M_HRR, M_HRAR, M_HRPA, M_HRVLFP, M_HRVLFPABS, M_HRVLFPRANGED, M_SIMPLEHRV,
 	M_HRSPECTRAL, M_Z41, M_Z42, M_BVP, M_BVPERROR, M_Z17, M_Z28, M_SCL, M_SCLST, M_Z25, M_Z27, M_Z29, M_Z18,
 	M_Z19, M_Z20, M_Z39, M_Z36, M_AROUSALEXC, M_RELAX, M_Z23, M_Z26, M_Z31, M_Z32, M_Z33, M_Z34, M_Z35,
-	M_PACER, M_REALPACER, M_GP8TEMP, M_GP8TEMPR, M_GP8EMGS, M_GP8EMGSR, M_COUNT };
+	M_PACER, M_REALPACER, M_BREATHTIME, M_GP8TEMP, M_GP8TEMPR, M_GP8EMGS, M_GP8EMGSR, M_COUNT };
 typedef struct { const char *id, *name, *units, *shortUnits; double lo, hi; int d2; } MDef;
 static const MDef MD[M_COUNT] = {
 	[M_HBM] = { "HEARTBEATMARKERS", "Heart Beat Markers", "seconds", "s", 0.25, 2, 0 },
@@ -262,6 +262,7 @@ static const MDef MD[M_COUNT] = {
 	[M_Z35] = { "WDZ35", "LF Dominant", "flag", "", 0, 1, 0 },
 	[M_PACER] = { "BREATHPACER", "Breath Pacer", "fraction", "", 0, 1, 0 },
 	[M_REALPACER] = { "REALBREATHPACER", "Real Breath Pacer", "fraction", "", 0, 1, 0 },
+	[M_BREATHTIME] = { "BREATHTIME", "Breath Time", "seconds per breath", "s", 2, 30, 0 },
 	[M_GP8TEMP] = { "GP8TEMP", "Skin Temperature", "degrees Fahrenheit", "F", 60, 100, 0 },
 	[M_GP8TEMPR] = { "GP8TEMPR", "Skin Temperature Ranged", "fraction", "", 0, 1, 0 },
 	[M_GP8EMGS] = { "GP8EMGS", "Muscle Tension", "microvolts", "uV", 100, 300, 0 },
@@ -440,6 +441,7 @@ static double mval(App *a, int r)
 	case M_Z35: v = s > 0.5; break;
 	case M_PACER: v = a->pacer; break;
 	case M_REALPACER: v = p->breath; break;
+	case M_BREATHTIME: v = a->T; break;
 	case M_GP8TEMP: v = 80 + 3 * sin(TAU * t / 300 + w); break;
 	case M_GP8TEMPR: v = 0.5 + 0.5 * sin(TAU * t / 300 + w); break;
 	case M_GP8EMGS: v = 200 + 30 * sin(TAU * t / 23 + w); break;
@@ -860,7 +862,9 @@ API SVResult SVPrototypeApplicationDestroy(SVApp *app, SVLastError **err)
 API SVResult SVPrototypeApplicationUpdate(SVApp app)
 {
 	APP;
-	double now = mono(), el = now - a->last;
+	/* BFBLIB_CLOCK_STEP: seconds the clock advances each update, instead of the real time passed */
+	const char *fixed = getenv("BFBLIB_CLOCK_STEP");
+	double now = mono(), el = fixed ? atof(fixed) : now - a->last;
 	a->last = now;
 	if (el > 60) { a->clock += el - 60; el = 60; }
 	for (; el > 1e-9; el -= 0.01) step(a, fmin(el, 0.01));

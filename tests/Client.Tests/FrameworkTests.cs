@@ -3,6 +3,8 @@ using TeldeTix.BFBLibInterop;
 using TeldeTix.Mobile;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class FrameworkTests
 {
     [Fact]

@@ -33,7 +33,10 @@ namespace TeldeTix.Mobile
 			Second,
 			Third,
 			DontShowAgain,
-			MainMenu
+			MainMenu,
+			// Other names the callers use for "no button pressed yet".
+			NoButtonPress = Unknown,
+			None = Unknown
 		}
 
 		public enum ButtonArrangement

@@ -1,0 +1,62 @@
+using TeldeTix.Mobile;
+using TeldeTix.Session;
+using TeldeTix.SessionStatistics;
+using UnityEngine;
+using Xunit;
+
+public class SVClientTests
+{
+    /// <summary>
+    /// Stands in the main menu, which the client opens once connected: records a session of a new
+    /// user while following the heart beats, then reads its statistics and its summary.
+    /// </summary>
+    private class SessionRecorder : MonoBehaviour
+    {
+        public static SessionStatus StatusWhileRecording;
+        public static Statistic Duration;
+        public static SessionReview.Summary Summary;
+        public static float LastInterBeatInterval;
+        private int frame;
+
+        private void Update()
+        {
+            var client = SVClient.instance;
+            if (++frame == 1)
+            {
+                client.HeartBeatEvent += (interBeatInterval, timeStamp) => LastInterBeatInterval = interBeatInterval;
+                client.SVAddUser("Tester", null);
+                client.SVSetUser("Tester");
+                client.SVSetSessionType("Techniques", "Graph Training");
+                client.SVSessionStart();
+                StatusWhileRecording = client.CurrentSession.Status;
+            }
+            else if (frame == 75)
+            {
+                client.SVSessionStop();
+                var duration = new StatisticParameter(StatisticType.Duration, StatisticMethod.Total);
+                client.RequestStatistics(duration);
+                Duration = client.GetStatistic(default(TrainingCategoryFilteringParameters), duration);
+                SessionReview.BeginReview(new SessionReview.Filter { SessionFeedback = "SimpleHRV" });
+            }
+            else if (frame > 75 && SessionReview.IsReadyForUse() && !SessionReview.RequestSummaryFromCurrentSet(0))
+            {
+                Summary = SessionReview.GetSummaryFromCurrentSet(0);
+            }
+        }
+    }
+
+    [Fact]
+    public void RecordsASessionAndReadsItsStatisticsAndSummary()
+    {
+        PlayerRun.Run("frames 2\nclick 10 10\nframes 150", scenes: () =>
+            Player.RegisterScene("MainMenu", () => new GameObject("Main Menu").AddComponent<SessionRecorder>()));
+
+        Assert.InRange(SessionRecorder.LastInterBeatInterval, 0.4f, 1.5f);
+        Assert.Equal(SessionStatus.Recording, SessionRecorder.StatusWhileRecording);
+        Assert.True(SessionRecorder.Duration.IsSet);
+        Assert.InRange(SessionRecorder.Duration.Data.Value, 2f, 3f);
+        Assert.Equal(SessionReview.Summary.State.Ready, SessionRecorder.Summary.CurrentState);
+        Assert.Equal("Techniques", SessionRecorder.Summary.SessionType);
+        Assert.Equal(SessionRecorder.Duration.Data.Value, SessionRecorder.Summary.Duration, 2);
+    }
+}
