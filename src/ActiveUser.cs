@@ -98,6 +98,14 @@ public class ActiveUser
 		return name;
 	}
 
+	/// <summary>
+	/// The name the review pages show: the engine's user name as it is.
+	/// </summary>
+	public string GetDisplayName()
+	{
+		return name;
+	}
+
 	public void SetName(string userName)
 	{
 		name = userName;

@@ -14,11 +14,6 @@ public class AdvancedLineGraph : LineGraphTraining
 	private bool hasUrgentTimeBase;
 	private float urgentTimeBase;
 
-	public AdvancedLineGraph()
-	{
-		YAxisZoomMaxLevel = 0.001f;
-	}
-
 	/// <summary>
 	/// Takes every sample of the lines' measurements (SVClient.SubscribeToUrgentMeasurement)
 	/// instead of reading the channels each UpdateInterval.
@@ -43,7 +38,7 @@ public class AdvancedLineGraph : LineGraphTraining
 	/// <summary>
 	/// The smallest y range the zoom goes to, as a share of the size of the axis centre.
 	/// </summary>
-	public float YAxisZoomMaxLevel { get; set; }
+	public float YAxisZoomMaxLevel { get; set; } = 0.001f;
 
 	/// <summary>
 	/// A sample came within the last second.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using static TeldeTix.Math;
+using Range = TeldeTix.Math.Range;
 using UnityEngine;
 
 /// <summary>

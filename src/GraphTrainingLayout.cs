@@ -41,7 +41,7 @@ public class GraphTrainingLayout : MonoBehaviour
 	/// <summary>
 	/// The pages leave the loaded feedback as it is in calibration screen mode.
 	/// </summary>
-	public bool CalibrationScreenMode { get; set; }
+	public bool CalibrationScreenMode { get; private set; }
 
 	/// <summary>
 	/// The feedback class the user trains.
@@ -250,7 +250,7 @@ public class GraphTrainingLayout : MonoBehaviour
 	/// <summary>
 	/// Records a session of the graph training item and runs the page with it.
 	/// </summary>
-	public void StartSession()
+	private void StartSession()
 	{
 		if (sessionRunning || page == null)
 			return;
@@ -265,7 +265,7 @@ public class GraphTrainingLayout : MonoBehaviour
 		page.Start(sessionTime);
 	}
 
-	public void Pause()
+	private void Pause()
 	{
 		if (!sessionRunning || sessionPaused)
 			return;
@@ -275,7 +275,7 @@ public class GraphTrainingLayout : MonoBehaviour
 			page.Pause();
 	}
 
-	public void Resume()
+	private void Resume()
 	{
 		if (!sessionRunning || !sessionPaused)
 			return;
@@ -285,7 +285,7 @@ public class GraphTrainingLayout : MonoBehaviour
 			page.Resume();
 	}
 
-	public void StopSession()
+	private void StopSession()
 	{
 		if (!sessionRunning)
 			return;
@@ -299,9 +299,9 @@ public class GraphTrainingLayout : MonoBehaviour
 	/// <summary>
 	/// Puts the comment on the page's graphs and in the session; empty text is skipped.
 	/// </summary>
-	public void AddComment(string text)
+	private void AddComment(string text)
 	{
-		if (!sessionRunning || string.IsNullOrEmpty(text) || text.Trim().Length == 0)
+		if (!sessionRunning || string.IsNullOrWhiteSpace(text))
 			return;
 		SVClient.instance.AddSessionUserComment(text);
 		if (page != null)

@@ -426,7 +426,7 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 		Rect graphFFTRect = wideBottomGraphRect;
 		// The FFT graph fills the space under the bottom-right toggle button. The button's GUI Y
 		// is converted back into the layout space.
-		graphFFTRect.y = frame.height - (toggleBottomRightGraphsVisibilityButtonPosition.y - frame.y);
+		graphFFTRect.y = Screen.Height - toggleBottomRightGraphsVisibilityButtonPosition.y;
 	    graphFFTRect.height = (frame.height - (graphFFTRect.y - frame.y));
 		
 		Rect? toggleAutoRangeButtonFrame = null;
@@ -437,7 +437,7 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 		if (showLeftGraphs && absHRGraph.HasToggleAutoRangeButton)
 		{
 			leftGraphRect.y = accumulatedScoreGraph.GraphRect.y + accumulatedScoreGraph.GraphRect.height + spacing;
-			leftGraphRect.height = frame.height - (toggleBottomRightGraphsVisibilityButtonPosition.y - frame.y) - leftGraphRect.y + spacing - frame.y;
+			leftGraphRect.height = frame.y + frame.height - leftGraphRect.y;
 			
 			absHRGraph.Layout(leftGraphRect);
 			

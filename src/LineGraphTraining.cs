@@ -162,8 +162,6 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 	{
 		var button = new PushButton();
 		button.Title = title;
-		button.AutoFitsByWidth = true;
-		button.AutoFitsByHeight = true;
 		return button;
 	}
 
@@ -487,9 +485,11 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 	{
 		if (zoomInButton == null)
 			return;
-		float top = guiGraphRect.y + LabelRect.height + 2f;
-		zoomInButton.Position = new Vector2(guiGraphRect.x + 2f, top);
-		zoomOutButton.Position = new Vector2(guiGraphRect.x + 2f, top + zoomInButton.Bounds.height + 2f);
+		// Square buttons as high as the graph's title, below it.
+		float size = LabelRect.height;
+		float top = guiGraphRect.y + size + 2f;
+		zoomInButton.Frame = new Rect(guiGraphRect.x + 2f, top, size, size);
+		zoomOutButton.Frame = new Rect(guiGraphRect.x + 2f, top + size + 2f, size, size);
 		if (zoomInButton.OnGUI() == GUIElement.State.Active)
 			ZoomYAxis(0.5f);
 		if (zoomOutButton.OnGUI() == GUIElement.State.Active)

@@ -52,16 +52,16 @@ public abstract class MMComponentFactory {
 				result = new MMPageSetPacer();
 				break;
 			case MainMenuNav.MMPage.SessionReview:
-				//PENDING result = new MMPageSessionReview();
+				result = new MMPageSessionReview();
 				break;
 			case MainMenuNav.MMPage.MultiSession:
-				//PENDING result = new MMPageMultiSession();
+				result = new MMPageMultiSession();
 				break;
 			case MainMenuNav.MMPage.DetailedSingleSession:
-				//PENDING result = new MMPageDetailedSingleSession();
+				result = new MMPageDetailedSingleSession();
 				break;
 			case MainMenuNav.MMPage.DetailedMultiSession:
-				//PENDING result = new MMPageDetailedMultiSession();
+				result = new MMPageDetailedMultiSession();
 				break;
 			case MainMenuNav.MMPage.Environments:
 				result = new MMPageEnvironments();

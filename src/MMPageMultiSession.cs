@@ -682,6 +682,9 @@ public class MMPageMultiSession : MMPageBase {
 					if (navBar.LastClickedButton == MMReviewNavigationBar.ButtonEnum.ClinicalView) {
 						MainMenuNav.instance.Open(MainMenuNav.MMPage.DetailedMultiSession);
 					}
+					else if (navBar.LastClickedButton == MMReviewNavigationBar.ButtonEnum.Back) {
+						MainMenuNav.instance.Open(MainMenuNav.MMPage.MainMenu);
+					}
 				}
 
 				// Tip pane for the graph stats: overall, fastest etc

@@ -519,7 +519,7 @@ public class MMPageSessionReview : MMPageBase
 	//- Pass Update ------------------------------------------------------------
 	public override void PassUpdate()
 	{
-		if (currentPage == Page.Main)
+		if (currentPage == Page.Loading)
 		{
 			SessionReview.Summary summary = SessionReview.CurrentSummary;
 			// The session file is requested once, and only after the summary is Ready and the

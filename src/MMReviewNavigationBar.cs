@@ -104,20 +104,11 @@ public class MMReviewNavigationBar : MMHorizontalNavBar {
 	/// </summary>
 	protected override void PassOnGUI ()
 	{
-		if ( MainMenuNav.instance.GetCurrentPage() != MainMenuNav.MMPage.MultiSession ) {
-			// Only writes and flags a relayout when visibility actually changes, so the bar is not
-			// laid out again every frame.
-			if ( this.buttons[(int)ButtonEnum.Back+dummyButtonCount].Visible != !MainMenuNav.instance.userPage ) { // enable Back if it's not a control button return.
-				this.buttons[(int)ButtonEnum.Back+dummyButtonCount].Visible = !MainMenuNav.instance.userPage;
-				this.needsLayout = true;
-			}
-		}
-		else // always hidden for "Multi", but it will be enabled in Single.
-		{
-			if ( this.buttons[(int)ButtonEnum.Back+dummyButtonCount].Visible ) {
-				this.buttons[(int)ButtonEnum.Back+dummyButtonCount].Visible = false;
-				this.needsLayout = true;
-			}
+		// Only writes and flags a relayout when visibility actually changes, so the bar is not
+		// laid out again every frame. "Multi" shows it too: its back returns to the main menu.
+		if ( this.buttons[(int)ButtonEnum.Back+dummyButtonCount].Visible != !MainMenuNav.instance.userPage ) { // enable Back if it's not a control button return.
+			this.buttons[(int)ButtonEnum.Back+dummyButtonCount].Visible = !MainMenuNav.instance.userPage;
+			this.needsLayout = true;
 		}
 
 		// Show the clinical view button only when more info is available:

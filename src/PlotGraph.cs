@@ -260,7 +260,7 @@ public class PlotGraph : MonoBehaviour
 			{
 				System.DateTime start;
 				if (System.DateTime.TryParse(session.GetDate(), CultureInfo.InvariantCulture, DateTimeStyles.None, out start))
-					labelsX[0] = start.ToString("M/d t", CultureInfo.InvariantCulture);
+					labelsX[0] = start.ToString("M/d H:mm", CultureInfo.InvariantCulture);
 			}
 		}
 	}

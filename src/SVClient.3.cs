@@ -536,7 +536,7 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
         }
         finally
         {
-            SVString.Free(ref comment);
+            SVString.TryFree(ref comment);
         }
     }
 
@@ -629,7 +629,7 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
         }
         finally
         {
-            SVString.Free(ref userNameStr);
+            SVString.TryFree(ref userNameStr);
         }
 
         LoadCurrentUser();
@@ -650,7 +650,7 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
         }
         finally
         {
-            SVString.Free(ref userNameStr);
+            SVString.TryFree(ref userNameStr);
         }
 
         LoadUserList();
@@ -751,7 +751,8 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
     {
         try
         {
-            new BFBLibResult(SVPrototypeApplicationSetBreathPacerBreathTime(appHandle, val));
+            if (new BFBLibResult(SVPrototypeApplicationSetBreathPacerBreathTime(appHandle, val)) && BreathTimeChanged != null)
+                BreathTimeChanged(this, val);
         }
         finally
         {

@@ -170,11 +170,11 @@ public partial class SVClient : Singleton<SVClient>,
         {
             if (existingName.Data != IntPtr.Zero)
             {
-                TeldeTix.BFBLibInterop.SVString.Free(ref existingName);
+                TeldeTix.BFBLibInterop.SVString.TryFree(ref existingName);
             }
             if (newName.Data != IntPtr.Zero)
             {
-                TeldeTix.BFBLibInterop.SVString.Free(ref newName);
+                TeldeTix.BFBLibInterop.SVString.TryFree(ref newName);
             }
         }
         LoadUserList();

@@ -510,8 +510,8 @@ public partial class SVClient : Singleton<SVClient>, IEnumerable<Measurement>, T
             { TeldeTix.Links.Enumeration.GenericLinkProperty.TopGraphLineError, new LinkPropertyConfigurationSettings { MeasurementId = errorMeasurementId } },
             { TeldeTix.Links.Enumeration.GenericLinkProperty.TopGraphNumber, new LinkPropertyConfigurationSettings { MeasurementId = primary, LabelText = "%", DataFormatter = value => Mathf.RoundToInt(value * 100).ToString() } },
             { TeldeTix.Links.Enumeration.GenericLinkProperty.PercentToTarget, new LinkPropertyConfigurationSettings { MeasurementId = primary } },
-            { TeldeTix.Links.Enumeration.GenericLinkProperty.StartingLevel, new LinkPropertyConfigurationSettings { MeasurementId = primary } },
-            { TeldeTix.Links.Enumeration.GenericLinkProperty.TargetLevel, new LinkPropertyConfigurationSettings { MeasurementId = primary } }
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.StartingLevel, new LinkPropertyConfigurationSettings { MeasurementId = primary, LabelText = "Starting Level", ShortLabelText = "Start" } },
+            { TeldeTix.Links.Enumeration.GenericLinkProperty.TargetLevel, new LinkPropertyConfigurationSettings { MeasurementId = primary, LabelText = "Target Level", ShortLabelText = "Target" } }
         };
     }
 

@@ -4,7 +4,7 @@ namespace TeldeTix.Mobile {
 	public partial class PushButton {
 		/// <summary>
 		/// Measures the title and the icon before it. A button that does not fit its content by
-		/// width or height takes that side from the given size, and its font shrinks until the
+		/// width or height stays within the given size on that side, and its font shrinks until the
 		/// title fits. Writes style.font and style.padding.left.
 		/// </summary>
 		private Vector2 InternalGetSizeThatFits(Vector2 size, out Vector2 iconSize, out float marginForNonMobile)
@@ -32,9 +32,9 @@ namespace TeldeTix.Mobile {
 
 			Vector2 result = new Vector2(iconSize.x + titleLeftPadding + textSize.x + marginForNonMobile, Mathf.Max(textSize.y, iconSize.y));
 			if(!autoFitsByWidth)
-				result.x = size.x;
+				result.x = Mathf.Min(result.x, size.x);
 			if(!autoFitsByHeight && size.y > 0)
-				result.y = size.y;
+				result.y = Mathf.Min(result.y, size.y);
 			return result;
 		}
 	}

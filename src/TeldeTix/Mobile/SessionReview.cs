@@ -509,8 +509,8 @@ namespace TeldeTix.Mobile
 		 */
 		public static bool IsMoreInfoEnabled()
 		{
-			// Deep review is disabled
-			return false;
+			// Deep review (the clinical views) comes with the clinical edition
+			return SVClient.instance != null && SVClient.instance.IsClinicalVersion;
 		}
 		
 		/**

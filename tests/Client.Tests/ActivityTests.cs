@@ -1,0 +1,42 @@
+using Xunit;
+
+public class ActivityTests
+{
+    // From the start to the main menu page: connect, leave the welcome dialog, add the user "Tester"
+    // and choose it.
+    private const string ToMainMenu =
+        "frames 2\nclick 10 10\nframes 30\nclick 1000 390\nframes 5\nclick 800 270\ntype Tester\nclick 1060 380\nframes 60\nclick 700 100\nframes 60\n";
+
+    [Fact]
+    public void InnerTubePackOpensTheDisplayWithItsSettings()
+    {
+        string printed = PlayerRun.Run(ToMainMenu + "click 800 370\nframes 5\nscreen\nclick 700 395\nframes 5\n");
+
+        Assert.Contains("Label 377,265,871,73 Inner Tube - Select a Pack", printed);
+        Assert.Contains("Button 597,389,210,17 Pack 1 - Space Station", printed);
+        Assert.Contains("showing InnerTube with settings file '/mesh:meshes\\ship_pack1.x /settings:settings\\tld_pack1.txt'", printed);
+    }
+
+    [Fact]
+    public void ParticleEditorShowsTheSmoothnessPackAndOpensItsDisplay()
+    {
+        string printed = PlayerRun.Run(ToMainMenu + "click 800 445\nframes 5\nscreen\nclick 450 340\nframes 5\n");
+
+        Assert.Contains(" HR Smoothness", printed);
+        Assert.Contains("Button 531,492,133,17 Waterfall", printed);
+        Assert.Contains("showing ParticleEditor with settings file 'presets\\heart_coherence\\Andromeda_Set\\Andromeda.par'", printed);
+    }
+
+    [Fact]
+    public void OpenRunsOnlyWhatCanRunAndKeepsItsFlags()
+    {
+        var display = new Game.Display { Name = "InnerTube", SettingsFile = "settings.txt" };
+        Game.Open(new Game.Parameters<Game.Display> { Data = display, CalibrationAllowed = true });
+        Game.Open(new Game.Parameters<Game.Display> { Data = new Game.Display() });
+        Game.Open(new Game.Parameters<SVClient.TrainingCategoryItem> { Data = new SVClient.TrainingCategoryItem { Name = "Off" } });
+        Game.Open(new Game.Parameters<Game.IRunnable>());
+
+        Assert.Same(display, Game.Current.Data);
+        Assert.True(Game.Current.CalibrationAllowed);
+    }
+}
