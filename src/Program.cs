@@ -33,7 +33,12 @@ public static class Program
             new GameObject("GraphTrainingLayout").AddComponent("GraphTrainingLayout");
         });
         // The games are not part of this code: a game scene holds the overlay that game scenes
-        // carry.
-        Player.RegisterDefaultScene(name => new GameObject("IntroBehaviour").AddComponent("IntroBehaviour"));
+        // carry, and the game's stand-in on the object named after the scene.
+        Player.RegisterDefaultScene(name =>
+        {
+            var game = new GameObject(name);
+            game.AddComponent("IntroBehaviour");
+            game.AddComponent("GameScene");
+        });
     }
 }

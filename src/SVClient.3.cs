@@ -896,6 +896,11 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
             SVSessionStop();
         CloseAllCurrentSessionPauseHandles();
 
+        // The engine goes with the connection, so its sample buffers are released now.
+        foreach (var urgent in urgentMeasurementSubscribers.Values)
+            new BFBLibResult(SVPrototypeApplicationReleaseScalarMeasurementReadingBuffer(appHandle, ref urgent.Buffer));
+        urgentMeasurementSubscribers.Clear();
+
         UnloadMeasurementRegistry();
 
         userListChanged = false;

@@ -826,5 +826,37 @@ public partial class SVClient : Singleton<SVClient>,
         category.TryAddItem(item);
         // Add to system
         trainingCategoryList.Add(category);
+
+        // categories of the main menu's Environments and MiniGames pages: each item is a game
+        // scene of its own name, in the order of the pages' thumbnails
+        string[][] pageCategories =
+        {
+            new[] { "Environments", "Environments",
+                    "BreathSpirals", "Breath Spirals", "ShapeShifter", "Shape Shifter", "StreamingWater", "Streaming Water",
+                    "FloralPattern", "Floral Pattern", "RowboatSunset", "Rowboat Sunset", "RedPlasma", "Red Plasma",
+                    "DNAMetal", "DNA Metal", "Clouds", "Clouds", "TropicalOcean", "Tropical Ocean",
+                    "Audio1", "Audio 1", "Audio2", "Audio 2", "Audio3", "Audio 3", "Audio4", "Audio 4", "Clicks", "Clicks" },
+            new[] { "MiniGames", "Mini Games",
+                    "HyacinthFlower", "Hyacinth Flower", "Sunrise", "Sunrise", "CityAtNight", "City at Night",
+                    "HomeBuilding", "Home Building", "TreeSeasons", "Tree Seasons", "SpaceShuttle", "Space Shuttle" }
+        };
+        foreach (string[] names in pageCategories)
+        {
+            category = new SVClient.TrainingCategory { Name = names[0], UserFriendlyName = names[1] };
+            for (int i = 2; i < names.Length; i += 2)
+            {
+                category.TryAddItem(new SVClient.TrainingCategoryItem
+                {
+                    Name = names[i],
+                    UserFriendlyName = names[i + 1],
+                    Category = category,
+                    IsActive = true,
+                    DisplayName = "Mobile",
+                    SessionType = names[1],
+                    SessionSubtype = names[i + 1]
+                });
+            }
+            trainingCategoryList.Add(category);
+        }
     }
 }

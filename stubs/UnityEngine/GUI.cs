@@ -868,7 +868,8 @@ namespace UnityEngine
         private static Rect ControlRect(GUIContent content, GUIStyle style, GUILayoutOption[] options)
         {
             Vector2 size = style.CalcSize(content);
-            return Next(size.x, size.y, style.stretchWidth, style.stretchHeight, false, options).rect;
+            // Word-wrapped text takes the width it is given rather than its one-line width.
+            return Next(style.wordWrap ? 0 : size.x, size.y, style.stretchWidth || style.wordWrap, style.stretchHeight, false, options).rect;
         }
 
         public static void Label(string text, params GUILayoutOption[] options) { Label(text, GUI.skin.label, options); }

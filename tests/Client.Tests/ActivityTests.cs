@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 public class ActivityTests
@@ -6,6 +7,29 @@ public class ActivityTests
     // and choose it.
     private const string ToMainMenu =
         "frames 2\nclick 10 10\nframes 30\nclick 1000 390\nframes 5\nclick 800 270\ntype Tester\nclick 1060 380\nframes 60\nclick 700 100\nframes 60\n";
+
+    [Fact]
+    public void EnvironmentPlaysInItsGameSceneAndEscapeGoesBackToTheMainMenu()
+    {
+        string printed = PlayerRun.Run(ToMainMenu + "click 800 220\nframes 5\nscreen\nclick 400 370\nframes 60\nscreen\nkey Escape\nframes 30\nscreen\n");
+
+        Assert.Contains("Button 357,363,105,17 Breath Spirals", printed);
+        Assert.Contains("Button 932,416,105,17 Clicks", printed);
+        // The game scene shows the overlay (its bottom graphs' Hide button), then the main menu again.
+        Assert.Matches("(?s)Game scene BreathSpirals: playing.* Hide\n.*Game scene BreathSpirals: left.*Button [\\d.,]+ environments", printed);
+        string session = File.ReadAllText(Path.Combine(PlayerRun.DataDir, "Tester", "Session0001.xml"));
+        Assert.Contains("Type=\"Environments\" Subtype=\"Breath Spirals\"", session);
+    }
+
+    [Fact]
+    public void MiniGameOpensItsGameScene()
+    {
+        string printed = PlayerRun.Run(ToMainMenu + "click 800 295\nframes 5\nscreen\nclick 620 395\nframes 5\n");
+
+        Assert.Contains("Label 357,265,911,73 Mini Games. Select an Effect or Video Clip", printed);
+        Assert.Contains("Button 932,389,105,17 Space Shuttle", printed);
+        Assert.Contains("Game scene CityAtNight: playing", printed);
+    }
 
     [Fact]
     public void InnerTubePackOpensTheDisplayWithItsSettings()

@@ -1,0 +1,546 @@
+// Copies of SVClient members from the first commit that stand again, in the form their callers
+// use, in the other SVClient files, or that cannot compile (the types they need exist nowhere).
+// Kept out of the build: see README.md.
+public partial class SVClient
+{
+    // From SVClient.5.cs, lines 515-527: the first DoRequestSummaries body, which names fields that exist nowhere (rewritten in SVClient.5.cs).
+        virtualDevice.RequestSessionReviewSummaries(appHandle, ActiveUser.instance.GetName(), basicParameters, convertedTrainingCategoryFilter, filteringParameters.SessionStartIndex, filteringParameters.SessionCount, filteringParameters.AscendingOrder);
+        // The converted filter strings are released as soon as the request has been issued. They
+        // are not used by the polling below.
+        BFBLibInterop.SVString.Free(ref basicParameters.SessionFeedbackClassName);
+        BFBLibInterop.SVString.Free(ref basicParameters.StatisticFeedbackClassName);
+        BFBLibInterop.SVString.Free(ref convertedTrainingCategoryFilter.TrainingCategoryName);
+        BFBLibInterop.SVString.Free(ref convertedTrainingCategoryFilter.TrainingCategoryItemName);
+        // Polls until the summaries arrive, waiting flashSyncUpdatePeriod seconds between fetches.
+        // The result is checked immediately after the first fetch, before any wait.
+        while (true)
+        {
+            virtualDevice.FetchSessionReviewSummaries();
+            if (virtualDevice.isSessionReviewSummariesReceived)
+
+    // From SVClient.5.cs, lines 533-537: its end.
+
+        var sessionReview = virtualDevice.sessionReviewSummaries;
+        Error error = default(Error);
+        // An empty error string means success, so the default Error is passed on.
+        if (!string.IsNullOrEmpty(sessionReview.error))
+
+    // From SVClient.6.cs, lines 355-362: Close through JNI (Android only).
+        using (AndroidJavaClass jc = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
+        {
+            using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+            {
+                jo.Call("disconnectServiceFromDevice");
+            }
+        }
+
+
+    // From SVClient.6.cs, lines 370-390: LoadDifficultyLevels through JNI (Android only).
+        using (AndroidJavaClass jc = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
+        {
+            using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+            {
+                using (AndroidJavaObject joo = jo.Call<AndroidJavaObject>("getDifficultyLevels"))
+                {
+                    // Non-breaking spaces in the level names are turned into ordinary spaces. A
+                    // null array is passed on unchanged.
+                    difficultyLevelStrings = AndroidJNIHelper.ConvertFromJNIArray<string[]>(joo.GetRawObject());
+
+                    if (difficultyLevelStrings != null)
+                    {
+                        for (int i = 0; i < difficultyLevelStrings.Length; i++)
+                        {
+                            difficultyLevelStrings[i] = difficultyLevelStrings[i].Replace('\u00A0', ' ');
+                        }
+                    }
+                }
+            }
+        }
+
+
+    // From SVClient.7.cs, lines 328-671: the decompiled iterators: i is RequestSubSessionReviewData (SVClient.cs), q is DoRequestSummaries (SVClient.5.cs).
+
+	private sealed partial class i : IEnumerator, IDisposable, IEnumerator<object>
+	{
+		/// <summary>
+		/// Iterator state machine. State 0 yields null once, so the native query runs on the next
+		/// step rather than in the same frame. State 1 does all the work and then finishes. Any
+		/// failure ends the iteration without throwing.
+		/// </summary>
+		public bool MoveNext()
+		{
+			uint num = (uint)this.es;
+			this.es = -1;
+			switch (num)
+			{
+			case 0U:
+			{
+				this.et = null;
+				this.es = 1;
+				return true;
+			}
+			case 1U:
+			{
+				// The review must already be registered under this session file name. Results for
+				// unknown sessions are dropped.
+				if (!this.ey.subSessionReviews.TryGetValue(this.sessionFileName, out this.dm))
+				{
+					UnityEngine.Debug.LogError("Unknown session filename detected while processing subsession review (" + this.sessionFileName + ")");
+					break;
+				}
+				// Handles start out empty so that FreeNativeResources, run from finally, only
+				// releases what was actually allocated.
+				this.dn = IntPtr.Zero;
+				this.dp = default(SVString);
+				this.dq = default(SVString);
+				this.dr = default(SVString);
+				try
+				{
+					this.dp = SVString.Alloc(ActiveUser.instance.GetName());
+					this.dq = SVString.Alloc(this.sessionFileName);
+					// An empty measurementId leaves dr as the default SVString. In the same way,
+					// the fourth argument is always passed as an empty SVString.
+					if (!string.IsNullOrEmpty(this.measurementId))
+					{
+						this.dr = SVString.Alloc(this.measurementId);
+					}
+					this.ds = (BFBLibResult)SVClient.SVPrototypeApplicationGetSubsessionList(this.ey.appHandle, this.dp, this.dq, default(SVString), this.dr, this.subsessionStartIndex, this.subsessionCount, out this.dn);
+					if (!(bool)this.ds)
+					{
+						break;
+					}
+					if (this.dn == IntPtr.Zero)
+					{
+						break;
+					}
+					this.dt = (SVClient.SVPrototypeApplicationSubsessionList)Marshal.PtrToStructure(this.dn, typeof(SVClient.SVPrototypeApplicationSubsessionList));
+					this.du = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationSubsession));
+					this.dv = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationMeasurementStatisticList));
+					this.dw = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationMeasurementStatisticData));
+					this.dx = this.dt.Entries;
+					// End pointer = start + Size * entry size. For example, 3 entries of 40 bytes
+					// starting at 0x1000 end at 0x1078. The loop walks by the entry size until it
+					// reaches this address, so Size 0 runs no iterations.
+					this.dy = new IntPtr(this.dt.Entries.ToInt64() + (long)this.dt.Size * (long)this.du);
+					while (this.dx != this.dy)
+					{
+						this.dz = (SVClient.SVPrototypeApplicationSubsession)Marshal.PtrToStructure(this.dx, typeof(SVClient.SVPrototypeApplicationSubsession));
+						this.ea = (string)((SVString)Marshal.PtrToStructure(this.dz.Name, typeof(SVString)));
+						// Subsessions are created lazily by their index within the session.
+						// PutSubSession grows the array if the index is past its current length.
+						if (this.dm[this.dz.IndexWithinSession] == null)
+						{
+							this.eb = new MutableSubSessionReview.MutableSubSession(this.ea);
+							this.dm.PutSubSession(this.dz.IndexWithinSession, this.eb);
+						}
+						else
+						{
+							this.eb = (this.dm[this.dz.IndexWithinSession] as MutableSubSessionReview.MutableSubSession);
+						}
+						// Name and times are overwritten only while the subsession is still
+						// pending. Once it is complete or partially complete, its metadata stays
+						// fixed.
+						if (this.eb.CurrentState == SubSessionReview.SubSession.State.Pending || this.eb.CurrentState == SubSessionReview.SubSession.State.PendingPartialCompletion)
+						{
+							this.eb.StartTime = (float)this.dz.StartTime;
+							this.eb.EndTime = (float)this.dz.EndTime;
+							this.eb.Name = this.ea;
+						}
+						// ec counts the measurements reported for this subsession. Entries with an
+						// empty ID are not counted. It is compared with CompletedMeasurementsCount
+						// afterwards to decide completeness.
+						this.ec = 0;
+						this.ed = this.dz.StatisticTable.Entries;
+						this.ee = new IntPtr(this.dz.StatisticTable.Entries.ToInt64() + (long)this.dz.StatisticTable.Size * (long)this.dv);
+						while (this.ed != this.ee)
+						{
+							this.ef = (SVClient.SVPrototypeApplicationMeasurementStatisticList)Marshal.PtrToStructure(this.ed, typeof(SVClient.SVPrototypeApplicationMeasurementStatisticList));
+							this.eg = (string)this.ef.MeasurementId;
+							if (!string.IsNullOrEmpty(this.eg))
+							{
+								if (this.eb[this.eg] == null)
+								{
+									this.eh = new MutableSubSessionReview.MutableSubSession.MutableMeasurement(this.eg);
+									this.eh.CurrentState = SubSessionReview.SubSession.Measurement.State.Existent;
+									this.eb.AddMeasurement(this.eh);
+								}
+								else
+								{
+									this.eh = (this.eb[this.eg] as MutableSubSessionReview.MutableSubSession.MutableMeasurement);
+									if (this.eh.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
+									{
+										this.eh.CurrentState = SubSessionReview.SubSession.Measurement.State.PendingExistent;
+									}
+								}
+								this.ec++;
+								// A measurement with no statistic entries is recorded as existing
+								// but not Ready. The subsession then stays partially complete.
+								if (this.ef.Entries != IntPtr.Zero && this.ef.Size != 0)
+								{
+									// The Ready guard makes each measurement add to the completion
+									// counters only once, even when the same subsession is
+									// reported again.
+									if (this.eh.CurrentState != SubSessionReview.SubSession.Measurement.State.Ready)
+									{
+										this.eh.CurrentState = SubSessionReview.SubSession.Measurement.State.Ready;
+										this.eb.CompletedMeasurementsCount = this.eb.CompletedMeasurementsCount + 1;
+										this.dm.IncrementMeasurementCounter(this.eg);
+									}
+									this.ei = this.ef.Entries;
+									this.ej = new IntPtr(this.ef.Entries.ToInt64() + (long)this.ef.Size * (long)this.dw);
+									while (this.ei != this.ej)
+									{
+										this.ek = (SVClient.SVPrototypeApplicationMeasurementStatisticData)Marshal.PtrToStructure(this.ei, typeof(SVClient.SVPrototypeApplicationMeasurementStatisticData));
+										this.el = (string)this.ek.StatisticType;
+										if (!string.IsNullOrEmpty(this.el))
+										{
+											this.em = SVClient.GetSubSessionMeasurementStatisticFromString(this.el);
+											// Count acts as the "unrecognised type" marker
+											// returned by the parser. Such statistics are skipped.
+											if (this.em != SubSessionReview.SubSession.Measurement.Statistic.Count)
+											{
+												this.eh[this.em] = (float)this.ek.StatisticValue;
+											}
+										}
+										this.ei = new IntPtr(this.ei.ToInt64() + (long)this.dw);
+									}
+									// If the engine did not supply Change, it is derived as End
+									// minus Start. A missing Start or End counts as 0; for
+									// example, Start 62 and End 70 gives 8.
+									this.en = 0f;
+									if (!this.eh.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Change, out this.en))
+									{
+										this.eo = 0f;
+										this.ep = 0f;
+										this.eh.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Start, out this.eo);
+										this.eh.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.End, out this.ep);
+										this.eh[SubSessionReview.SubSession.Measurement.Statistic.Change] = this.ep - this.eo;
+									}
+								}
+							}
+							this.ed = new IntPtr(this.ed.ToInt64() + (long)this.dv);
+						}
+						// Measurements still Pending after this pass were not in the engine's
+						// reply, so they are marked NonExistent.
+						this.eq = 0;
+						while (this.eq < this.eb.MeasurementCount)
+						{
+							this.er = (this.eb[this.eq] as MutableSubSessionReview.MutableSubSession.MutableMeasurement);
+							if (this.er.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
+							{
+								this.er.CurrentState = SubSessionReview.SubSession.Measurement.State.NonExistent;
+							}
+							this.eq++;
+						}
+						// The subsession is complete once every reported measurement is Ready. The
+						// review as a whole becomes complete when the number of completed
+						// subsessions reaches SubSessionCount. The state guard keeps a subsession
+						// from being counted twice.
+						if (this.eb.CompletedMeasurementsCount >= this.ec)
+						{
+							if (this.eb.CurrentState != SubSessionReview.SubSession.State.Complete)
+							{
+								this.eb.CurrentState = SubSessionReview.SubSession.State.Complete;
+								this.dm.CompletedSubSessionsCount = this.dm.CompletedSubSessionsCount + 1;
+								if (this.dm.CompletedSubSessionsCount >= this.dm.SubSessionCount)
+								{
+									this.dm.CurrentState = SVClient.AdvancedMutableSubSessionReview.State.Complete;
+								}
+							}
+						}
+						else
+						{
+							this.eb.CurrentState = SubSessionReview.SubSession.State.PartiallyComplete;
+						}
+						// Runs after each subsession so that waiting result sets can pick up the
+						// statistics that just arrived.
+						this.dm.CheckPendingResultSets();
+						this.dx = new IntPtr(this.dx.ToInt64() + (long)this.du);
+					}
+				}
+				finally
+				{
+					// Runs on every exit from the try, including the early breaks, so the native
+					// strings and the list are always released.
+					this.FreeNativeResources();
+				}
+				this.es = -1;
+				break;
+			}
+			}
+			return false;
+		}
+
+		[DebuggerHidden]
+		public void Dispose()
+		{
+			this.es = -1;
+		}
+
+		[DebuggerHidden]
+		public void Reset()
+		{
+			throw new NotSupportedException();
+		}
+
+		/// <summary>
+		/// Each SVString is freed through TryFree, and the list is released only if the engine
+		/// returned one. Both are safe when the allocation never happened.
+		/// </summary>
+		private void FreeNativeResources()
+		{
+			SVString.TryFree(ref this.dp);
+			SVString.TryFree(ref this.dq);
+			SVString.TryFree(ref this.dr);
+			if (this.dn != IntPtr.Zero)
+			{
+				SVClient.SVPrototypeApplicationReleaseSubsessionList(this.ey.appHandle, ref this.dn);
+			}
+		}
+	}
+
+	private sealed partial class q : IEnumerator, IDisposable, IEnumerator<object>
+	{
+		internal SVString fp;
+
+		internal SVClient.SVPrototypeApplicationSessionFilterBasicParameters fq;
+
+		internal SVClient.SVPrototypeApplicationSessionFilterTrainingCategory fr;
+
+		internal IntPtr fs;
+
+		internal TeldeTix.SessionReview.FilteringParameters filteringParameters;
+
+		internal BFBLibResult ft;
+
+		internal SVClient.SVPrototypeApplicationSessionSummaryList fu;
+
+		internal int fv;
+
+		internal int fw;
+
+		internal Dictionary<string, string> fx;
+
+		internal IntPtr fy;
+
+		internal IntPtr fz;
+
+		internal SVClient.SVPrototypeApplicationSessionSummary ga;
+
+		internal IntPtr gb;
+
+		internal IntPtr gc;
+
+		internal SVClient.SVPrototypeApplicationSessionSummaryAttribute gf;
+
+		internal string gg;
+
+		internal string gh;
+
+		internal string gi;
+
+		internal int gj;
+
+		internal object gk;
+
+		internal TeldeTix.SessionReview.FilteringParameters gl;
+
+		internal SVClient gm;
+
+		object IEnumerator<object>.Current
+		{
+			[DebuggerHidden]
+			get
+			{
+				return this.gk;
+			}
+		}
+
+		object IEnumerator.Current
+		{
+			[DebuggerHidden]
+			get
+			{
+				return this.gk;
+			}
+		}
+
+		[DebuggerHidden]
+		public void Dispose()
+		{
+			// Native resources are released only when the enumerator is disposed while suspended
+			// in state 1. In any other state there is nothing held.
+			uint num = (uint)this.gj;
+			this.gj = -1;
+			if (num == 1U)
+			{
+				try
+				{
+				}
+				finally
+				{
+					this.gn();
+				}
+			}
+		}
+
+		[DebuggerHidden]
+		public void Reset()
+		{
+			throw new NotSupportedException();
+		}
+
+		private void gn()
+		{
+			SVString.TryFree(ref this.fp);
+			SVString.TryFree(ref this.fq.SessionFeedbackClassName);
+			SVString.TryFree(ref this.fq.StatisticFeedbackClassName);
+			SVString.TryFree(ref this.fr.TrainingCategoryName);
+			SVString.TryFree(ref this.fr.TrainingCategoryItemName);
+			if (this.fs != IntPtr.Zero)
+			{
+				SVClient.SVPrototypeApplicationReleaseSessionSummaryList(this.gm.appHandle, ref this.fs);
+			}
+		}
+	}
+
+    // From SVClient_All_New.cs, lines 432-481: the summary attribute monikers, which need the missing TeldeTix.Alive.Session.SessionAttributeContract, and the first, empty link-property tables.
+    private readonly static IDictionary<string, string> SummaryAttributeMonikers = new Dictionary<string, string>
+    {
+        { "path", "filePath" },
+        { "date", "dateTime" },
+        { "dateTime", "dateTime" },
+        { "protocolType", "feedbackType" },
+        { "protocolSubtype", "feedbackSubtype" },
+        { "classname", "classname" },
+        { "channels", "classname" },
+        { "effectiveness", "effectiveness" },
+        { "time", "durationInSeconds" },
+        { "comments", "comments" },
+        { "tags", "tags" },
+        { "isBreath", Alive.Session.SessionAttributeContract.IS_BREATH },
+        { "breathRateMinimum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MINIMUM },
+        { "breathRateAverage", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_AVERAGE },
+        { "breathRateMaximum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MAXIMUM },
+        { "overallSuccess", Alive.Session.SessionAttributeContract.OVERALL_SUCCESS },
+        { "avgBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_AVERAGE },
+        { "avgBreathAmplitude", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_AVERAGE },
+        { "avgBreathIndex", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INDEX_AVERAGE },
+        { "maxLowBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_LOW_MAXIMUM },
+        { "maxHighBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_HIGH_MAXIMUM },
+        { "avgLowBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_LOW_AVERAGE },
+        { "avgHighBreathSmoothness", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_HIGH_AVERAGE },
+        { "sequenceNum", "sequenceNumber" },
+        { "lowestSecondsPerBreath", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MINIMUM },
+        { "highestSecondsPerBreath", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MAXIMUM },
+        { "averageSecondsPerBreath", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_AVERAGE },
+        { "breathSmoothnessMinimum", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MINIMUM },
+        { "breathSmoothnessAverage", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_AVERAGE },
+        { "breathSmoothnessMaximum", Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MAXIMUM },
+        { "breathAmplitudeMinimum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MINIMUM },
+        { "breathAmplitudeAverage", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_AVERAGE },
+        { "breathAmplitudeMaximum", Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MAXIMUM },
+        { "durationInSeconds", Alive.Session.SessionAttributeContract.DURATION_SECONDS },
+        { "longestPauseInSeconds", Alive.Session.SessionAttributeContract.LONGEST_PAUSE_SECONDS },
+        { "calories", Alive.Session.SessionAttributeContract.CALORIES_BURNED },
+        { "feedbackSubtype", Alive.Session.SessionAttributeContract.FEEDBACK_SUBTYPE },
+        { "feedbackType", Alive.Session.SessionAttributeContract.FEEDBACK_TYPE },
+        { "filePath", Alive.Session.SessionAttributeContract.FILE_PATH },
+        { "heartRateMinimum", Alive.Session.SessionAttributeContract.HEART_RATE_MINIMUM },
+        { "heartRateAverage", Alive.Session.SessionAttributeContract.HEART_RATE_AVERAGE },
+        { "heartRateMaximum", Alive.Session.SessionAttributeContract.HEART_RATE_MAXIMUM },
+        { "sessionSubtype", Alive.Session.SessionAttributeContract.SESSION_SUBTYPE },
+        { "sessionType", Alive.Session.SessionAttributeContract.SESSION_TYPE },
+        { "trainingCategory", Alive.Session.SessionAttributeContract.TRAINING_CATEGORY },
+        { "user", Alive.Session.SessionAttributeContract.USER_NAME }
+    };
+    
+
+    // From SVClient_All_New.cs, lines 544-589: the legacy events, delegates and classes, whose names SVClient.cs and SVClient.7.cs hold.
+    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
+    public class HeartBeatEvent 
+    {
+        /// <summary>
+        /// Timestamp
+        /// </summary>
+        public long system;
+
+        /// <summary>
+        /// Client event code
+        /// </summary>
+        public int op;
+
+        /// <summary>
+        /// Interested database
+        /// </summary>
+        public string db;
+
+        /// <summary>
+        /// Interested Mongo DB Collection
+        /// </summary>
+        public string col;
+
+        /// <summary>
+        /// Secondary text associated with event
+        /// </summary>
+        public string dat;
+
+        /// <summary>
+        /// Document ID associated with event
+        /// </summary>
+        public string docid;
+
+    }
+
+    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
+    public class UserSystemEvent
+    {
+        /// <summary>
+        /// Name of the current user
+        /// </summary>
+        public string user;
+    }
+
+    [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
+    public class NewSessionEvent
+
+    // From SVClient_All_New.cs, lines 605-641: GetSummaryFieldOffsetMap, which needs the missing SVPrototypeApplicationSessionSummaryData.
+            summaryFieldOffsetMap = new Dictionary<string, int>
+            {
+                { "dateTime", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "dateTime").ToInt32() },
+                { "filePath", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "filePath").ToInt32() },
+                { Alive.Session.SessionAttributeContract.USER_NAME, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "user").ToInt32() },
+                { "classname", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "classname").ToInt32() },
+                { Alive.Session.SessionAttributeContract.FEEDBACK_TYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "feedbackType").ToInt32() },
+                { Alive.Session.SessionAttributeContract.FEEDBACK_SUBTYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "feedbackSubtype").ToInt32() },
+                { Alive.Session.SessionAttributeContract.SESSION_TYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "sessionType").ToInt32() },
+                { Alive.Session.SessionAttributeContract.SESSION_SUBTYPE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "sessionSubtype").ToInt32() },
+                { Alive.Session.SessionAttributeContract.TRAINING_CATEGORY, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "trainingCategory").ToInt32() },
+                { "effectiveness", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "effectiveness").ToInt32() },
+                { "tags", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "tags").ToInt32() },
+                { "comments", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "comments").ToInt32() },
+                { Alive.Session.SessionAttributeContract.DURATION_SECONDS, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "time").ToInt32() },
+                { Alive.Session.SessionAttributeContract.IS_BREATH, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "isBreath").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathRateMinimum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathRateAverage").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_RATE_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathRateMaximum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "lowestSecondsPerBreath").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "highestSecondsPerBreath").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_INTERVAL_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "averageSecondsPerBreath").ToInt32() },
+                { Alive.Session.SessionAttributeContract.OVERALL_SUCCESS, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "overallSuccess").ToInt32() },
+                { Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathSmoothnessMinimum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathSmoothnessAverage").ToInt32() },
+                { Alive.Session.SessionAttributeContract.BREATH_SMOOTHNESS_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathSmoothnessMaximum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathAmplitudeMinimum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathAmplitudeAverage").ToInt32() },
+                { Alive.Session.SessionAttributeContract.ASSISTED_BREATH_AMPLITUDE_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "breathAmplitudeMaximum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.CALORIES_BURNED, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "calories").ToInt32() },
+                { Alive.Session.SessionAttributeContract.HEART_RATE_MINIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "hearRateMinimum").ToInt32() },
+                { Alive.Session.SessionAttributeContract.HEART_RATE_AVERAGE, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "heartRateAverage").ToInt32() },
+                { Alive.Session.SessionAttributeContract.HEART_RATE_MAXIMUM, Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "heartRateMaximum").ToInt32() }
+            };
+        }
+
+        return summaryFieldOffsetMap;
+
+}
