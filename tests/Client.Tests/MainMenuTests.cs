@@ -1,6 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using TeldeTix.BFBLibInterop;
+using UnityEngine;
 using Xunit;
 
 public class MainMenuTests
@@ -125,5 +130,42 @@ screen
         Assert.Contains("DifficultyLevel=\"Hard\"", File.ReadAllText(Path.Combine(PlayerRun.DataDir, "Dana", "Settings.xml")));
         // Only the screen before the quit is printed.
         Assert.Single(Regex.Matches(printed, "smoothness difficulty: Hard"));
+    }
+
+    [DllImport("BFBLib")]
+    private static extern int SVPrototypeApplicationSetDeviceErrorMessage(IntPtr app, SVString text);
+
+    [DllImport("BFBLib")]
+    private static extern int SVPrototypeApplicationClearDeviceErrorMessage(IntPtr app);
+
+    /// <summary>The device calibrates for a while once the user is on the main menu page.</summary>
+    class CalibratingDevice : MonoBehaviour
+    {
+        int frame;
+
+        void Update()
+        {
+            var app = (IntPtr)typeof(SVClient).GetField("appHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SVClient.instance);
+            if (++frame == 80)
+                SVPrototypeApplicationSetDeviceErrorMessage(app, SVString.Alloc("Sensor calibrating"));
+            else if (frame == 120)
+                SVPrototypeApplicationClearDeviceErrorMessage(app);
+        }
+    }
+
+    [Fact]
+    public void CalibrationBlocksTheMainMenuPageUntilItEnds()
+    {
+        string printed = PlayerRun.Run(ToMainMenu + "frames 30\nscreen\nframes 40\nscreen\n", scenes: () =>
+            Player.RegisterScene("MainMenu", () =>
+            {
+                new GameObject("Main Camera").AddComponent("Camera");
+                new GameObject("MainMenuLayout").AddComponent("MainMenuLayout");
+                new GameObject("Device").AddComponent<CalibratingDevice>();
+            }));
+
+        int second = printed.LastIndexOf("Welcome Dana.");
+        Assert.Matches(@"Window [\d.,]+ [^\n]*\n(.*\n)*Label [\d.,]+ Sensor calibrating", printed.Substring(0, second));
+        Assert.DoesNotContain("Sensor calibrating", printed.Substring(second));
     }
 }
