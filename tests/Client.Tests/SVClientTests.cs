@@ -59,4 +59,36 @@ public class SVClientTests
         Assert.Equal("Techniques", SessionRecorder.Summary.SessionType);
         Assert.Equal(SessionRecorder.Duration.Data.Value, SessionRecorder.Summary.Duration, 2);
     }
+
+    /// <summary>Asks the engine, once connected, for what it refuses.</summary>
+    private class Refusals : MonoBehaviour
+    {
+        public static bool[] Results;
+        public static float? BreathTime;
+
+        private void Update()
+        {
+            if (Results != null)
+                return;
+            var client = SVClient.instance;
+            client.SVAddUser("Ann", null);
+            client.SVAddUser("Bob", null);
+            Results = new[] { client.SVAddUser("Ann", null), client.RenameUser("Ann", "Bob"), client.RenameUser("Nobody", "Carl"), client.SVRemoveUser("Nobody") };
+            client.SVSetBreathTime(7, 0);
+            client.SVSetBreathTime(50, 0);
+            BreathTime = client.BreathPacerBreathTime;
+        }
+    }
+
+    [Fact]
+    public void EngineRefusalsFailTheCallAndLeaveTheEngineAsItWas()
+    {
+        Refusals.Results = null;
+        PlayerRun.Run("frames 2\nclick 10 10\nframes 10", scenes: () =>
+            Player.RegisterScene("MainMenu", () => new GameObject("Main Menu").AddComponent<Refusals>()));
+
+        Assert.Equal(new[] { false, false, false, false }, Refusals.Results);
+        Assert.Equal(7f, Refusals.BreathTime);
+        Assert.Contains("out of range", PlayerRun.Errors);
+    }
 }
