@@ -135,9 +135,8 @@ public class ActiveUser
 		foreach (var pair in (userFlags ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 		{
 			int separator = pair.IndexOf('=');
-			if (separator <= 0)
-				throw new FormatException("Invalid user flag '" + pair + "'");
-			flags[pair.Substring(0, separator)] = pair.Substring(separator + 1);
+			if (separator > 0)
+				flags[pair.Substring(0, separator)] = pair.Substring(separator + 1);
 		}
 	}
 

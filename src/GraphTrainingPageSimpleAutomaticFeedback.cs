@@ -110,7 +110,7 @@ public class GraphTrainingPageSimpleAutomaticFeedback : GraphTrainingMultiGraphP
 			var buttonType = firstTimeOpenAlert.Value;
 			// A NULL result means the dialog is still open; any other button closes it, and only
 			// DontShowAgain sets the user flag.
-			if (buttonType != DialogWindow.ButtonType.Unknown) {
+			if (buttonType != DialogWindow.ButtonType.NULL) {
 				if (buttonType == DialogWindow.ButtonType.DontShowAgain)
 					ActiveUser.instance.SetUserFlag("FirstSimpleAutomaticFeedback", 1);
 				firstTimeOpenAlert.Close();

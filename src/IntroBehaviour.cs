@@ -269,7 +269,7 @@ public class IntroBehaviour : MonoBehaviour
 
 			// Any button press dismisses the alert and resumes the graphs. Only the first button
 			// also asks the device to restart.
-			if (result != DialogWindow.ButtonType.Unknown)
+			if (result != DialogWindow.ButtonType.None)
 			{
 				HideStatusAlert();
 				bottomGraphsManager.Resume();

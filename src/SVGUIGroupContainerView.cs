@@ -72,7 +72,7 @@ public class SVGUIGroupContainerView {
     public void AddElement(GUIElement element)
     {
         // Loose elements go into containedElements, which drawing and layout never read. Only
-        // ElementCount sees them. Items drawn on screen must come through AddGroup/AddGroups.
+        // ElementCount sees them. Items drawn on screen come through AddElements or AddGroup/AddGroups.
         containedElements.Add(element);
         guiNeedsLayout = true;
     }

@@ -127,8 +127,6 @@ public class SVSession
 			to = duration * 0.15f;
 		else if (trend == "LastThird")
 			from = duration * 2f / 3f;
-		else if (trend != "Avg")
-			throw new ArgumentException("Unknown trend " + trend, "trend");
 		float sum = 0f;
 		int count = 0;
 		foreach (var value in values)

@@ -101,12 +101,12 @@ namespace TeldeTix
 		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
 		/// <summary>
-		/// Two sets are equal when they hold equal primary and fallback handles.
+		/// Two sets are equal when they hold equal primary and fallback handles and the same channels.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
 			var other = obj as FeedbackChannelHandleSet;
-			return other != null && other.PrimaryFeedbackChannelHandle == PrimaryFeedbackChannelHandle && other.FallbackFeedbackChannelHandle == FallbackFeedbackChannelHandle;
+			return other != null && other.PrimaryFeedbackChannelHandle == PrimaryFeedbackChannelHandle && other.FallbackFeedbackChannelHandle == FallbackFeedbackChannelHandle && System.Linq.Enumerable.SequenceEqual(other.handles, handles);
 		}
 
 		public override int GetHashCode()

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: assets, media, settings, application, time, screen, GL and the Android bridge,
+// Stand-in for the Unity engine: assets, media, settings, application, time, screen and GL,
 // plain for this project (not Unity's code).
 using System;
 using System.Collections.Generic;
@@ -535,32 +535,5 @@ namespace UnityEngine
         public static void LoadPixelMatrix() { }
         public static void InvalidateState() { }
         public static void Viewport(Rect pixelRect) { }
-    }
-
-    // There is no Java VM in this player: creating a Java object fails as it does off Android.
-    public class AndroidJavaObject : IDisposable
-    {
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            throw new NotSupportedException("AndroidJavaObject(" + className + "): no Java VM in this player");
-        }
-
-        public void Call(string methodName, params object[] args) { throw NoVm(); }
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) { throw NoVm(); }
-        public FieldType GetStatic<FieldType>(string fieldName) { throw NoVm(); }
-        public IntPtr GetRawObject() { throw NoVm(); }
-        public void Dispose() { }
-
-        internal static Exception NoVm() { return new NotSupportedException("no Java VM in this player"); }
-    }
-
-    public class AndroidJavaClass : AndroidJavaObject
-    {
-        public AndroidJavaClass(string className) : base(className) { }
-    }
-
-    public static class AndroidJNIHelper
-    {
-        public static ArrayType ConvertFromJNIArray<ArrayType>(IntPtr array) { throw AndroidJavaObject.NoVm(); }
     }
 }

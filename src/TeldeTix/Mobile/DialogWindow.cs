@@ -36,7 +36,8 @@ namespace TeldeTix.Mobile
 			MainMenu,
 			// Other names the callers use for "no button pressed yet".
 			NoButtonPress = Unknown,
-			None = Unknown
+			None = Unknown,
+			NULL = Unknown
 		}
 
 		public enum ButtonArrangement
