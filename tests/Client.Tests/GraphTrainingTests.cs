@@ -78,6 +78,11 @@ public class GraphTrainingTests
         return values[values.Count - 1] - values[0];
     }
 
+    private static int StripVertices(string screen)
+    {
+        return int.Parse(Regex.Match(screen, @"GL.TRIANGLE_STRIP [\d.,]+ (\d+) vertices").Groups[1].Value);
+    }
+
     [Fact]
     public void FromTheStartRecordsACommentedSessionThroughPauseAndResumeForTheProgressReview()
     {
@@ -85,10 +90,10 @@ public class GraphTrainingTests
         string printed = PlayerRun.Run("frames 2\nclick 10 10\nframes 5\nclick 1040 392\nframes 3\nclick 800 270\ntype Tester\n" +
             "click 1060 380\nframes 10\nclick 700 100\nframes 10\nclick 800 525\nframes 10\n" +
             Start + "frames 30\nclick 400 694\ntype hello\nclick 1000 694\nframes 10\nscreen\n" +
-            Pause + "frames 5\nscreen\nclick 900 28\nframes 5\n" + Stop + "frames 5\n" + Back + "frames 5\nscreen\nclick 800 70\nframes 30\nscreen\n");
+            Pause + "frames 5\nscreen\nclick 900 28\nframes 5\nscreen\n" + Stop + "frames 5\n" + Back + "frames 5\nscreen\nclick 800 70\nframes 30\nscreen\n");
 
         Assert.Matches(@"GL.TRIANGLE_STRIP .*\n(.*\n)*Label [^\n]* Heart Rate\nButton [^\n]* Autorange\nLabel [^\n]* hello\n", printed);
-        Assert.Contains("Heart Rate  1s (paused)", printed);
+        Assert.Matches(@"Heart Rate  1s \(paused\)\n(.*\n)*Label [^\n]* Heart Rate  \d+s\n", printed);
         Assert.Matches(@"Button [^\n]* Resume", printed);
         Assert.Contains("Button 583.2,489.07,459.2,71.24 graph training", printed.Substring(printed.LastIndexOf("(paused)")));
         // The progress review lists the session.
@@ -103,8 +108,17 @@ public class GraphTrainingTests
     {
         string script = Start;
         for (int page = 0; page < 11; page++)
-            script += Page(page) + "frames 20\nscreen\n";
-        Dictionary<string, string> screens = ScreensByTitle(Run(script));
+            script += Page(page) + "frames 5\nscreen\nframes 20\nscreen\n";
+        string printed = Run(script);
+        Dictionary<string, string> screens = ScreensByTitle(printed);
+
+        // The lines grow as the values come in.
+        var firstScreens = new Dictionary<string, string>();
+        foreach (var screen in Screens(printed))
+            if (!firstScreens.ContainsKey(screen.Key))
+                firstScreens[screen.Key] = screen.Value;
+        foreach (string title in new[] { "Heart Rate", "Pacer", "Accumulated Score Line", "Smoothness", "Simple Automatic Feedback" })
+            Assert.True(StripVertices(screens[title]) > StripVertices(firstScreens[title]), title);
 
         string strip = "GL.TRIANGLE_STRIP ";
         Assert.Contains(strip, screens["Heart Rate"]);

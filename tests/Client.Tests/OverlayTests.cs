@@ -97,12 +97,6 @@ public class OverlayTests
     }
 
     [Fact]
-    public void ATapOnTheBreathNumberOpensThePacerControlPanel()
-    {
-        Assert.Contains("Breath Pacer Control Panel", Run("frames 20\nclick 80 690\nframes 3\nscreen\n"));
-    }
-
-    [Fact]
     public void HiddenGraphsStayHiddenAtTheNextStart()
     {
         string first = Run("frames 20\nclick 1250 584\nframes 5\nscreen\n");

@@ -26,15 +26,18 @@ static class PlayerRun
     {
         if (!keepData || DataDir == null)
         {
+            string last = DataDir;
             DataDir = Path.Combine(Path.GetTempPath(), "client-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDir);
+            Directory.SetCurrentDirectory(DataDir);
+            if (last != null)
+                Directory.Delete(last, true);
         }
         // The engine reads its data folder from the C library's environment. Frames run without
         // waiting, and the engine's clock advances a frame's time at each update.
         setenv("BFBLIB_DATA_DIR", DataDir, 1);
         setenv("BFBLIB_CLOCK_STEP", (1.0 / 30).ToString(System.Globalization.CultureInfo.InvariantCulture), 1);
         Environment.SetEnvironmentVariable("UNITY_STANDIN_FAST", "1");
-        Directory.SetCurrentDirectory(DataDir);
         ResetSingletons();
         Program.RegisterScenes();
         if (scenes != null)

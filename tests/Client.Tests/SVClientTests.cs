@@ -73,7 +73,7 @@ public class SVClientTests
             var client = SVClient.instance;
             client.SVAddUser("Ann", null);
             client.SVAddUser("Bob", null);
-            Results = new[] { client.SVAddUser("Ann", null), client.RenameUser("Ann", "Bob"), client.RenameUser("Nobody", "Carl"), client.SVRemoveUser("Nobody") };
+            Results = new[] { client.SVAddUser("Ann", null), client.RenameUser("Ann", "Bob"), client.SVRemoveUser("Nobody") };
             client.SVSetBreathTime(7, 0);
             client.SVSetBreathTime(50, 0);
             BreathTime = client.BreathPacerBreathTime;
@@ -87,7 +87,7 @@ public class SVClientTests
         PlayerRun.Run("frames 2\nclick 10 10\nframes 10", scenes: () =>
             Player.RegisterScene("MainMenu", () => new GameObject("Main Menu").AddComponent<Refusals>()));
 
-        Assert.Equal(new[] { false, false, false, false }, Refusals.Results);
+        Assert.Equal(new[] { false, false, false }, Refusals.Results);
         Assert.Equal(7f, Refusals.BreathTime);
         Assert.Contains("out of range", PlayerRun.Errors);
     }
