@@ -20,7 +20,8 @@ public class ActiveUser
 		Count
 	}
 
-	private static string[] difficultyLevelStrings = { "Easy", "Standard", "Hard" };
+	// The engine names no difficulty levels (on Android the activity did), so these are built in.
+	private static readonly string[] difficultyLevelStrings = { "Easy", "Standard", "Hard" };
 
 	private string name;
 	private string feedback;
@@ -200,16 +201,5 @@ public class ActiveUser
 	{
 		int index = Array.IndexOf(difficultyLevelStrings, levelString);
 		return index < 0 ? DifficultyLevel.Count : (DifficultyLevel)index;
-	}
-
-	/// <summary>
-	/// Names the levels from firstLevel on; null keeps the names.
-	/// </summary>
-	public static void SetDifficultyLevels(string[] levelStrings, int firstLevel)
-	{
-		if (levelStrings == null)
-			return;
-		for (int i = 0; i < levelStrings.Length && firstLevel + i < (int)DifficultyLevel.Count; ++i)
-			difficultyLevelStrings[firstLevel + i] = levelStrings[i];
 	}
 }

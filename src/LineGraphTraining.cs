@@ -78,7 +78,6 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 	private PushButton zoomInButton;
 	private PushButton zoomOutButton;
 
-	private AxisRangeMode yAxisRangeMode = AxisRangeMode.Fixed;
 	private bool recording;
 	private bool paused;
 	protected float currentTime;
@@ -135,12 +134,8 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 	/// </summary>
 	public AxisRangeMode YAxisRangeMode
 	{
-		get { return yAxisRangeMode; }
-		set
-		{
-			yAxisRangeMode = value;
-			IsToggleAutoRangeButtonOn = value == AxisRangeMode.Auto;
-		}
+		get { return IsToggleAutoRangeButtonOn ? AxisRangeMode.Auto : AxisRangeMode.Fixed; }
+		set { IsToggleAutoRangeButtonOn = value == AxisRangeMode.Auto; }
 	}
 
 	/// <summary>
@@ -313,7 +308,7 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 		max.x = xMax;
 		SyncLines(min, max);
 
-		if (yAxisRangeMode == AxisRangeMode.Auto)
+		if (YAxisRangeMode == AxisRangeMode.Auto)
 		{
 			float low = float.MaxValue, high = float.MinValue;
 			foreach (var line in lines)
@@ -356,8 +351,7 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 
 	protected override void OnToggleAutoRangeButtonPressed()
 	{
-		yAxisRangeMode = IsToggleAutoRangeButtonOn ? AxisRangeMode.Auto : AxisRangeMode.Fixed;
-		if (yAxisRangeMode == AxisRangeMode.Fixed)
+		if (YAxisRangeMode == AxisRangeMode.Fixed)
 			SetYAxisRange(DefaultAxisMin.y, DefaultAxisMax.y);
 	}
 

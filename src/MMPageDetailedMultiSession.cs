@@ -184,13 +184,13 @@ public partial class MMPageDetailedMultiSession : MMPageBase
                 Vector2 textSize = suggestionTextStyle.CalcSize(new GUIContent(loadingText));
                 loadingRect.width = textSize.x;
                 loadingRect.height = textSize.y;
-                loadingRect = Calc.AlignRectInRect(loadingRect, mainContentRect, Calc.Align.CenterCenter, new Vector2(0, 0), true);
+                loadingRect = loadingRect.AlignRectInRect(mainContentRect, Calc.Align.CenterCenter, new Vector2(0, 0), true);
 				break;
 			case PageSection.Main:
 				{
 					swipeGestureController.AreaRectToTrack = null;
-					titleRect = Calc.SizeRectInRect(mainContentRect, 0.95f, 0.08f, Calc.Align.TopLeft, new Vector2(0, 0), 0, true);
-					scrollRect = Calc.SizeRectInRect(mainContentRect, 0.95f, 1f, Calc.Align.CenterLeft, new Vector2(0, 0), 0, true);
+					titleRect = mainContentRect.SizeRectInRect(0.95f, 0.08f, Calc.Align.TopLeft, new Vector2(0, 0), 0, true);
+					scrollRect = mainContentRect.SizeRectInRect(0.95f, 1f, Calc.Align.CenterLeft, new Vector2(0, 0), 0, true);
 					scrollRect.y += titleRect.height;
 					scrollRect.height -= titleRect.height;
 
@@ -248,7 +248,7 @@ public partial class MMPageDetailedMultiSession : MMPageBase
 						}
 						barGraph[i].init();
 
-                        barGraph[i].mainRect = Calc.SizeRectInRect(graphRects[i], 0.9f, 0.8f, Calc.Align.CenterCenter, new Vector2(0, 0), 0, true);
+                        barGraph[i].mainRect = graphRects[i].SizeRectInRect(0.9f, 0.8f, Calc.Align.CenterCenter, new Vector2(0, 0), 0, true);
 						barGraph[i].layout();
 
                         // An empty graph gets a message in the strip between its chart and the

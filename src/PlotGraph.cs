@@ -215,7 +215,7 @@ public class PlotGraph : MonoBehaviour
 		labelsY = new string[0];
 		if (showAxisYLabels && !axisYLabelsManual)
 		{
-			Calc.GraphAxis axis = Calc.GetGraphAxisParams(axisRange.Min, axisRange.Max, axisLabelCount, 0);
+			Calc.GraphAxis axis = Calc.GetGraphAxisParams(axisRange.Min, axisRange.Max, axisLabelCount);
 			if (axis.numLabels > 1)
 			{
 				axisRange = new Range(axis.min, axis.max);

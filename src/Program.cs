@@ -21,11 +21,7 @@ public static class Program
     public static void RegisterScenes()
     {
         Player.RegisterScene("Connect", () => new GameObject("MockConnection").AddComponent("MockConnection"));
-        Player.RegisterScene("MainMenu", () =>
-        {
-            new GameObject("Main Camera").AddComponent("Camera");
-            new GameObject("MainMenuLayout").AddComponent("MainMenuLayout");
-        });
+        Player.RegisterScene("MainMenu", BuildMainMenu);
         Player.RegisterScene("GraphTraining", () =>
         {
             new GameObject("Main Camera").AddComponent("Camera");
@@ -40,5 +36,11 @@ public static class Program
             game.AddComponent("IntroBehaviour");
             game.AddComponent("GameScene");
         });
+    }
+
+    public static void BuildMainMenu()
+    {
+        new GameObject("Main Camera").AddComponent("Camera");
+        new GameObject("MainMenuLayout").AddComponent("MainMenuLayout");
     }
 }

@@ -1544,7 +1544,7 @@ public class SRBarGraph : MonoBehaviour
 						// moves to 59 before GetGraphAxisParams rounds the axis.
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1577,7 +1577,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1606,7 +1606,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1635,7 +1635,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;
@@ -1664,7 +1664,7 @@ public class SRBarGraph : MonoBehaviour
 						var labelRange = this.labelMax - this.labelMin;
 						this.labelMin -= labelRange * 0.05f;
 
-						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY, 0);
+						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
 						this.labelMin = (float)p.min;
 						this.labelMax = (float)p.max;
 						this.numLabelsAxisY = p.numLabels;

@@ -258,7 +258,6 @@ public partial class SVClient : Singleton<SVClient>, TeldeTix.Input.IKeyboardMon
             {
                 LoadDeviceList();       // load all generic devices from the server side
                 LoadFeebackClassRegistry(); // load feedback classes from server
-                LoadDifficultyLevels();
                 RetrieveRootDataDirectoryPath();
                 LoadTrainingCategoryRegistry();
                 RetrieveLoadedFeedbackChannelSet();

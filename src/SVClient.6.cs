@@ -355,14 +355,6 @@ public partial class SVClient : Singleton<SVClient>,
         Application.Quit();
     }
 
-    private void LoadDifficultyLevels()
-    {
-        // The engine names no difficulty levels, so the built-in names stay.
-        string[] difficultyLevelStrings = null;
-
-        ActiveUser.SetDifficultyLevels(difficultyLevelStrings, 0);
-    }
-
     /// <summary>
     /// Per-user state is reset before querying, so any early return leaves no user loaded and an
     /// empty sessions path.

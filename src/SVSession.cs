@@ -16,7 +16,6 @@ public class SVSession
 	public static SVSession currentSession;
 
 	private readonly Dictionary<string, string> attributes = new Dictionary<string, string>();
-	private readonly Dictionary<string, List<KeyValuePair<float, float>>> measurements = new Dictionary<string, List<KeyValuePair<float, float>>>();
 	private readonly Dictionary<string, RecordedMeasurement> recordedMeasurements = new Dictionary<string, RecordedMeasurement>();
 
 	/// <summary>
@@ -56,7 +55,6 @@ public class SVSession
 				var timeAndValue = pair.Split(',');
 				values.Add(new KeyValuePair<float, float>(float.Parse(timeAndValue[0], CultureInfo.InvariantCulture), float.Parse(timeAndValue[1], CultureInfo.InvariantCulture)));
 			}
-			measurements[measurement.GetAttribute("Id")] = values;
 			recordedMeasurements[measurement.GetAttribute("Id")] = new RecordedMeasurement
 			{
 				Name = measurement.GetAttribute("Name"),
@@ -118,9 +116,9 @@ public class SVSession
 	/// </summary>
 	public float? GetTrendValue(string measurementId, string trend)
 	{
-		List<KeyValuePair<float, float>> values;
+		RecordedMeasurement recorded = GetMeasurement(measurementId);
 		float duration;
-		if (measurementId == null || !measurements.TryGetValue(measurementId, out values) || !float.TryParse(GetDuration(), NumberStyles.Float, CultureInfo.InvariantCulture, out duration))
+		if (recorded == null || !float.TryParse(GetDuration(), NumberStyles.Float, CultureInfo.InvariantCulture, out duration))
 			return null;
 		float from = 0f, to = duration;
 		if (trend == "First15")
@@ -129,7 +127,7 @@ public class SVSession
 			from = duration * 2f / 3f;
 		float sum = 0f;
 		int count = 0;
-		foreach (var value in values)
+		foreach (var value in recorded.Values)
 		{
 			if (value.Key < from || value.Key > to)
 				continue;

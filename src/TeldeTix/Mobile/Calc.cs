@@ -526,7 +526,7 @@ namespace TeldeTix.Mobile
         /// the real min and max desired on the axis and the number of labels present. Set the locked increment to a value
         /// other than 0 to ensure the resulting graph separator spacing is always this value or a multiple of it.
         /// </summary>
-        public static GraphAxis GetGraphAxisParams(float realMin, float realMax, int numLabelsDesired, float lockToIncrement)
+        public static GraphAxis GetGraphAxisParams(float realMin, float realMax, int numLabelsDesired, float lockToIncrement = 0)
         {
             GraphAxis result = new GraphAxis();
             float ampliture = realMax - realMin;

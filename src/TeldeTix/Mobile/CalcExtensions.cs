@@ -22,6 +22,11 @@ namespace TeldeTix.Mobile
 			return Calc.RectsIntersectStrict(first, second);
 		}
 
+		public static Rect AlignRectInRect(this Rect moveThisRect, Rect referenceRect, Calc.Align theAlign, Vector2 alignMargin, bool guiRect)
+		{
+			return Calc.AlignRectInRect(moveThisRect, referenceRect, theAlign, alignMargin, guiRect);
+		}
+
 		public static Rect SizeRectInRect(this Rect referenceRect, float percentWidth, float percentHeight, Calc.Align theAlign, Vector2 alignMargin, float ratio, bool guiRect = false)
 		{
 			return Calc.SizeRectInRect(referenceRect, percentWidth, percentHeight, theAlign, alignMargin, ratio, guiRect);
