@@ -327,7 +327,7 @@ typedef struct Pause { struct Pause *next; } Pause;
 typedef struct App {
 	struct App *next;
 	char *root, *user, *devErr, *difficulty;
-	double clock, last, smoothMul;
+	double clock, last, smoothMul, step; /* step: BFBLIB_CLOCK_STEP, seconds the clock advances each update (0: real time) */
 	int sim, berrymed;
 	Person p[2];
 	double T, holdIn, holdOut, phase, pacer; /* breath pacer */
@@ -824,6 +824,7 @@ API SVResult SVPrototypeApplicationCreate(SVString dataDirectory, SVApp *app, SV
 		a->sim = 1;
 		a->smoothMul = 1;
 		a->last = mono();
+		if (getenv("BFBLIB_CLOCK_STEP")) a->step = atof(getenv("BFBLIB_CLOCK_STEP"));
 		for (int w = 0; w < 2; w++) {
 			Person *p = &a->p[w];
 			p->base = p->hr = p->hrs = p->hra = p->lo = p->hi = 70 - 6 * w;
@@ -862,9 +863,7 @@ API SVResult SVPrototypeApplicationDestroy(SVApp *app, SVLastError **err)
 API SVResult SVPrototypeApplicationUpdate(SVApp app)
 {
 	APP;
-	/* BFBLIB_CLOCK_STEP: seconds the clock advances each update, instead of the real time passed */
-	const char *fixed = getenv("BFBLIB_CLOCK_STEP");
-	double now = mono(), el = fixed ? atof(fixed) : now - a->last;
+	double now = mono(), el = a->step > 0 ? a->step : now - a->last;
 	a->last = now;
 	if (el > 60) { a->clock += el - 60; el = 60; }
 	for (; el > 1e-9; el -= 0.01) step(a, fmin(el, 0.01));

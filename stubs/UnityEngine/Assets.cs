@@ -387,8 +387,7 @@ namespace UnityEngine
 
         private static void Set(string kind, string key, string value)
         {
-            Values.Remove("i\t" + key);
-            Values.Remove("s\t" + key);
+            DeleteKey(key);
             Values[kind + "\t" + key] = value;
         }
 
@@ -493,10 +492,10 @@ namespace UnityEngine
         public const int TRIANGLE_STRIP = 5;
         public const int QUADS = 7;
 
-        private static int mode = -1, count, matrixDepth;
+        private static int mode = -1, count;
         private static float minX, minY, maxX, maxY;
 
-        internal static void Reset() { mode = -1; count = 0; matrixDepth = 0; }
+        internal static void Reset() { mode = -1; count = 0; }
 
         public static void Begin(int mode)
         {
@@ -530,8 +529,8 @@ namespace UnityEngine
         }
 
         public static void Color(Color c) { }
-        public static void PushMatrix() { matrixDepth++; }
-        public static void PopMatrix() { if (matrixDepth > 0) matrixDepth--; }
+        public static void PushMatrix() { }
+        public static void PopMatrix() { }
         public static void LoadPixelMatrix() { }
         public static void InvalidateState() { }
         public static void Viewport(Rect pixelRect) { }

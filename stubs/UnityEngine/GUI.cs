@@ -464,22 +464,20 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) { Box(position, new GUIContent(text), style); }
         public static void Box(Rect position, Texture image, GUIStyle style) { Box(position, new GUIContent(image), style); }
 
-        public static void Box(Rect position, GUIContent content, GUIStyle style)
-        {
-            Rect s = GUIState.ToScreen(position);
-            GUIState.TakeName();
-            GUIState.Tooltip(s, content);
-            GUIState.Draw("Box", s, content == null ? "" : content.Describe());
-        }
+        public static void Box(Rect position, GUIContent content, GUIStyle style) { DrawContent("Box", position, content); }
 
         public static void Label(Rect position, string text, GUIStyle style) { Label(position, new GUIContent(text), style); }
 
-        public static void Label(Rect position, GUIContent content, GUIStyle style)
+        public static void Label(Rect position, GUIContent content, GUIStyle style) { DrawContent("Label", position, content); }
+
+        // A control that shows its content: named, with its tooltip, drawn; returns its screen rect.
+        private static Rect DrawContent(string kind, Rect position, GUIContent content)
         {
             Rect s = GUIState.ToScreen(position);
             GUIState.TakeName();
             GUIState.Tooltip(s, content);
-            GUIState.Draw("Label", s, content == null ? "" : content.Describe());
+            GUIState.Draw(kind, s, content == null ? "" : content.Describe());
+            return s;
         }
 
         public static void DrawTexture(Rect position, Texture image) { DrawTexture(position, image, ScaleMode.StretchToFill, true); }
@@ -493,12 +491,8 @@ namespace UnityEngine
 
         public static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
-            Rect s = GUIState.ToScreen(position);
-            GUIState.TakeName();
-            GUIState.Tooltip(s, content);
-            bool clicked = DoClick(s);
-            GUIState.Draw("Button", s, content == null ? "" : content.Describe());
-            return clicked;
+            // Drawing acts on Repaint only and the click on mouse events only.
+            return DoClick(DrawContent("Button", position, content));
         }
 
         // True on the mouse-up inside the rect after a mouse-down inside it.

@@ -218,7 +218,7 @@ namespace UnityEngine
             {
                 if (m_enabled == value) return;
                 m_enabled = value;
-                if (!awoken || destroyed || destroyQueued || gameObject == null || gameObject.destroyed || gameObject.destroyQueued) return;
+                if (!awoken || !Player.Alive(this)) return;
                 SetActive(value);
             }
         }

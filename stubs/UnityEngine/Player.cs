@@ -285,7 +285,7 @@ namespace UnityEngine
 
         private static readonly List<MonoBehaviour> deferredStarts = new List<MonoBehaviour>();
 
-        private static bool Alive(Component c)
+        internal static bool Alive(Component c)
         {
             return !c.destroyed && !c.destroyQueued && c.gameObject != null && !c.gameObject.destroyed && !c.gameObject.destroyQueued;
         }
@@ -384,8 +384,7 @@ namespace UnityEngine
             {
                 bool repaint = e.type == EventType.Repaint;
                 bool mouseUp = e.type == EventType.MouseUp;
-                if (!(e.type == EventType.MouseDown || mouseUp)) e.screenMouse = GuiMouse();
-                else e.screenMouse = new Vector2(Input.mouse.x, Screen.height - Input.mouse.y);
+                e.screenMouse = GuiMouse();
                 List<MonoBehaviour> guis = ActiveBehaviours().Where(mb => HasMessage(mb.GetType(), "OnGUI")).ToList();
                 // Lower depth is on top: drawn last, and first to get the input.
                 guis = repaint ? guis.OrderByDescending(mb => mb.guiDepth).ToList() : guis.OrderBy(mb => mb.guiDepth).ToList();

@@ -3,15 +3,10 @@ using Xunit;
 
 public class ActivityTests
 {
-    // From the start to the main menu page: connect, leave the welcome dialog, add the user "Tester"
-    // and choose it.
-    private const string ToMainMenu =
-        "frames 2\nclick 10 10\nframes 30\nclick 1000 390\nframes 5\nclick 800 270\ntype Tester\nclick 1060 380\nframes 60\nclick 700 100\nframes 60\n";
-
     [Fact]
     public void EnvironmentPlaysInItsGameSceneAndEscapeGoesBackToTheMainMenu()
     {
-        string printed = PlayerRun.Run(ToMainMenu + "click 800 220\nframes 5\nscreen\nclick 400 370\nframes 60\nscreen\nkey Escape\nframes 30\nscreen\n");
+        string printed = PlayerRun.Run(PlayerRun.ToMainMenu + "click 800 220\nframes 5\nscreen\nclick 400 370\nframes 60\nscreen\nkey Escape\nframes 30\nscreen\n");
 
         Assert.Contains("Button 357,363,105,17 Breath Spirals", printed);
         Assert.Contains("Button 932,416,105,17 Clicks", printed);
@@ -24,7 +19,7 @@ public class ActivityTests
     [Fact]
     public void MiniGameOpensItsGameScene()
     {
-        string printed = PlayerRun.Run(ToMainMenu + "click 800 295\nframes 5\nscreen\nclick 620 395\nframes 5\n");
+        string printed = PlayerRun.Run(PlayerRun.ToMainMenu + "click 800 295\nframes 5\nscreen\nclick 620 395\nframes 5\n");
 
         Assert.Contains("Label 357,265,911,73 Mini Games. Select an Effect or Video Clip", printed);
         Assert.Contains("Button 932,389,105,17 Space Shuttle", printed);
@@ -34,7 +29,7 @@ public class ActivityTests
     [Fact]
     public void InnerTubePackOpensTheDisplayWithItsSettings()
     {
-        string printed = PlayerRun.Run(ToMainMenu + "click 800 370\nframes 5\nscreen\nclick 700 395\nframes 5\n");
+        string printed = PlayerRun.Run(PlayerRun.ToMainMenu + "click 800 370\nframes 5\nscreen\nclick 700 395\nframes 5\n");
 
         Assert.Contains("Label 377,265,871,73 Inner Tube - Select a Pack", printed);
         Assert.Contains("Button 597,389,210,17 Pack 1 - Space Station", printed);
@@ -44,7 +39,7 @@ public class ActivityTests
     [Fact]
     public void ParticleEditorShowsTheSmoothnessPackAndOpensItsDisplay()
     {
-        string printed = PlayerRun.Run(ToMainMenu + "click 800 445\nframes 5\nscreen\nclick 450 340\nframes 5\n");
+        string printed = PlayerRun.Run(PlayerRun.ToMainMenu + "click 800 445\nframes 5\nscreen\nclick 450 340\nframes 5\n");
 
         Assert.Contains(" HR Smoothness", printed);
         Assert.Contains("Button 531,492,133,17 Waterfall", printed);

@@ -1,10 +1,6 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using TeldeTix.BFBLibInterop;
 using UnityEngine;
 using Xunit;
 
@@ -132,12 +128,6 @@ screen
         Assert.Single(Regex.Matches(printed, "smoothness difficulty: Hard"));
     }
 
-    [DllImport("BFBLib")]
-    private static extern int SVPrototypeApplicationSetDeviceErrorMessage(IntPtr app, SVString text);
-
-    [DllImport("BFBLib")]
-    private static extern int SVPrototypeApplicationClearDeviceErrorMessage(IntPtr app);
-
     /// <summary>The device calibrates for a while once the user is on the main menu page.</summary>
     class CalibratingDevice : MonoBehaviour
     {
@@ -145,11 +135,10 @@ screen
 
         void Update()
         {
-            var app = (IntPtr)typeof(SVClient).GetField("appHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SVClient.instance);
             if (++frame == 80)
-                SVPrototypeApplicationSetDeviceErrorMessage(app, SVString.Alloc("Sensor calibrating"));
+                PlayerRun.SetDeviceError("Sensor calibrating");
             else if (frame == 120)
-                SVPrototypeApplicationClearDeviceErrorMessage(app);
+                PlayerRun.ClearDeviceError();
         }
     }
 
@@ -159,8 +148,7 @@ screen
         string printed = PlayerRun.Run(ToMainMenu + "frames 30\nscreen\nframes 40\nscreen\n", scenes: () =>
             Player.RegisterScene("MainMenu", () =>
             {
-                new GameObject("Main Camera").AddComponent("Camera");
-                new GameObject("MainMenuLayout").AddComponent("MainMenuLayout");
+                Program.BuildMainMenu();
                 new GameObject("Device").AddComponent<CalibratingDevice>();
             }));
 

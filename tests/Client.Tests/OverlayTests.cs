@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using TeldeTix.BFBLibInterop;
 using TeldeTix.Session;
 using UnityEngine;
 using Xunit;
@@ -167,22 +164,15 @@ public class OverlayTests
         Assert.All(sessions, file => Assert.Contains("Type=\"Games\" Subtype=\"General\"", File.ReadAllText(file)));
     }
 
-    [DllImport("BFBLib")]
-    private static extern int SVPrototypeApplicationSetDeviceErrorMessage(IntPtr app, SVString text);
-
-    [DllImport("BFBLib")]
-    private static extern int SVPrototypeApplicationClearDeviceErrorMessage(IntPtr app);
-
     [Fact]
     public void ADeviceErrorShowsTheAlertUntilItClears()
     {
         string printed = Run("frames 40\nscreen\nframes 40\nscreen\n", (intro, frame) =>
         {
-            var app = (IntPtr)typeof(SVClient).GetField("appHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SVClient.instance);
             if (frame == 20)
-                SVPrototypeApplicationSetDeviceErrorMessage(app, SVString.Alloc("Sensor unplugged"));
+                PlayerRun.SetDeviceError("Sensor unplugged");
             else if (frame == 50)
-                SVPrototypeApplicationClearDeviceErrorMessage(app);
+                PlayerRun.ClearDeviceError();
         });
 
         int second = printed.LastIndexOf("numbers_bg");

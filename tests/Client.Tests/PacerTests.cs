@@ -6,11 +6,7 @@ using Xunit;
 
 public class PacerTests
 {
-    // From the start to the main menu page: connect, leave the welcome dialog, add the user "Tester"
-    // and choose it.
-    const string ToMainMenu =
-        "frames 2\nclick 10 10\nframes 30\nclick 1000 390\nframes 5\nclick 800 270\ntype Tester\nclick 1060 380\nframes 60\nclick 700 100\nframes 60\n";
-    const string ToSetPacer = ToMainMenu + "click 800 150\nframes 3\n";
+    const string ToSetPacer = PlayerRun.ToMainMenu + "click 800 150\nframes 3\n";
 
     /// <summary>
     /// Reads the engine's pacer through the client each frame. Key F9 opens a game scene, with its
@@ -37,8 +33,7 @@ public class PacerTests
         PacerProbe.EngineBreathTimes.Clear();
         return PlayerRun.Run(script, scenes: () => Player.RegisterScene("MainMenu", () =>
         {
-            new GameObject("Main Camera").AddComponent("Camera");
-            new GameObject("MainMenuLayout").AddComponent("MainMenuLayout");
+            Program.BuildMainMenu();
             if (GameObject.Find("Pacer Probe") == null)
                 new GameObject("Pacer Probe").AddComponent<PacerProbe>();
         }));
@@ -78,7 +73,7 @@ public class PacerTests
     [Fact]
     public void ControlPanelSwitchesUnitsPacerModeAndBreathTime()
     {
-        string printed = Run(ToMainMenu + "key F9\nframes 30\nclick 79 690\nframes 3\n"
+        string printed = Run(PlayerRun.ToMainMenu + "key F9\nframes 30\nclick 79 690\nframes 3\n"
             + "click 640 239\nframes 3\nclick 560 317\nframes 20\n"                // units: breaths per minute
             + "click 640 315\nframes 3\nclick 540 367\nframes 20\nframes 450\n"  // adaptive
             + "screen\nclick 640 353\nframes 3\nclick 540 430\nframes 20\n"      // constant

@@ -10,6 +10,13 @@ using UnityEngine;
 /// </summary>
 static class PlayerRun
 {
+    /// <summary>
+    /// From the start to the main menu page: connect, leave the welcome dialog, add the user
+    /// "Tester" and choose it.
+    /// </summary>
+    public const string ToMainMenu =
+        "frames 2\nclick 10 10\nframes 30\nclick 1000 390\nframes 5\nclick 800 270\ntype Tester\nclick 1060 380\nframes 60\nclick 700 100\nframes 60\n";
+
     /// <summary>The data folder of the last run.</summary>
     public static string DataDir;
 
@@ -71,6 +78,23 @@ static class PlayerRun
 
     [DllImport("libc")]
     static extern int setenv(string name, string value, int overwrite);
+
+    [DllImport("BFBLib")]
+    static extern int SVPrototypeApplicationSetDeviceErrorMessage(IntPtr app, TeldeTix.BFBLibInterop.SVString text);
+
+    [DllImport("BFBLib")]
+    static extern int SVPrototypeApplicationClearDeviceErrorMessage(IntPtr app);
+
+    /// <summary>The connected engine's device reports an error, as a device in trouble does.</summary>
+    public static void SetDeviceError(string text)
+    {
+        SVPrototypeApplicationSetDeviceErrorMessage(SVClient.instance.AppHandle, TeldeTix.BFBLibInterop.SVString.Alloc(text));
+    }
+
+    public static void ClearDeviceError()
+    {
+        SVPrototypeApplicationClearDeviceErrorMessage(SVClient.instance.AppHandle);
+    }
 
     public static void Authenticate(SVClient client)
     {
