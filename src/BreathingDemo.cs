@@ -49,7 +49,7 @@ public class BreathingDemo {
 			anim.Play();
 			Debug.Log("BreathingDemo.Init("+ secondsPerBreath+")");
 		} else {
-			SyncPacer();
+			Play();
 		}
 	}
 

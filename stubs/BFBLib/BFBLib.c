@@ -293,6 +293,16 @@ static const char *TC[][4] = {
 	{ "Particle Editor", "Particle Editor", "ParticleEditor", "ParticleEditor" }, { "Mobile Games", "Mobile Overlay", "MobileOverlay", "MobileOverlay" },
 	{ "Simple Slider", "", "SimpleSlider", "SimpleSlider" }, { "Inclusion Check", "", "InclusionCheck", "InclusionCheck" },
 	{ "Mobile Games", "Touch", "Touch", "Touch" },
+	{ "Environments", "Breath Spirals", "Environments", "BreathSpirals" }, { "Environments", "Shape Shifter", "Environments", "ShapeShifter" },
+	{ "Environments", "Streaming Water", "Environments", "StreamingWater" }, { "Environments", "Floral Pattern", "Environments", "FloralPattern" },
+	{ "Environments", "Rowboat Sunset", "Environments", "RowboatSunset" }, { "Environments", "Red Plasma", "Environments", "RedPlasma" },
+	{ "Environments", "DNA Metal", "Environments", "DNAMetal" }, { "Environments", "Clouds", "Environments", "Clouds" },
+	{ "Environments", "Tropical Ocean", "Environments", "TropicalOcean" }, { "Environments", "Audio 1", "Environments", "Audio1" },
+	{ "Environments", "Audio 2", "Environments", "Audio2" }, { "Environments", "Audio 3", "Environments", "Audio3" },
+	{ "Environments", "Audio 4", "Environments", "Audio4" }, { "Environments", "Clicks", "Environments", "Clicks" },
+	{ "Mini Games", "Hyacinth Flower", "MiniGames", "HyacinthFlower" }, { "Mini Games", "Sunrise", "MiniGames", "Sunrise" },
+	{ "Mini Games", "City at Night", "MiniGames", "CityAtNight" }, { "Mini Games", "Home Building", "MiniGames", "HomeBuilding" },
+	{ "Mini Games", "Tree Seasons", "MiniGames", "TreeSeasons" }, { "Mini Games", "Space Shuttle", "MiniGames", "SpaceShuttle" },
 };
 
 /* statistics: enum names of src/TeldeTix/SessionStatistics/StatisticMethod.cs and StatisticType.cs */
@@ -848,7 +858,7 @@ API SVResult SVPrototypeApplicationDestroy(SVApp *app, SVLastError **err)
 	if (err) *err = NULL;
 	if (!app) FAIL(INVALID, "null pointer argument");
 	if (!a) { if (err) *err = make_err(); return INVALID; }
-	if (a->live) stop_session(a, __func__);
+	if (a->live) sess_free(a->live); /* the client stops its own session first: one still recording is dropped */
 	for (pp = &g_apps; *pp != a; pp = &(*pp)->next) ;
 	*pp = a->next;
 	for (Buf *b = a->bufs, *n; b; b = n) { n = b->next; free(b); }

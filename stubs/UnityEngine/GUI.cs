@@ -427,6 +427,7 @@ namespace UnityEngine
             contentColor = Color.white;
             enabled = true;
             matrix = Matrix4x4.identity;
+            tooltip = "";
             s_skin = null;
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 public class ActivityTests
@@ -6,14 +7,19 @@ public class ActivityTests
     [Fact]
     public void EnvironmentPlaysInItsGameSceneAndEscapeGoesBackToTheMainMenu()
     {
-        string printed = PlayerRun.Run(PlayerRun.ToMainMenu + "click 800 220\nframes 5\nscreen\nclick 400 370\nframes 60\nscreen\nkey Escape\nframes 30\nscreen\n");
+        string printed = PlayerRun.Run(PlayerRun.ToMainMenu + "click 800 220\nframes 5\nscreen\nclick 400 370\nframes 60\nscreen\nkey Escape\nframes 30\nscreen\n"
+            + "click 800 73\nframes 30\nscreen\n");
 
         Assert.Contains("Button 357,363,105,17 Breath Spirals", printed);
         Assert.Contains("Button 932,416,105,17 Clicks", printed);
         // The game scene shows the overlay (its bottom graphs' Hide button), then the main menu again.
         Assert.Matches("(?s)Game scene BreathSpirals: playing.* Hide\n.*Game scene BreathSpirals: left.*Button [\\d.,]+ environments", printed);
         string session = File.ReadAllText(Path.Combine(PlayerRun.DataDir, "Tester", "Session0001.xml"));
-        Assert.Contains("Type=\"Environments\" Subtype=\"Breath Spirals\"", session);
+        Assert.Contains("Type=\"Environments\" Subtype=\"Breath Spirals\" Category=\"Environments\" SubCategory=\"BreathSpirals\"", session);
+        // The progress review labels the session's bar with its item and shows no tooltip of the environment page.
+        string review = printed.Substring(printed.IndexOf("[Log] Open MultiSession"));
+        Assert.Matches("\nLabel [^\n]* Breath Spirals\n", review);
+        Assert.DoesNotContain("Increase coherence", review);
     }
 
     [Fact]
@@ -24,6 +30,8 @@ public class ActivityTests
         Assert.Contains("Label 357,265,911,73 Mini Games. Select an Effect or Video Clip", printed);
         Assert.Contains("Button 932,389,105,17 Space Shuttle", printed);
         Assert.Contains("Game scene CityAtNight: playing", printed);
+        // The run ends while the game plays: its session is stopped and saved, and no other is left.
+        Assert.Equal(new[] { "Session0001.xml" }, Directory.GetFiles(Path.Combine(PlayerRun.DataDir, "Tester"), "Session*.xml").Select(Path.GetFileName));
     }
 
     [Fact]

@@ -71,6 +71,18 @@ public class PacerTests
     }
 
     [Fact]
+    public void BreathingAnimationPlaysAgainAfterGraphTrainingPausedIt()
+    {
+        // Main menu -> graph training -> its Pacer page, which pauses the shared demo -> Main Menu -> set pacer.
+        string printed = Run(PlayerRun.ToMainMenu + "click 800 525\nframes 10\nclick 30 181.2\nframes 10\nclick 100 28\nframes 10\n"
+            + "click 800 150\nframes 3\nscreen\nframes 30\nscreen\n");
+
+        int[] frames = DemoFrames(printed);
+        Assert.Equal(2, frames.Length);
+        Assert.True(frames[0] < frames[1], string.Join(",", frames));
+    }
+
+    [Fact]
     public void ControlPanelSwitchesUnitsPacerModeAndBreathTime()
     {
         string printed = Run(PlayerRun.ToMainMenu + "key F9\nframes 30\nclick 79 690\nframes 3\n"
