@@ -68,6 +68,20 @@ public class AssetBundleManager : MonoBehaviour
 		Destroy(this);
 	}
 
+	private static void FailPending(AssetBundleMetaData md)
+	{
+		for(int i = 0; i < md.pendingAssets.Count; i++)
+			md.pendingAssets[i].AssetBundleDownload = null;
+		md.pendingAssets.Clear();
+
+		for(int i = 0; i < md.pendingContentRequests.Count; i++)
+		{
+			md.pendingContentRequests[i].SetState(AssetBundleRequest.AssetBundleRequestState.Invalid);
+			md.pendingContentRequests[i].AssetBundleDownload = null;
+		}
+		md.pendingContentRequests.Clear();
+	}
+
 
 
 	public abstract class AssetBundleRequest 
@@ -444,6 +458,7 @@ public class AssetBundleManager : MonoBehaviour
 					md.state = AssetBundleMetaData.State.Invalid;
 					loadedBundles[md.bundleDownLoad.url] = md;
 					
+					FailPending(md);
 					Debug.LogError("Failed to access meta data of the bundle!");
 				}
 			} 
@@ -452,6 +467,7 @@ public class AssetBundleManager : MonoBehaviour
 				md.state = AssetBundleMetaData.State.Invalid;
 				loadedBundles[md.bundleDownLoad.url] = md;
 
+				FailPending(md);
 				Debug.LogError("The downloaded bundle is missing meta data!");
 			}
 		}
@@ -460,6 +476,7 @@ public class AssetBundleManager : MonoBehaviour
 			md.state = AssetBundleMetaData.State.Invalid;
 			loadedBundles[md.bundleDownLoad.url] = md;
 
+			FailPending(md);
 			Debug.LogError("URL does not address an asset bundle!");
 		}
 	}
