@@ -33,6 +33,7 @@ public class AudioPlayer : MonoBehaviour
 		PausedBothWays,
 	};
 	private State state;
+	private bool waitingForClip = false;
 	
 	private Rect playButtonRect = new Rect(0,0,0,0);
 	private Rect stopButtonRect = new Rect(0,0,0,0);
@@ -144,6 +145,7 @@ public class AudioPlayer : MonoBehaviour
 	{
 		Stop();
 		audioPlayerSource.clip = null;
+		waitingForClip = false;
 		playList = null;
 	}
 	
@@ -153,6 +155,7 @@ public class AudioPlayer : MonoBehaviour
 		
 		Debug.Log ("Audio Player loading: " + audioFile);
         this.audioPlayerSource.clip = (AudioClip)Resources.Load(audioFile);
+		waitingForClip = audioPlayerSource.clip != null && !audioPlayerSource.clip.isReadyToPlay;
 	}
 	
 	public void LoadClip(AudioClip ac)
@@ -160,6 +163,7 @@ public class AudioPlayer : MonoBehaviour
 		Unload();
 		
 		audioPlayerSource.clip = ac;
+		waitingForClip = ac != null && !ac.isReadyToPlay;
 	}
 	
 	public void LoadPlayList( Playlist<AudioClip> list)
@@ -305,6 +309,7 @@ public class AudioPlayer : MonoBehaviour
 	{		
 		if (state == State.Stopped)
 		{
+			seekSliderPosition = 0.0f;
 			return;
 		}
 		
@@ -531,11 +536,17 @@ public class AudioPlayer : MonoBehaviour
 		if (audioPlayerSource.clip.isReadyToPlay == false)
 		{
 			GUI.enabled = false;
+			waitingForClip = true;
+		}
+		else if (waitingForClip)
+		{
+			waitingForClip = false;
+			Synchronize();
 		}
 
 		// When the source stops on its own at the end of the clip, state returns to Stopped and
-		// the seek position resets to zero.
-		if (audioPlayerSource.isPlaying == false)
+		// the seek position resets to zero. A clip not yet ready has not started, so it has not ended.
+		if (audioPlayerSource.isPlaying == false && audioPlayerSource.clip.isReadyToPlay)
 		{
 			if (state == State.Playing)
 			{
