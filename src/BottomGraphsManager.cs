@@ -377,10 +377,10 @@ public class BottomGraphsManager : MonoBehaviour {
 		}
 		
 		if (this.sliderGraph.AverageLabelEnabled && this.currentPercentToTargetSessionData != null) {
-			if (this.currentPercentToTargetSessionData.LinkProperty.RangedResult != null) {
-				// The ranged result is clamped to 0..1 before being shown as a percent, so 1.234
+			if (this.currentPercentToTargetSessionData.SumDivider > 0) {
+				// The session average is clamped to 0..1 before being shown as a percent, so 1.234
 				// displays as "100%".
-				var percent = Mathf.Clamp01(this.currentPercentToTargetSessionData.LinkProperty.RangedResult.Value) * 100;
+				var percent = Mathf.Clamp01(this.currentPercentToTargetSessionData.Sum / this.currentPercentToTargetSessionData.SumDivider) * 100;
 				this.sliderGraph.AverageLabelText = Mathf.RoundToInt(percent).ToString() + "%";
 				this.sliderGraph.DynamicLabelsLayout();
 			}
@@ -1413,6 +1413,12 @@ public class BottomGraphsManager : MonoBehaviour {
 		// Forces a relayout on the next Update, because visibility changes alter which texts take
 		// part in the layout.
 		this.needsLayout = true;
+
+		if (this.showBottomPacer) {
+			this.numbersBackgroundTexture = Resources.Load("Mobile/Textures/numbers_bg") as Texture;
+		} else {
+			this.numbersBackgroundTexture = Resources.Load("Mobile/Textures/single_number_bg") as Texture;
+		}
 
 		if(this.EnablednessChanged != null)
 		{

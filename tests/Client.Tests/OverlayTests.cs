@@ -94,6 +94,20 @@ public class OverlayTests
     }
 
     [Fact]
+    public void AverageLabelHoldsTheSessionAverageWhilePaused()
+    {
+        // Out of the game from frame 30, the session records nothing: the average holds, the dot moves.
+        string printed = Run("frames 40\nscreen\nframes 200\nscreen\n",
+            (intro, frame) => { if (frame == 30) intro.InGame = false; });
+
+        var averages = Regex.Matches(printed, @"^Label [\d.,]+ (\d+%)$", RegexOptions.Multiline);
+        var dots = Regex.Matches(printed, @"^DrawTexture [\d.,]+ hrv_dot$", RegexOptions.Multiline);
+        Assert.Equal(2, averages.Count);
+        Assert.Equal(averages[0].Groups[1].Value, averages[1].Groups[1].Value);
+        Assert.NotEqual(dots[0].Value, dots[1].Value);
+    }
+
+    [Fact]
     public void HiddenGraphsStayHiddenAtTheNextStart()
     {
         string first = Run("frames 20\nclick 1250 584\nframes 5\nscreen\n");
