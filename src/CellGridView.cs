@@ -393,7 +393,7 @@ public class CellGridView {
     // ----------------------------------------------------------------------------------------------------------------
     protected float scrollPos = 0f;
     /// <summary>
-    /// The total height of all rows, which is also the largest scroll position.
+    /// The total height of all rows.
     /// </summary>
     protected float extent = 0f;
     protected int cellCount = 0;
@@ -430,13 +430,14 @@ public class CellGridView {
     // ----------------------------------------------------------------------------------------------------------------
     void OnFingerMoved(SwipeGestureController sender, float delta) {
         // A finger moving one way scrolls the content the other way. The position is kept between
-        // 0 and extent, the same range the scrollbar uses.
+        // 0 and extent minus the visible height, the same range the scrollbar uses.
         scrollPos -= delta;
+        float maxScrollPos = Mathf.Max(0f, extent - cellsRect.height);
         if (scrollPos < 0f) {
             scrollPos = 0f;
         } else
-        if (scrollPos > extent) {
-            scrollPos = extent;
+        if (scrollPos > maxScrollPos) {
+            scrollPos = maxScrollPos;
         }
     }
 
@@ -501,6 +502,7 @@ public class CellGridView {
         row.CellValueChangeHandler += OnCellValueChange;
         row.Height = rowHeight;
         rows.Add(row);
+        needsLayout = true;
         return row;
     }
 
