@@ -219,6 +219,7 @@ public class DisplayCell
 				// is refreshed only when checkUsedStyle is set.
 				if(IsFlagSet(Flags.Editable))
 				{
+					checkUsedStyle = true;
 					needsLayout = true;
 				}
 			}
@@ -483,19 +484,23 @@ public class DisplayCell
 					}
 					else if(this.fixedFractionDigitCount < 0)
 					{
-						isParseError = !float.TryParse(result2, out this.numericValue);
+						float parsedValue;
+						isParseError = !float.TryParse(result2, out parsedValue);
 						
 						if(!isParseError)
 						{
+							this.numericValue = parsedValue;
 							this.value = result2;
 						}
 					}
 					else if(this.fixedFractionDigitCount == 0)
 					{
-						isParseError = !float.TryParse(result2, out this.numericValue);
+						float parsedValue;
+						isParseError = !float.TryParse(result2, out parsedValue);
 						
 						if(!isParseError)
 						{
+							this.numericValue = parsedValue;
 							int dummyValue = 0;
 							if(this.numericValue >= 0)
 							{
@@ -512,10 +517,12 @@ public class DisplayCell
 					}
 					else if(this.fixedFractionDigitCount > 0)
 					{
-						isParseError = !float.TryParse(result2, out this.numericValue);
+						float parsedValue;
+						isParseError = !float.TryParse(result2, out parsedValue);
 						
 						if(!isParseError)
 						{
+							this.numericValue = parsedValue;
 							this.value = this.numericValue.ToString("F" + this.fixedFractionDigitCount);
 							requiresGuiTextFieldRedraw = true;
 						}
