@@ -294,13 +294,6 @@ public class GraphBase : MonoBehaviour, IGraphSite
         // are first assigned.
         initialAxisMin = axisMin;
         initialAxisMax = axisMax;
-
-        xAxisLabelStyle.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/mark");
-        xAxisLabelStyle.font = Calc.DefaultFontProvider.GetFont(TeldeTix.Screen.AdjustFontSize(10));
-        xAxisLabelStyle.normal.textColor = Color.white;
-        xAxisLabelStyle.alignment = TextAnchor.MiddleCenter;
-
-        yAxisLabelStyle = new GUIStyle(xAxisLabelStyle);
     }
 
     #endregion // Construction/GameObject Behavior Methods
@@ -695,6 +688,13 @@ public class GraphBase : MonoBehaviour, IGraphSite
 
     private void Awake()
     {
+        xAxisLabelStyle.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/mark");
+        xAxisLabelStyle.font = Calc.DefaultFontProvider.GetFont(TeldeTix.Screen.AdjustFontSize(10));
+        xAxisLabelStyle.normal.textColor = Color.white;
+        xAxisLabelStyle.alignment = TextAnchor.MiddleCenter;
+
+        yAxisLabelStyle = new GUIStyle(xAxisLabelStyle);
+
         // Static, common grid material
         if (gridMaterial == null)
         {
@@ -939,8 +939,10 @@ public class GraphBase : MonoBehaviour, IGraphSite
             // later, the title and button, are not covered.
             if (opacity != 1.0f)
             {
+                UnityEngine.Color previousGUIColor = GUI.color;
                 GUI.color = new UnityEngine.Color(1.0f, 1.0f, 1.0f, 1.0f - opacity);
                 GUI.DrawTexture(guiGraphRect, opacityCover);
+                GUI.color = previousGUIColor;
             }
 
             // Label should always be over everything else
