@@ -396,6 +396,8 @@ public class GraphLine : GraphLineBase {
 				}
 				defaultCapacity = value;
 				ReallocDataArrays();
+				activeTransformedPointsCount = 0;
+				rebuildTransformedData = true;
 			}
 		}
 	}
