@@ -180,12 +180,6 @@ public class GraphSite : MonoBehaviour, IGraphSite
 
 	public GraphSite()
 	{
-		xAxisLabelStyle.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/mark");
-		xAxisLabelStyle.font = Calc.DefaultFontProvider.GetFont(TeldeTix.Screen.AdjustFontSize(10));
-		xAxisLabelStyle.normal.textColor = Color.white;
-		xAxisLabelStyle.alignment = TextAnchor.MiddleCenter;
-
-		yAxisLabelStyle = new GUIStyle(xAxisLabelStyle);
 	}
 
 	public bool HasToggleAutoRangeButton
@@ -544,6 +538,13 @@ public class GraphSite : MonoBehaviour, IGraphSite
 
 	void Awake()
     {
+		xAxisLabelStyle.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/mark");
+		xAxisLabelStyle.font = Calc.DefaultFontProvider.GetFont(TeldeTix.Screen.AdjustFontSize(10));
+		xAxisLabelStyle.normal.textColor = Color.white;
+		xAxisLabelStyle.alignment = TextAnchor.MiddleCenter;
+
+		yAxisLabelStyle = new GUIStyle(xAxisLabelStyle);
+
         if (!gridMaterial)
         {
             var shaderText = "Shader \"Lines/Colored Blended\" {" +
@@ -964,8 +965,10 @@ public class GraphSite : MonoBehaviour, IGraphSite
             // null opacityCover must not be used with opacity below 1.
             if (opacity != 1.0f)
             {
+                Color origGUIColor = GUI.color;
                 GUI.color = new Color(1f, 1f ,1f,1f -opacity);
                 GUI.DrawTexture(guiGraphRect, opacityCover);
+                GUI.color = origGUIColor;
             }
 
             GUI.BeginGroup(Calc.RectToGUI(graphRect));
