@@ -342,8 +342,8 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 					// thresholds below assume that range is 0..1.
 					albsHRDataValue = hrAbsMeasurement.Range.Clamp( sourceChannelData.Data.Value );
 
-					// The score and its line colour update on every connected frame that has data.
-					// Only the time statistics below are limited to running, unpaused frames.
+					// The line colour updates on every connected frame that has data. The score and
+					// the time statistics below only change on running, unpaused frames.
 					float grapgDayMinMax = accumulatedScoreGraph.AxisMax.y - accumulatedScoreGraph.AxisMin.y;
 					// The axis span is 100 - (-5) = 105, so a reading of 1 adds 105 / 300 = 0.35
 					// points per second. At that rate a full-smoothness run climbs the whole graph
@@ -355,7 +355,8 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 					// at 0.25 it drops 0.175 points per second.
 					increaseVolume *= ( albsHRDataValue - 0.5f ) * 2;
 
-					accumulatedScore += increaseVolume;
+					if( isRunning && !isPaused )
+						accumulatedScore += increaseVolume;
 
 					// The score never goes below zero, so a long low stretch cannot build up a
 					// debt that later smooth time must repay first.
@@ -504,9 +505,9 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 
 		MonoBehaviour.Destroy( absHRGraph.gameObject );
 
-		MonoBehaviour.Destroy( accumulatedScoreGraph );
+		MonoBehaviour.Destroy( accumulatedScoreGraph.gameObject );
 
-		MonoBehaviour.Destroy( smoothnessRatioBarGraph );
+		MonoBehaviour.Destroy( smoothnessRatioBarGraph.gameObject );
 	}
 
 	protected static Color GetColorForHRSmoothness( float rangedValue )
