@@ -100,7 +100,7 @@ public class GraphTrainingPageAccumulatedScoreBar : GraphTrainingPageBase {
 		smoothnessRatioBarGraph = (BarGraphTraining)barGraph.GetComponent("BarGraphTraining");
 		
 		smoothnessRatioBarGraph.AxisMin = new Vector2(0.0f, 0.0f);
-		// The Y axis runs to 100 with "%" units, but SetBarValue is given fractions from 0 to 1.
+		// The Y axis runs to 100 with "%" units; SetBarValue takes fractions from 0 to 1, which the bar graph maps onto the axis.
 		smoothnessRatioBarGraph.AxisMax = new Vector2(1.0f, 100.0f);
 		smoothnessRatioBarGraph.LabelText = "Your Time in Different Zones of " + TeldeTix.Project.Config.Current.SmoothnessWordingCapitalized;
 		smoothnessRatioBarGraph.DrawBorder = true;
@@ -299,7 +299,7 @@ public class GraphTrainingPageAccumulatedScoreBar : GraphTrainingPageBase {
 	
 	public override void Destroy() {
 		base.Destroy();
-		UnityEngine.Object.Destroy(smoothnessRatioBarGraph);
+		UnityEngine.Object.Destroy(smoothnessRatioBarGraph.gameObject);
 	}
 	
 	// ==========
