@@ -325,9 +325,9 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 				if (dataChannel.Data != null) {
 					float rangedValue = measurement.Range.Clamp(dataChannel.Data.Value);
 					
-					// The score and line colour update on every connected frame where data is
-					// present. This is not gated by the running or paused state, unlike the time
-					// counters below.
+					// The line colour updates on every connected frame where data is present. The
+					// score only changes while running and not paused, like the time counters
+					// below.
 					Vector2 axisMax = accumulatedScoreGraph.AxisMax;
 					// With the axis span from -5 to 100, this is 105 / 300 = 0.35 points per
 					// second before scaling, so a steady value of 1 climbs the full span in 300 s.
@@ -337,7 +337,8 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 					// above 0.5 raise the score and values below it lower it. For example, 0.75
 					// gives +0.175 points per second.
 					increment *= (rangedValue - 0.5f) * 2.0f;
-					accumulatedScore += increment;
+					if (isRunning && !isPaused)
+						accumulatedScore += increment;
 
 					// The score floors at zero, so a long low stretch cannot push the line below
 					// the axis baseline.
@@ -446,7 +447,7 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 	
 	public override void Destroy() {
 		base.Destroy();
-		UnityEngine.Object.Destroy(accumulatedScoreGraph);
+		UnityEngine.Object.Destroy(accumulatedScoreGraph.gameObject);
 	}
 	
 	// ==========
