@@ -214,6 +214,9 @@ public abstract class GraphTrainingPageBase {
           }
         }
       }
+      if (filter.ExcludeNotLoadableChannels && primaryFeedbackChannelAttribute != null && !primaryFeedbackChannelAttribute.NeedsLoading) {
+        return null;
+      }
 
     }
 
