@@ -633,7 +633,8 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 					// Maps 0..1 onto -1..+1: values under 0.5 shrink the score and values over 0.5
 					// grow it. At 0.75 the score climbs at half rate, 0.175 points per second.
 					increasingBy *= (animationValue - 0.5f) * 2f;
-					accumulatedScore += increasingBy;
+					if (this.isRunning && !this.isPaused)
+						accumulatedScore += increasingBy;
 					
 					// The score never drops below zero, matching the simulated measurement's range
 					// that starts at 0.
@@ -645,7 +646,7 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 					simulatedMeasurement.Data = accumulatedScore;
 					simulatedMeasurement.Color = GetColorForHRSmoothness(animationValue);
 					
-					// The score and colour keep moving while paused or stopped. Only the zone
+					// The colour keeps moving while paused or stopped. The score above, the zone
 					// times and streaks are gated on running and not paused.
 					if (this.isRunning && !this.isPaused)
 					{
@@ -823,12 +824,11 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 	{
 		base.Destroy();
 		
-		// The HR graph is destroyed with its whole GameObject. The other three calls pass only the
-		// component, so their GameObjects and the cameras created for them are not removed here.
+		// Each graph is destroyed with its whole GameObject, together with the camera created for it.
 		GameObject.Destroy(this.absHRGraph.gameObject);
-		GameObject.Destroy(this.accumulatedScoreGraph);
-		GameObject.Destroy(this.FFTGraph);
-		GameObject.Destroy(this.smoothnessRatioBarGraph);
+		GameObject.Destroy(this.accumulatedScoreGraph.gameObject);
+		GameObject.Destroy(this.FFTGraph.gameObject);
+		GameObject.Destroy(this.smoothnessRatioBarGraph.gameObject);
 	}
 	
 	public override bool Enabled 
