@@ -145,6 +145,7 @@ public class GraphTrainingPageSkinSweatWithHeartRate : GraphTrainingPageBase
 			for (int g = 0; g < graphs.Length; g++) {
 				graphs [g].Run (startTime);
 			}
+			needsLayout = true;
 		}
 		return result;
 	}

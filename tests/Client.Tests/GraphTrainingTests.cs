@@ -148,6 +148,15 @@ public class GraphTrainingTests
     }
 
     [Fact]
+    public void SkinSweatLegendKeepsItsPlaceWhenStartedAgain()
+    {
+        string printed = Run(Page(9) + Start + "frames 10\n" + Stop + "frames 3\n" + Start + "frames 10\nscreen\n");
+
+        Assert.Matches(@"DrawTexture [\d.,]+,[1-9][\d.]* single_number_bg\n", printed);
+        Assert.DoesNotMatch(@"DrawTexture [\d.,]+,0 single_number_bg\n", printed);
+    }
+
+    [Fact]
     public void PageControlsChangeWhatThePageShows()
     {
         // BVP zoom, FFT's lower right block, the pacer animation, the heart rate under the
