@@ -90,7 +90,7 @@ public class HeartRateGraph : AdvancedLineGraph
         }
 
         var lineChannel = measurement == Measurement.Smooth ? "WDHRS" : "WDHR";
-        var line = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine(SVClient.instance.GenericDevice, lineChannel, message);
+        var line = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine(SVClient.instance ? SVClient.instance.GenericDevice : null, lineChannel, message);
 
         line.LineWidth = 3;
         line.DisabledLineTintColor = heartratePlottingGraph.DisabledGUITintColor;
