@@ -229,9 +229,9 @@ public class LineGraph : MonoBehaviour
 
 			String2 labelToDraw;
 			if (Screen.AspectRatio > 1.0f) {
-				labelToDraw = (String2)(linkProp.Label ?? string.Empty);
+				labelToDraw = (String2)((linkProp != null ? linkProp.Label : null) ?? string.Empty);
 			} else {
-				labelToDraw = (String2)(linkProp.ShortLabel ?? string.Empty);
+				labelToDraw = (String2)((linkProp != null ? linkProp.ShortLabel : null) ?? string.Empty);
 			}
 
 			Vector2 labelSize = fontStyle.CalcSize(new GUIContent(labelToDraw.LocalizedValue));
