@@ -179,9 +179,10 @@ public class MMPageDetailedSingleSession : MMPageBase
         else
         {
             Debug.Log("session is not initialized to use");
-            // Navigation is requested, but setup still continues with session unset, so the later
-            // session calls depend on session having a value.
+            // Navigation is requested and setup stops here, because the later session calls
+            // depend on session having a value.
             MainMenuNav.instance.Open(MainMenuNav.MMPage.SessionReview);
+            return;
         }
 
         // The 7 fixed graphs are HeartRateSmoothness, HeartRate, Pacer, AverageHeartRate,
@@ -285,6 +286,7 @@ public class MMPageDetailedSingleSession : MMPageBase
         titleText += SecondsToLongTimeString(session.GetDuration());
 
         string feedback = session.GetFeedbackString();
+        string originalFeedback = feedback;
 
         Debug.Log(feedback);
         // Both capitalised and lower-case forms are replaced with the configured wording. The
@@ -310,7 +312,7 @@ public class MMPageDetailedSingleSession : MMPageBase
 
         // The difficulty line is only added for Heart Rate Smoothness training. A separator goes
         // in only if the training text already exists.
-        if (feedback.IndexOf("Heart Rate Smoothness") >= 0)
+        if (originalFeedback.IndexOf("Heart Rate Smoothness") >= 0)
         {
             string difficulty = session.GetDifficultyLevelsString();
             if (difficulty != string.Empty)
