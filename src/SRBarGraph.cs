@@ -273,6 +273,7 @@ public class SRBarGraph : MonoBehaviour
         this.graphRect.height = Mathf.Floor(this.graphRect.height);
 
         GenerateAxisYLabel();
+        GenerateAxisXLabel();
         CalcBarWidth();
 
         if (!this.Empty)
@@ -298,6 +299,7 @@ public class SRBarGraph : MonoBehaviour
         }
 
         PlaceAxisYLabel();
+        PlaceAxisXLabel();
 
         GenerateGridTexture();
         DrawGridLines(ref gridTexture);
@@ -329,8 +331,8 @@ public class SRBarGraph : MonoBehaviour
         }
 
 		int pixelCount = gridTexture.GetPixels().Length;
-		// The texture is cleared to transparent only when it has between 1 and 1,048,575 pixels.
-		if (pixelCount > 0 && pixelCount < 1024*1024)
+		// The texture is cleared to transparent whenever it has any pixels.
+		if (pixelCount > 0)
 		{
 			Color[] emptyColor = new Color[pixelCount];
 	        for (var index = 0; index < pixelCount; index++)
@@ -1685,13 +1687,15 @@ public class SRBarGraph : MonoBehaviour
 					// Statistics outside the cases above are treated as fractions from 0 to 1,
 					// shown on a fixed 0–100 % axis.
 					labelsAxisY = new string[] { "100%", "75%", "50%", "25%", "0%" };
+					this.labelMax = 0;
+					this.labelMin = 0;
 					txt = "%";
 					labelIncrement = 25;
 					break;
 			}
 
 			labelAxisYRect = new Rect[numLabelsAxisY];
-			if (this.labelsAxisY == null)
+			if (this.labelsAxisY == null || this.labelsAxisY.Length < numLabelsAxisY)
 			{
 				labelsAxisY = new string[numLabelsAxisY];
 			}
