@@ -226,8 +226,8 @@ public class SVGUIElementContainerView
 
             // Moves every cached rect by the same offset without a relayout, so the layout stays
             // valid. The getter reads titleRect, which can differ from frame after centring.
-            float offsetX = value.x - frame.x;
-            float offsetY = value.y - frame.y;
+            float offsetX = value.x - titleRect.x;
+            float offsetY = value.y - titleRect.y;
 
             scrollViewRect.y += offsetY;
             scrollViewRect.x += offsetX;
@@ -391,7 +391,7 @@ public class SVGUIElementContainerView
 
                 // With horizontal scrolling, rounding up adds a column that may run past the frame
                 // edge; without it, rounding down keeps every column inside the frame.
-                numberOfColumns = allowHorizontalScrolling ? Mathf.CeilToInt(maxNumberOfColumns) : Mathf.FloorToInt(maxNumberOfColumns);    
+                numberOfColumns = allowHorizontalScrolling ? Mathf.CeilToInt(maxNumberOfColumns) : Mathf.Max(1, Mathf.FloorToInt(maxNumberOfColumns));    
 
                 if (maxColumnCount > 0 && numberOfColumns > maxColumnCount) {
                     numberOfColumns = maxColumnCount;
@@ -426,7 +426,7 @@ public class SVGUIElementContainerView
 
                     maxNumberOfColumns = (scrollViewRect.width - verticalScrollBarSize.x - 1)/(idealElementSize.x + interElementSpacing.x);
 
-                    numberOfColumns = Mathf.FloorToInt(maxNumberOfColumns);
+                    numberOfColumns = Mathf.Max(1, Mathf.FloorToInt(maxNumberOfColumns));
 
                     if (maxColumnCount > 0 && numberOfColumns > maxColumnCount) {
                         numberOfColumns = maxColumnCount;
