@@ -79,9 +79,7 @@ public class SVGUIElementGroup : GUIElement {
 
             idealSize = labelStyle.CalcSize(new GUIContent(caption));
             idealSize.x += captionPadding.x * 2;
-            // The height includes afterGroupSpacing, so the gap below the caption is part of the
-            // element size.
-            idealSize.y += captionPadding.y * 2 + afterGroupSpacing;
+            idealSize.y += captionPadding.y * 2;
 
             // Keeps the label's aspect ratio when a width is given. For example, a natural size of
             // 100 by 50 scaled to width 200 gives height 100.
@@ -93,6 +91,10 @@ public class SVGUIElementGroup : GUIElement {
                 idealSize.y = idealSize.x / ratio;
 
             }
+
+            // The height includes afterGroupSpacing, so the gap below the caption is part of the
+            // element size.
+            idealSize.y += afterGroupSpacing;
 
         }
 
