@@ -212,17 +212,14 @@ public class SVGUIGroupContainerView {
     {
         get
         {
-            // The getter returns the title's corner, but the setter offsets from frame's corner.
-            // They differ once Layout has centred the content, so reading Position back can give a
-            // different point than the one set.
             return new Vector2(titleRect.x, titleRect.y);
         }
         set
         {
             // This shifts every laid-out rect by the same delta without relayout. Item frames are
             // relative to the scroll view and need no change.
-            float diffX = value.x - frame.x;
-            float diffY = value.y - frame.y;
+            float diffX = value.x - titleRect.x;
+            float diffY = value.y - titleRect.y;
             scrollViewRect.y += diffY;
             scrollViewRect.x += diffX;
 
@@ -394,7 +391,7 @@ public class SVGUIGroupContainerView {
                 // example, 400 / (120 + 10) ≈ 3.08 columns. Flooring gives 3. Ceiling gives 4 when
                 // horizontal scrolling is allowed, so an extra column spills past the frame.
                 actualColumnCount = frame.width / (itemMaxSize.x + interElementSpacing.x);
-                columnsThatFit = !allowHorizontalScrolling ? Mathf.FloorToInt(actualColumnCount) : Mathf.CeilToInt(actualColumnCount);
+                columnsThatFit = !allowHorizontalScrolling ? Mathf.Max(1, Mathf.FloorToInt(actualColumnCount)) : Mathf.CeilToInt(actualColumnCount);
                 if (maxColumnCount > 0 && columnsThatFit > maxColumnCount)
                 {
                     columnsThatFit = maxColumnCount;
@@ -439,7 +436,7 @@ public class SVGUIGroupContainerView {
                 else
                 {
                     actualColumnCount = (scrollViewRect.width - verticalScrollBarSize.x - 1) / (itemMaxSize.x + interElementSpacing.x);
-                    columnsThatFit = Mathf.FloorToInt(actualColumnCount);
+                    columnsThatFit = Mathf.Max(1, Mathf.FloorToInt(actualColumnCount));
                     if (maxColumnCount > 0 && columnsThatFit > maxColumnCount)
                     {
                         columnsThatFit = maxColumnCount;
@@ -497,7 +494,7 @@ public class SVGUIGroupContainerView {
                 // A partly filled last row has not advanced yet, so one row height is added. A row
                 // that just wrapped has already added the spacing, so only the group spacing
                 // difference is added.
-                if (!isLastInRow)
+                if (!isLastInRow && items.Length > 0)
                 {
                     curGroupPosition.y += currentPosition.height + groupVertInterSpacing;
                     currentPosition.y += currentPosition.height + groupVertInterSpacing;//go down one row height and add optional group spacing
