@@ -34,6 +34,10 @@ public class SVTimer : MonoBehaviour
 	};
 
 	private List<Subscriber> subscribers = new List<Subscriber>();
+
+	// Index of the subscriber whose handler is running in Update, or -1 outside a callback.
+	private int updatingIndex = -1;
+	private bool updatingRemoved = false;
 	
 	public delegate bool TimerEventHandler(SVTimer sender, EventType eventType);
 
@@ -67,7 +71,19 @@ public class SVTimer : MonoBehaviour
 
 			if (subscriber.Timer >= subscriber.Interval)
 			{
-				if (!subscriber.EventHandler(this, EventType.IntervalElapsed))
+				updatingIndex = i;
+				updatingRemoved = false;
+				bool keep = subscriber.EventHandler(this, EventType.IntervalElapsed);
+				i = updatingIndex;
+				updatingIndex = -1;
+
+				if (updatingRemoved)
+				{
+					--i;
+					continue;
+				}
+
+				if (!keep)
 				{
 					// The index is stepped back after removal so the element that shifted into
 					// this slot is not skipped.
@@ -117,6 +133,15 @@ public class SVTimer : MonoBehaviour
 
 			if (index >= 0 && index < subscribers.Count)
 			{
+				if (index < updatingIndex)
+				{
+					--updatingIndex;
+				}
+				else if (index == updatingIndex)
+				{
+					updatingRemoved = true;
+				}
+
 				subscribers.RemoveAt(index);
 			}
 		}
@@ -124,9 +149,9 @@ public class SVTimer : MonoBehaviour
 	
 	private void OnDisable()
 	{
-		for (int i = 0 ; i < subscribers.Count ; ++i)
+		foreach (Subscriber subscriber in subscribers.ToArray())
 		{
-			subscribers[i].EventHandler(this, EventType.TimerDisabled);
+			subscriber.EventHandler(this, EventType.TimerDisabled);
 		}
 	}
 	
