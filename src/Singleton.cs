@@ -51,6 +51,7 @@ public class Singleton<T> : MonoBehaviour where T : class {
 	private void Awake() {
 		if (instance == null) {
 			instance = this;
+			createdOnce = true;
 			DontDestroyOnLoad(gameObject);
 		} else if (instance != this) {
 			Debug.Log("Destroying a duplicate " + typeof(T).ToString() + " object");
