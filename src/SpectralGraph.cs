@@ -222,8 +222,10 @@ public class SpectralGraph : GraphBase {
 		if(updateTimer > updateInterval && !paused && recording) {
 			// A null value means no sample has been attempted yet. The message becomes eligible
 			// only after the first interval has elapsed while recording.
-			if(isNoDataMessageVisible == null)
+			if(isNoDataMessageVisible == null) {
 				isNoDataMessageVisible = true;
+				layoutFlags |= LayoutFlags.NoDataMessage;
+			}
 
 			bool connected = SVClient.instance != null && SVClient.instance.IsConnected();
 
@@ -248,6 +250,9 @@ public class SpectralGraph : GraphBase {
 					} else {
 						originalData = null;
 						rangedYData = null;
+						transformedData = null;
+						gradientFromColors = null;
+						gradientToColors = null;
 					}
 				}
 			}
