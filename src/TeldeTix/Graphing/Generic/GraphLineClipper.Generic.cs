@@ -522,7 +522,7 @@ namespace TeldeTix.Graphing.Generic
                 TPoint? point = graphLine[i];
 
                 // The return value is ignored. A point refused by one chunk is not offered to the
-                // next, and the point that closes a chunk does not start a new one.
+                // next, but the point that closes a chunk is offered again to the next chunk.
                 chunk.TryAddPoint(point.Value);
 
                 // When it has filled up, move to use the next chunk.
@@ -539,6 +539,9 @@ namespace TeldeTix.Graphing.Generic
 
                     // Increment chunk count.
                     chunkCount++;
+
+                    // Offer the closing point to the next chunk so it can build the entry point.
+                    i--;
                 }
             }
 
@@ -605,6 +608,12 @@ namespace TeldeTix.Graphing.Generic
 
                 // Configure the chunk.
                 chunk.Configure(bounds);
+
+                // Offer the point that closed the previous chunk so it can build the entry point.
+                if (chunkCount > 1 && graphLine.PointCount > 1)
+                {
+                    chunk.TryAddPoint(graphLine[graphLine.PointCount - 2].Value);
+                }
             }
             else
             {
