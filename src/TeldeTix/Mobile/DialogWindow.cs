@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using UnityEngine;
 using TeldeTix.Mobile;
 
@@ -93,6 +94,7 @@ namespace TeldeTix.Mobile
 		private bool isInit;
 		protected ButtonType pressedButton;
 		private static int instanceCount;
+		private static int nextInstanceID;
 		private int instanceID;
 		#endregion members
 
@@ -103,8 +105,8 @@ namespace TeldeTix.Mobile
 
 			// IDs step by two so each dialog owns instanceID and instanceID + 1; NoButtons dialogs
 			// use the odd one, which GUIWindow uses to pick its drawing path.
-			instanceCount += 2;
-			instanceID = instanceCount;
+			Interlocked.Add(ref instanceCount, 2);
+			instanceID = Interlocked.Add(ref nextInstanceID, 2);
 		}
 
 		public DialogWindow(Rect _mainRect, String _title, String _message,
@@ -114,15 +116,15 @@ namespace TeldeTix.Mobile
 			show = false;
 			pressedButton = ButtonType.Unknown;
 
-			instanceCount += 2;
-			instanceID = instanceCount;
+			Interlocked.Add(ref instanceCount, 2);
+			instanceID = Interlocked.Add(ref nextInstanceID, 2);
 
 			Init(_mainRect, _title, _message, _isModal, _dialogType);
 		}
 
 
 		~DialogWindow() {
-			instanceCount -= 2;
+			Interlocked.Add(ref instanceCount, -2);
 		}
 
 		public bool IsStatusAlert {
@@ -276,6 +278,8 @@ namespace TeldeTix.Mobile
                 needsLayout = (windowStyle == null);
             }
 			buttonCount = 0;
+			buttonArrangement = ButtonArrangement.Center;
+			buttonRatio = 2.5f;
 			switch (dialogType) {
 				case Type.OK:
 					buttonCount = 1;
