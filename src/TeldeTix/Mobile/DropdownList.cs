@@ -994,6 +994,14 @@ namespace TeldeTix.Mobile
 				totalItemCountToDraw = visibleItems.Count;
 				arrowUp.Visible = false;
 				arrowDown.Visible = false;
+				float rowY = padding;
+				for (int i = 0; i < visibleItems.Count; i++)
+				{
+					Rect rowRect = visibleItems[i].Rect;
+					rowRect.y = rowY;
+					visibleItems[i].Rect = rowRect;
+					rowY += rowRect.height;
+				}
 			}
 
 			// Bounds cover the list together with its tip
@@ -1119,11 +1127,13 @@ namespace TeldeTix.Mobile
                 if (!string.IsNullOrEmpty(visibleItems[i].Description.LocalizedValue))
                 {
                     visibleItems[i].DescriptionRect.y = itemsRect.y + rect.y + rect.height / 2 - 24;
-                    visibleItems[i].DescriptionStyle = StandardDescriptionStyle;
+                    bool flipped = ReferenceEquals(visibleItems[i].DescriptionStyle, StandardFlippedDescriptionStyle) ||
+                        ReferenceEquals(visibleItems[i].DescriptionStyle, AltFlippedDescriptionStyle);
+                    visibleItems[i].DescriptionStyle = flipped ? StandardFlippedDescriptionStyle : StandardDescriptionStyle;
                     var frame = Frame;
                     if (visibleItems[i].DescriptionRect.yMax > frame.height)
                     {
-                        visibleItems[i].DescriptionStyle = AltDescriptionStyle;
+                        visibleItems[i].DescriptionStyle = flipped ? AltFlippedDescriptionStyle : AltDescriptionStyle;
                         visibleItems[i].DescriptionRect.y = itemsRect.y + rect.y + rect.height / 2 - visibleItems[i].DescriptionRect.height + 24;
                         if (visibleItems[i].DescriptionRect.y < 0)
                             LayoutDescription(visibleItems[i], true);
