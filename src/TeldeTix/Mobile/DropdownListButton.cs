@@ -189,7 +189,7 @@ namespace TeldeTix.Mobile
                     {
                         // The list stays open only while the pointer is over the list or the
                         // button. Leaving both closes it on the same pass.
-                        dropdownList.Visible = (ddlState == GUIElement.State.Hover) || (buttonState == GUIElement.State.Hover);
+                        dropdownList.Visible = canShowDropdownList && ((ddlState == GUIElement.State.Hover) || (buttonState == GUIElement.State.Hover));
                     }
                 }
             }
