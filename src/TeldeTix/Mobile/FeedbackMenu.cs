@@ -206,12 +206,15 @@ namespace TeldeTix.Mobile
         }
 
         /// <summary>
-        /// Always starts from a clean state. If any early return is taken, listControl stays null,
-        /// so the menu keeps reporting not-ready and is retried on the next access.
+        /// Always starts from a clean state, but for a selection stored before the build. If any
+        /// early return is taken, listControl stays null, so the menu keeps reporting not-ready and
+        /// is retried on the next access.
         /// </summary>
         private void Rebuild()
         {
+            var storedSelection = selectedFeedback;
             Reset();
+            selectedFeedback = storedSelection;
 
             if (feedbackClassRegistry == null)
             {
@@ -247,8 +250,8 @@ namespace TeldeTix.Mobile
 
             listControl = new DropdownListButton();
 
-            // Reset inside Rebuild has already cleared selectedFeedback, so this branch only sees
-            // a value set again after that.
+            // A selection stored before the build is kept across the Reset above and validated
+            // here.
             if (selectedFeedback != null)
             {
                 var feedbackClass = Find(selectedFeedback);
@@ -948,6 +951,11 @@ namespace TeldeTix.Mobile
         /// </summary>
         private void RequestStatistics()
         {
+            if ((feedbackClassRegistry == null) || (statisticProvider == null))
+            {
+                return;
+            }
+
             var durationSumParameters = new StatisticParameter[] { new StatisticParameter(StatisticType.Duration, StatisticMethod.Total) };
 
             for (int i = 0; i < feedbackClassRegistry.FeedbackClassCount; ++i)
