@@ -85,9 +85,9 @@ namespace TeldeTix.Mobile
 				// last.
 				results = new List<IPrivate>();
 				renderQueue = new List<IPrivate>();
-				// Zero means "no modal dialog in the queue". Otherwise it is the renderQueue
-				// position where the modal block starts, which is also the number of non-modal
-				// dialogs ahead of it.
+				// The renderQueue position where the modal block starts, which is also the number
+				// of non-modal dialogs ahead of it. Zero also stands for a queue without modal
+				// dialogs, so a queue of only modal ones is told apart by its last dialog.
 				modalGUIStartIndex = 0;
 			}
 			
@@ -112,7 +112,7 @@ namespace TeldeTix.Mobile
 			public void Add(IPrivate p)
 			{
 				results.Add(p);
-				if (modalGUIStartIndex == 0)
+				if (modalGUIStartIndex == 0 && (renderQueue.Count == 0 || !renderQueue[renderQueue.Count - 1]._IsModal))
 				{
 					renderQueue.Add(p);
 					if (p._IsModal)
@@ -245,6 +245,7 @@ namespace TeldeTix.Mobile
 				else if (modalGUIStartIndex > 0)
 				{
 					renderQueue[modalGUIStartIndex - 1].IsTopMost = false;
+					renderQueue[renderQueue.Count - 1].IsTopMost = true;
 				}
 				else
 				{
@@ -270,7 +271,7 @@ namespace TeldeTix.Mobile
 						{
 							GUI.enabled = false;
 						}
-						else if (modalGUIStartIndex > 0)
+						else if (modalGUIStartIndex > 0 || renderQueue[renderQueue.Count - 1]._IsModal)
 						{
 							GUI.enabled = (i == (renderQueue.Count - 1));
 						}
@@ -469,7 +470,7 @@ namespace TeldeTix.Mobile
 			if (g >= 0 && g < resultGroups.Length)
 			{
 				int i = (int)(sender.Index - g * maxResultsPerGroup);
-				if (i >= 0 && i < resultGroups[g].ResultCount)
+				if (i >= 0 && i < resultGroups[g].ResultCount && object.ReferenceEquals(resultGroups[g][i], sender))
 				{
 					resultGroups[g].RemoveAt(i);
 					DetermineIfModal();
@@ -1304,8 +1305,8 @@ namespace TeldeTix.Mobile
 				{
 					result.First = (int)r;
 					result.Second = dlgWindow.SelectedOptionIndex; 
-					// When a button is pressed but no option has been chosen yet, Second stays
-					// negative and the dialog stays open. First is already overwritten by then.
+					// A button without options leaves Second negative and closes the dialog. A
+					// chosen option keeps it open, so the caller reads the choice and closes it.
 					proceedRender = result.Second >= 0;
 				}
 				return proceedRender;
