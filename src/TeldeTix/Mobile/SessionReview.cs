@@ -1053,7 +1053,10 @@ namespace TeldeTix.Mobile
 					if (index >= 0 && index < currentSessionSummaries.Length)
 					{
 						var summary = currentSessionSummaries[index];
-						currentSummaryIndex = summary.SessionIndex;
+						if (summary != null)
+						{
+							currentSummaryIndex = summary.SessionIndex;
+						}
 					}
 				}
 			}
