@@ -103,6 +103,7 @@ namespace TeldeTix {
 
 			// This needs to be done inside StatusAlert to handle different kinds of status messages.
 			if (SVClient.instance == null || !SVClient.instance.IsConnected()) {
+				lastGlobalStatusCode = null;
 				if (messageBox != null) {
 					messageBox.Close();
 					messageBox = null;
