@@ -66,7 +66,8 @@ public class ToolTip : MonoBehaviour
 
 	#region Init
 
-	public ToolTip()
+	// Built in Awake, not in a constructor, since resources cannot be loaded in a constructor.
+	private void Awake()
 	{		
 		// The 42 px border on one side keeps the arrow part of the texture from stretching. The
 		// padding on the arrow side is the border plus 5, so the text stays clear of the arrow.
