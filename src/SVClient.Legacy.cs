@@ -3,7 +3,7 @@
 // Kept out of the build: see README.md.
 public partial class SVClient
 {
-    // From SVClient.5.cs, lines 515-527: the first DoRequestSummaries body, which names fields that exist nowhere (rewritten in SVClient.5.cs).
+    // From SVClient.Summaries.cs: the first DoRequestSummaries body, which names fields that exist nowhere (rewritten in SVClient.Summaries.cs).
         virtualDevice.RequestSessionReviewSummaries(appHandle, ActiveUser.instance.GetName(), basicParameters, convertedTrainingCategoryFilter, filteringParameters.SessionStartIndex, filteringParameters.SessionCount, filteringParameters.AscendingOrder);
         // The converted filter strings are released as soon as the request has been issued. They
         // are not used by the polling below.
@@ -18,14 +18,14 @@ public partial class SVClient
             virtualDevice.FetchSessionReviewSummaries();
             if (virtualDevice.isSessionReviewSummariesReceived)
 
-    // From SVClient.5.cs, lines 533-537: its end.
+    // From SVClient.Summaries.cs: its end.
 
         var sessionReview = virtualDevice.sessionReviewSummaries;
         Error error = default(Error);
         // An empty error string means success, so the default Error is passed on.
         if (!string.IsNullOrEmpty(sessionReview.error))
 
-    // From SVClient.6.cs, lines 355-362: Close through JNI (Android only).
+    // From SVClient.Lifecycle.cs: Close through JNI (Android only).
         using (AndroidJavaClass jc = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
         {
             using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
@@ -35,7 +35,7 @@ public partial class SVClient
         }
 
 
-    // From SVClient.6.cs, lines 370-390: LoadDifficultyLevels through JNI (Android only).
+    // From SVClient.Lifecycle.cs: LoadDifficultyLevels through JNI (Android only).
         using (AndroidJavaClass jc = new AndroidJavaClass("com/unity3d/player/UnityPlayer"))
         {
             using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
@@ -58,7 +58,7 @@ public partial class SVClient
         }
 
 
-    // From SVClient.7.cs, lines 328-671: the decompiled iterators: i is RequestSubSessionReviewData (SVClient.cs), q is DoRequestSummaries (SVClient.5.cs).
+    // From SVClient.NativeTypes.cs: the decompiled iterators: i is RequestSubSessionReviewData (SVClient.cs), q is DoRequestSummaries (SVClient.Summaries.cs).
 
 	private sealed partial class i : IEnumerator, IDisposable, IEnumerator<object>
 	{
@@ -404,7 +404,7 @@ public partial class SVClient
 		}
 	}
 
-    // From SVClient_All_New.cs, lines 432-481: the summary attribute monikers, which need the missing TeldeTix.Alive.Session.SessionAttributeContract, and the first, empty link-property tables.
+    // From SVClient.NativeMethods.cs: the summary attribute monikers, which need the missing TeldeTix.Alive.Session.SessionAttributeContract, and the first, empty link-property tables.
     private readonly static IDictionary<string, string> SummaryAttributeMonikers = new Dictionary<string, string>
     {
         { "path", "filePath" },
@@ -456,7 +456,7 @@ public partial class SVClient
     };
     
 
-    // From SVClient_All_New.cs, lines 544-589: the legacy events, delegates and classes, whose names SVClient.cs and SVClient.7.cs hold.
+    // From SVClient.NativeMethods.cs: the legacy events, delegates and classes, whose names SVClient.cs and SVClient.NativeTypes.cs hold.
     [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
     public class HeartBeatEvent 
     {
@@ -504,7 +504,7 @@ public partial class SVClient
     [Obsolete("This is an anti-pattern which exists only for legacy reasons, and SHALL go away soon!")]
     public class NewSessionEvent
 
-    // From SVClient_All_New.cs, lines 605-641: GetSummaryFieldOffsetMap, which needs the missing SVPrototypeApplicationSessionSummaryData.
+    // From SVClient.NativeMethods.cs: GetSummaryFieldOffsetMap, which needs the missing SVPrototypeApplicationSessionSummaryData.
             summaryFieldOffsetMap = new Dictionary<string, int>
             {
                 { "dateTime", Marshal.OffsetOf(typeof(SVPrototypeApplicationSessionSummaryData), "dateTime").ToInt32() },

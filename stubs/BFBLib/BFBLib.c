@@ -52,7 +52,7 @@ enum { OK = 0, GENERIC = 1, INVALID = 2 };
 typedef int32_t SVResult;
 typedef void *SVApp;
 
-/* interop structs, 64-bit layouts of src/SVClient.7.cs and TeldeTix/BFBLibInterop */
+/* interop structs, 64-bit layouts of src/SVClient.NativeTypes.cs and TeldeTix/BFBLibInterop */
 typedef struct { int32_t length; const char *data; } SVString;
 typedef struct { const SVString *codeString, *message, *context, *trace; } SVLastError;
 typedef struct { int32_t size; void *entries; } SVList;

@@ -1,36 +1,61 @@
-namespace TeldeTix.Biofeedback {
-	/// <summary>
-	/// Device error kind enumeration.  Tells the nature of the error, particularly in respect to pausing the device
-	/// </summary>
-	public enum DeviceErrorKind {
-		/// <summary>
-		/// No error.  The operation completed successfully
-		/// </summary>
-		None,
+using TeldeTix.Data;
 
-		/// <summary>
-		/// The operation is complete, but an error detected in that operation will result in pausing the current session
-		/// </summary>
-		PausingError,
+namespace TeldeTix.Biofeedback
+{
+    /// <summary>
+    /// Contract for one sensor device; feedback settings, calibration and data channels are all
+    /// keyed by string names.
+    /// </summary>
+    public interface IDevice
+    {
+        string Name { get; }
+        string UserFriendlyName { get; }
+        DeviceErrorKind LastErrorKind { get; }
+        string LastErrorMessage { get; }
+        IDeviceStatusExtras StatusExtras { get; }
+        /// <summary>
+        /// Target and starting levels are stored per feedback name, so each feedback on a device
+        /// has its own pair.
+        /// </summary>
+        void SetTargetLevel(string feedback, float targetLevel);
 
-		/// <summary>
-		/// An error occured, but the device would attempt to retry the operation and would not pause the session while
-		/// doing so
-		/// </summary>
-		NonPausingError
-	}
+        void SetStartingLevel(string feedback, float startingLevel);
+        /// <summary>
+        /// Returns false when no level is known for the feedback; the out value is then not
+        /// meaningful.
+        /// </summary>
+        bool TryGetTargetLevel(string feedback, out float targetLevel);
+        bool TryGetStartingLevel(string feedback, out float startingLevel);
 
-	/// <summary>
-	/// Callback that is called each time a new data cahnnel is ready as a result of <c>IDevice.Update ()</c> or
-	/// iterative <c>IDevice.UpdateStep()</c> calls
-	/// </summary>
-	/// <param name="device">Device</param>
-	/// <param name="measurementId">Measurement id</param>
-	/// <param name="dataChannel">Data channel</param>
-	public delegate void DataChannelUpdatedDelegate (IDevice device, string measurementId, TeldeTix.Data.IDataChannel dataChannel);
+        void Recalibrate(string feedback);
+        void RecalibrateStartingLevel(string feedback);
+        void RecalibrateTargetLevel(string feedback);
 
-	/// <summary>
-	/// Raised with an extra status text from a device, separate from the data channel updates.
-	/// </summary>
-	public delegate void DeviceStatusExtraUpdatedDelegate (IDevice device, string extra);
+        void EnableAutoRecalibrate(string feedback);
+        void DisableAutoRecalibrate(string feedback);
+
+        /// <summary>
+        /// Channels are looked up by measurement id; the ids a device offers are listed by
+        /// MeasurementRegistry.
+        /// </summary>
+        IDataChannel GetDataChannel(string measurementId);
+        ISpectralDataChannel GetSpectralDataChannel(string measurementId);
+
+        /// <summary>
+        /// Raised for every channel; use ScalarDataChannelEvents to listen to a single measurement
+        /// only.
+        /// </summary>
+        event DataChannelUpdatedDelegate DataChannelUpdated;
+        event SpectralDataChannelUpdatedDelegate SpectralDataChannelUpdated;
+
+        IMeasurementRegistry MeasurementRegistry { get; }
+
+        void TryRestart();
+
+        string GetConfigurationOption(string optionName);
+        void SetConfigurationOption(string optionName, string optionValue);
+
+        IDeviceScalarDataChannelEvents ScalarDataChannelEvents { get; }
+        IDeviceSpectralDataChannelEvents SpectralDataChannelEvents { get; }
+    }
 }
