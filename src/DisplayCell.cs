@@ -464,7 +464,7 @@ public class DisplayCell
 			// events and changes their type to Used.
 			bool isEnterEvent = Event.current.isKey && Event.current.type == EventType.KeyDown;
 			
-			string result2 = GUI.TextField(this.valueRect, this.value, this.usedStyle);
+			string editedText = GUI.TextField(this.valueRect, this.value, this.usedStyle);
 			
 			// A key-down that the text field consumed is treated as a commit, and the field's text
 			// is only copied into value then. Other typing is shown but not stored.
@@ -478,25 +478,25 @@ public class DisplayCell
 					bool requiresGuiTextFieldRedraw = false;
 					// An empty entry is accepted as the value without parsing, and numericValue
 					// keeps its previous number.
-					if(string.IsNullOrEmpty(result2))
+					if(string.IsNullOrEmpty(editedText))
 					{
-						this.value = result2;
+						this.value = editedText;
 					}
 					else if(this.fixedFractionDigitCount < 0)
 					{
 						float parsedValue;
-						isParseError = !float.TryParse(result2, out parsedValue);
+						isParseError = !float.TryParse(editedText, out parsedValue);
 						
 						if(!isParseError)
 						{
 							this.numericValue = parsedValue;
-							this.value = result2;
+							this.value = editedText;
 						}
 					}
 					else if(this.fixedFractionDigitCount == 0)
 					{
 						float parsedValue;
-						isParseError = !float.TryParse(result2, out parsedValue);
+						isParseError = !float.TryParse(editedText, out parsedValue);
 						
 						if(!isParseError)
 						{
@@ -518,7 +518,7 @@ public class DisplayCell
 					else if(this.fixedFractionDigitCount > 0)
 					{
 						float parsedValue;
-						isParseError = !float.TryParse(result2, out parsedValue);
+						isParseError = !float.TryParse(editedText, out parsedValue);
 						
 						if(!isParseError)
 						{
@@ -543,7 +543,7 @@ public class DisplayCell
 				}
 				else
 				{
-					this.value = result2;
+					this.value = editedText;
 				}
 			}
 		}

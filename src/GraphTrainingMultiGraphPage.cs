@@ -191,8 +191,7 @@ public class GraphTrainingMultiGraphPage : GraphTrainingPageBase
         foreach(var graph in config.Graphs)
             PauseGraph<GraphSite>(graph);
 
-        bool? its = AllGraphsPaused;
-        if(its == false)
+        if(AllGraphsPaused == false)
         {
             StopGraphs();
         }
@@ -219,8 +218,7 @@ public class GraphTrainingMultiGraphPage : GraphTrainingPageBase
         foreach(var graph in config.Graphs)
             ResumeGraph<GraphSite>(graph);
 
-        bool? its = AllGraphsResumed;
-        if(its == false)
+        if(AllGraphsResumed == false)
         {
             StopGraphs();
         }

@@ -41,8 +41,8 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 	protected float accumulatedScore;
 	protected float totalTime;
 	protected float totalTimeAbove50Percent;
-	protected float currentTimePeriodAbout50Percent;
-	protected float lastTimePeriodAbout50Percent;
+	protected float currentPeriodAbove50Percent;
+	protected float longestPeriodAbove50Percent;
 	protected int highSmoothnessTimePeriodCount;
 	protected float lowSmoothnessTime;
 	protected float middleSmoothnessTime;
@@ -399,23 +399,22 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 							// A zero current period marks the first frame of a new stretch above
 							// 0.5. That is the only place the period count grows, which is why the
 							// else branch resets the period to exactly 0.
-							if( currentTimePeriodAbout50Percent == 0 )
+							if( currentPeriodAbove50Percent == 0 )
 							{
 								highSmoothnessTimePeriodCount++;
 							}
-							currentTimePeriodAbout50Percent += Time.deltaTime;
+							currentPeriodAbove50Percent += Time.deltaTime;
 
-							// Despite its name, lastTimePeriodAbout50Percent holds the longest
-							// stretch so far. It is updated while a stretch is still growing, so
-							// the figure shown is live.
-							if( currentTimePeriodAbout50Percent > lastTimePeriodAbout50Percent )
+							// It is updated while a stretch is still growing, so the figure shown
+							// is live.
+							if( currentPeriodAbove50Percent > longestPeriodAbove50Percent )
 							{
-								lastTimePeriodAbout50Percent = currentTimePeriodAbout50Percent;
+								longestPeriodAbove50Percent = currentPeriodAbove50Percent;
 							}
 						}
 						else
 						{
-							currentTimePeriodAbout50Percent = 0;
+							currentPeriodAbove50Percent = 0;
 						}
 
 						GetTimeZoneNumbers();
@@ -456,8 +455,8 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 		highSmoothnessTime = 0;
 
 		accumulatedScore = 0;
-		currentTimePeriodAbout50Percent = 0;
-		lastTimePeriodAbout50Percent = 0;
+		currentPeriodAbove50Percent = 0;
+		longestPeriodAbove50Percent = 0;
 		totalTimeAbove50Percent = 0;
 		highSmoothnessTimePeriodCount = 0;
 		GetTimeZoneNumbers();
@@ -534,7 +533,7 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 	protected void GetTimeZoneNumbers()
 	{
 		// The values are floored to whole seconds, so 9.9 s shows as 9.
-		timeZoneFirstNumber = Mathf.FloorToInt( lastTimePeriodAbout50Percent ).ToString();
+		timeZoneFirstNumber = Mathf.FloorToInt( longestPeriodAbove50Percent ).ToString();
 		timeZoneSecondNumber = Mathf.FloorToInt( totalTimeAbove50Percent ).ToString();
 		// The count is zero until the first stretch above 0.5, so the guard avoids dividing by
 		// zero and shows "0". The average is total time above 0.5 divided by the number of

@@ -22,8 +22,8 @@ public class GraphTrainingPageAccumulatedScoreBar : GraphTrainingPageBase {
 	
 	protected float totalTime = 0.0f;
 	protected float totalTimeAbove50Percent = 0.0f;
-	protected float currentTimePeriodAbout50Percent = 0.0f;
-	protected float lastTimePeriodAbout50Percent = 0.0f;
+	protected float currentPeriodAbove50Percent = 0.0f;
+	protected float longestPeriodAbove50Percent = 0.0f;
 	protected int highSmoothnessTimePeriodCount = 0;
 	protected float lowSmoothnessTime = 0.0f;
 	protected float middleSmoothnessTime = 0.0f;
@@ -261,8 +261,8 @@ public class GraphTrainingPageAccumulatedScoreBar : GraphTrainingPageBase {
 		middleSmoothnessTime = 0.0f;
 		highSmoothnessTime = 0.0f;
 		accumulatedScore = 0.0f;
-		currentTimePeriodAbout50Percent = 0.0f;
-		lastTimePeriodAbout50Percent = 0.0f;
+		currentPeriodAbove50Percent = 0.0f;
+		longestPeriodAbove50Percent = 0.0f;
 		totalTimeAbove50Percent = 0.0f;
 		highSmoothnessTimePeriodCount = 0;
 		

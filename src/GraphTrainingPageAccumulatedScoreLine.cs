@@ -27,8 +27,8 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 	
 	protected float totalTime = 0.0f;
 	protected float totalTimeAbove50Percent = 0.0f;
-	protected float currentTimePeriodAbout50Percent = 0.0f;
-	protected float lastTimePeriodAbout50Percent = 0.0f;
+	protected float currentPeriodAbove50Percent = 0.0f;
+	protected float longestPeriodAbove50Percent = 0.0f;
 	protected int highSmoothnessTimePeriodCount = 0;
 	
 	protected float updateTimer = 0.0f;
@@ -362,18 +362,16 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 							// A zero current period marks the start of a new stretch above 0.5, so
 							// each stretch is counted once. For example, 4 s above, 2 s below,
 							// then 6 s above gives a count of 2, a total of 10 and a longest of 6.
-							if (currentTimePeriodAbout50Percent == 0.0f)
+							if (currentPeriodAbove50Percent == 0.0f)
 								highSmoothnessTimePeriodCount++;
 							
-							currentTimePeriodAbout50Percent += Time.deltaTime;
+							currentPeriodAbove50Percent += Time.deltaTime;
 							
-							// lastTimePeriodAbout50Percent holds the longest stretch so far, not
-							// the most recent one.
-							if (currentTimePeriodAbout50Percent > lastTimePeriodAbout50Percent)
-								lastTimePeriodAbout50Percent = currentTimePeriodAbout50Percent;
+							if (currentPeriodAbove50Percent > longestPeriodAbove50Percent)
+								longestPeriodAbove50Percent = currentPeriodAbove50Percent;
 						}
 						else
-							currentTimePeriodAbout50Percent = 0.0f;
+							currentPeriodAbove50Percent = 0.0f;
 						
 						GetTimeZoneNumbers();
 					}
@@ -404,8 +402,8 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 		
 		totalTime = 0.0f;
 		accumulatedScore = 0.0f;
-		currentTimePeriodAbout50Percent = 0.0f;
-		lastTimePeriodAbout50Percent = 0.0f;
+		currentPeriodAbove50Percent = 0.0f;
+		longestPeriodAbove50Percent = 0.0f;
 		totalTimeAbove50Percent = 0.0f;
 		highSmoothnessTimePeriodCount = 0;
 		
@@ -454,7 +452,7 @@ public class GraphTrainingPageAccumulatedScoreLine : GraphTrainingPageBase {
 	
 	protected void GetTimeZoneNumbers() {
 		// All three values are floored to whole seconds for display.
-		timeZoneFirstNumber = Mathf.FloorToInt(lastTimePeriodAbout50Percent).ToString();
+		timeZoneFirstNumber = Mathf.FloorToInt(longestPeriodAbove50Percent).ToString();
 		timeZoneSecondNumber = Mathf.FloorToInt(totalTimeAbove50Percent).ToString();
 		// The average guards against zero periods by showing "0". For example, 10 s total over 2
 		// periods shows "5".

@@ -22,8 +22,8 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 	
 	protected float totalTime = 0;
 	protected float totalTimeAbove50Percent = 0;
-	protected float currentTimePeriodAbout50Percent = 0;
-	protected float lastTimePeriodAbout50Percent = 0;
+	protected float currentPeriodAbove50Percent = 0;
+	protected float longestPeriodAbove50Percent = 0;
 	protected float lowSmoothnessTime = 0;
 	protected float middleSmoothnessTime = 0;
 	protected float highSmoothnessTime = 0;
@@ -601,7 +601,7 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 	protected void GetTimeZoneNumbers()
 	{
 		// Shown as whole seconds, truncated: 12.9 s displays as "12".
-		timeZoneFirstNumber = Mathf.FloorToInt(lastTimePeriodAbout50Percent).ToString();
+		timeZoneFirstNumber = Mathf.FloorToInt(longestPeriodAbove50Percent).ToString();
 		timeZoneSecondNumber = Mathf.FloorToInt(totalTimeAbove50Percent).ToString();
 	}
 	
@@ -680,19 +680,18 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 						if (animationValue > 0.5f)
 						{
 							totalTimeAbove50Percent += Time.deltaTime;
-							currentTimePeriodAbout50Percent += Time.deltaTime;
+							currentPeriodAbove50Percent += Time.deltaTime;
 							
-							// lastTimePeriodAbout50Percent holds the longest streak so far, not
-							// the most recent one. It only ever grows until Stop.
-							if (currentTimePeriodAbout50Percent > lastTimePeriodAbout50Percent)
+							// It only ever grows until Stop.
+							if (currentPeriodAbove50Percent > longestPeriodAbove50Percent)
 							{
-								lastTimePeriodAbout50Percent = currentTimePeriodAbout50Percent;
+								longestPeriodAbove50Percent = currentPeriodAbove50Percent;
 							}
 
 						}
 						else
 						{
-							currentTimePeriodAbout50Percent = 0f;
+							currentPeriodAbove50Percent = 0f;
 						}
 		
 						GetTimeZoneNumbers();
@@ -769,8 +768,8 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase
 		middleSmoothnessTime = 0f;
 		highSmoothnessTime = 0f;
 		accumulatedScore = 0f;
-		currentTimePeriodAbout50Percent = 0;
-		lastTimePeriodAbout50Percent = 0;
+		currentPeriodAbove50Percent = 0;
+		longestPeriodAbove50Percent = 0;
 		totalTimeAbove50Percent = 0;
 		
 		LFHFRatio = "0.00";

@@ -6,7 +6,7 @@ using TeldeTix.Diagnostics;
 using TeldeTix.Localization;
 using TeldeTix.Links;
 using Screen = TeldeTix.Screen;
-using String2 = TeldeTix.Localization.String;
+using LocalizedString = TeldeTix.Localization.String;
 
 [RequireComponent (typeof (Camera))]
 public class LineGraph : MonoBehaviour
@@ -227,11 +227,11 @@ public class LineGraph : MonoBehaviour
 				GUI.color = ContentColor.Value;
 			}
 
-			String2 labelToDraw;
+			LocalizedString labelToDraw;
 			if (Screen.AspectRatio > 1.0f) {
-				labelToDraw = (String2)((linkProp != null ? linkProp.Label : null) ?? string.Empty);
+				labelToDraw = (LocalizedString)((linkProp != null ? linkProp.Label : null) ?? string.Empty);
 			} else {
-				labelToDraw = (String2)((linkProp != null ? linkProp.ShortLabel : null) ?? string.Empty);
+				labelToDraw = (LocalizedString)((linkProp != null ? linkProp.ShortLabel : null) ?? string.Empty);
 			}
 
 			Vector2 labelSize = fontStyle.CalcSize(new GUIContent(labelToDraw.LocalizedValue));

@@ -266,17 +266,17 @@ public class MMPageSessionReview : MMPageBase
 					//This is the popup list that displays after clicking on history button
 					historySection.popUp.Frame = mainBackgroundRect;
 					historySection.popUp.Offset = new Vector2(0, 0);
-					Rect tr = historySection.popUp.TipRect;
+					Rect tipRect = historySection.popUp.TipRect;
 					// This places the popup's tip at the bottom edge of the history button, 2
 					// pixels above it. The position is expressed relative to mainBackgroundRect,
 					// because that is the popup's Frame.
-					Vector2 tro = new Vector2(
-						historySection.button.rect.x - mainBackgroundRect.x + tr.x +
-						tr.width / 2f,
+					Vector2 tipOffset = new Vector2(
+						historySection.button.rect.x - mainBackgroundRect.x + tipRect.x +
+						tipRect.width / 2f,
 						historySection.button.rect.y - mainBackgroundRect.y +
-						historySection.button.rect.height - tr.height - 2f
+						historySection.button.rect.height - tipRect.height - 2f
 					);
-					historySection.popUp.Offset = tro;
+					historySection.popUp.Offset = tipOffset;
 
 					//Text Suggestion depending on totals. 
 					GetTotalsSuggestion();

@@ -151,11 +151,11 @@ public class MockConnection : Singleton<MockConnection> {
 		GUILayout.EndHorizontal();
 
 		GUILayout.BeginHorizontal();
-		var oldSimErrorOccurred = GUILayout.Toggle(simErrorOccured, "Force device error");
+		var newSimErrorOccurred = GUILayout.Toggle(simErrorOccured, "Force device error");
 		// Native calls happen only when the toggle flips, not on every OnGUI pass.
-		if (oldSimErrorOccurred != simErrorOccured)
+		if (newSimErrorOccurred != simErrorOccured)
 		{
-			simErrorOccured = oldSimErrorOccurred;
+			simErrorOccured = newSimErrorOccurred;
 			if (simErrorOccured)
 			{
 				var simErrorText = SVString.Alloc("SVClient simulated device error");

@@ -26,11 +26,11 @@ public class SVGUIElementGroup : GUIElement {
         items = _items;
         caption = _caption;
 
-        Font sourceSansPro20 = (Font)Resources.Load("Fonts/DIN 20");
+        Font din20 = (Font)Resources.Load("Fonts/DIN 20");
 
         labelStyle.clipping = TextClipping.Overflow;
         labelStyle.alignment = TextAnchor.MiddleCenter;
-        labelStyle.font = sourceSansPro20;
+        labelStyle.font = din20;
         labelStyle.wordWrap = false;
         labelStyle.normal.textColor = new Color(1, 1, 1);
         labelStyle.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/title_bg");

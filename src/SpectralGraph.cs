@@ -9,7 +9,7 @@ using TeldeTix.Data;
 using TeldeTix.Localization;
 using TeldeTix.Mobile;
 
-using SScreen = TeldeTix.Screen;
+using Screen = TeldeTix.Screen;
 
 public class SpectralGraph : GraphBase {
 
@@ -278,7 +278,7 @@ public class SpectralGraph : GraphBase {
 		if(visible) {
 			if(transformedData != null) {
 				GL.PushMatrix();
-				SScreen.GL.LoadPixelMatrix();
+				Screen.GL.LoadPixelMatrix();
 
 				for(int ii = 0; ii < transformedData.Length; ii++) {
 					Rect rect = transformedData[ii];
@@ -650,7 +650,7 @@ public class SpectralGraph : GraphBase {
 
 	protected override void OnAwake() {
 		base.OnAwake();
-		noDataMessageStyle.font = Calc.DefaultFontProvider.GetFont(SScreen.AdjustFontSize(originalNoDataMessageFontSize));
+		noDataMessageStyle.font = Calc.DefaultFontProvider.GetFont(Screen.AdjustFontSize(originalNoDataMessageFontSize));
 		originalNoDataMessageFont = noDataMessageStyle.font;
 		noDataMessageStyle.wordWrap = true;
 		noDataMessageStyle.alignment = TextAnchor.MiddleCenter;
@@ -667,7 +667,7 @@ public class SpectralGraph : GraphBase {
 				// the same base instead of a previously shrunk font.
 				noDataMessageStyle.font = originalNoDataMessageFont;
 				int fontSize;
-				noDataMessageRect.height = noDataMessageStyle.CalcSize(noDataMessage.LocalizedValue, new Vector2(noDataMessageRect.width, noDataMessageRect.height), SScreen.AdjustFontSize(originalNoDataMessageFontSize), out fontSize).y;
+				noDataMessageRect.height = noDataMessageStyle.CalcSize(noDataMessage.LocalizedValue, new Vector2(noDataMessageRect.width, noDataMessageRect.height), Screen.AdjustFontSize(originalNoDataMessageFontSize), out fontSize).y;
 				noDataMessageRect.x = (guiGraphRect.x + (guiGraphRect.width / 2)) - (noDataMessageRect.width / 2);
 				noDataMessageRect.y = (guiGraphRect.y + (guiGraphRect.height / 2)) - (noDataMessageRect.height / 2);
 			}

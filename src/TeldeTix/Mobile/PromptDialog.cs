@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 using TeldeTix.Localization;
-using String2 = TeldeTix.Localization.String;
+using LocalizedString = TeldeTix.Localization.String;
 
 namespace TeldeTix.Mobile {
     public class PromptDialog {
@@ -20,7 +20,7 @@ namespace TeldeTix.Mobile {
         protected RollButton[] buttons = new RollButton[8];
         protected object[] buttonsIDs = new object[8];
 
-        protected String2 text = (String2)string.Empty, title = (String2)string.Empty;
+        protected LocalizedString text = (LocalizedString)string.Empty, title = (LocalizedString)string.Empty;
 
         protected object lastResult = null;
 
@@ -235,7 +235,7 @@ namespace TeldeTix.Mobile {
 			Vector2 localButtonSize = buttonSize;
 		
             //calc text/text area size
-            if (text != (String2)string.Empty) {
+            if (text != (LocalizedString)string.Empty) {
                 int numberOfLines = 0;
                 Vector2 textSize = Calc.CalcSize(text.LocalizedValue,
                     textStyle, textRect.width, out numberOfLines);

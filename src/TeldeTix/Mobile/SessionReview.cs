@@ -1163,7 +1163,7 @@ namespace TeldeTix.Mobile
 				if (currentSessionSummaries != null && startIndex >= 0)
 				{
 					int summaryStartIndexInBatch = -1;
-					int summaryBatchSize = -1;
+					int summaryEndIndexInBatch = -1;
 					for (int i = startIndex; i < currentSessionSummaries.Length && i < startIndex + count; ++i)
 					{
 						MutableSummary summary = currentSessionSummaries[i];
@@ -1183,11 +1183,10 @@ namespace TeldeTix.Mobile
 							
 							summary.CurrentState = Summary.State.Pending;
 							lastRequestedSummaries.Add(i);
-							// The run closes at the last slot of the range or of the array. Here
-							// summaryBatchSize holds the run's last index, not a count.
+							// The run closes at the last slot of the range or of the array.
 							if ((i + 1 >= currentSessionSummaries.Length) || (i + 1 >= startIndex + count))
 							{
-								summaryBatchSize = i;
+								summaryEndIndexInBatch = i;
 							}
 						}
 						else
@@ -1197,27 +1196,27 @@ namespace TeldeTix.Mobile
 							// 3.
 							if (summaryStartIndexInBatch >= 0)
 							{
-								summaryBatchSize = i - 1;
-								if (summaryBatchSize < 0)
+								summaryEndIndexInBatch = i - 1;
+								if (summaryEndIndexInBatch < 0)
 								{
-									summaryBatchSize = 0;
+									summaryEndIndexInBatch = 0;
 								}
 							}
 						}
-						if (summaryStartIndexInBatch >= 0 && summaryBatchSize >= 0)
+						if (summaryStartIndexInBatch >= 0 && summaryEndIndexInBatch >= 0)
 						{
-							var count2 = summaryBatchSize - summaryStartIndexInBatch + 1;
+							var summaryCount = summaryEndIndexInBatch - summaryStartIndexInBatch + 1;
 							SVClient.instance.RequestSummaries(new TeldeTix.SessionReview.FilteringParameters()
 							                                   {
 								SessionFeedback = currentFilter.SessionFeedback,
 								StatisticFeedback = currentFilter.StatisticFeedback,
 								TrainingCategoryFilter = currentFilter.TrainingCategoryFilter,
 								SessionStartIndex = summaryStartIndexInBatch,
-								SessionCount = count2
+								SessionCount = summaryCount
 							});
 
 							summaryStartIndexInBatch = -1;
-							summaryBatchSize = -1;
+							summaryEndIndexInBatch = -1;
 						}
 					}
 				}
