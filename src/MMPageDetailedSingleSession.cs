@@ -853,7 +853,7 @@ public class MMPageDetailedSingleSession : MMPageBase
     string SecondsToLongTimeString(string seconds)
     {
         float time = float.Parse(seconds);
-        int seconds2 = 0;
+        int wholeSeconds = 0;
         int minutes = 0;
         int hours = 0;
         string output = string.Empty;
@@ -872,7 +872,7 @@ public class MMPageDetailedSingleSession : MMPageBase
 
         if (time < 60)
         {
-            seconds2 = Mathf.RoundToInt(time);
+            wholeSeconds = Mathf.RoundToInt(time);
         }
 
         if (hours > 0)
@@ -885,9 +885,9 @@ public class MMPageDetailedSingleSession : MMPageBase
             output += (minutes == 1) ? string.Format("{0} minute ", minutes) : string.Format("{0} minutes ", minutes);
         }
 
-        if (seconds2 > 0 || minutes > 0 || hours > 0)
+        if (wholeSeconds > 0 || minutes > 0 || hours > 0)
         {
-            output += (seconds2 == 1) ? string.Format("{0} second", seconds2) : string.Format("{0} seconds", seconds2);
+            output += (wholeSeconds == 1) ? string.Format("{0} second", wholeSeconds) : string.Format("{0} seconds", wholeSeconds);
         }
         return output;
     }

@@ -412,7 +412,7 @@ public class MMPageMultiSession : MMPageBase {
 				tooltipRect.height = tooltipHeight;
 
 				// Title average HRV
-				UnityEngine.Vector2 s1 = avgTextStyle.CalcSize(new UnityEngine.GUIContent(textHRVAvg.LocalizedValue));
+				UnityEngine.Vector2 textSize = avgTextStyle.CalcSize(new UnityEngine.GUIContent(textHRVAvg.LocalizedValue));
 				avgTextRect.x = barGraph.mainRect.x;
 				avgTextRect.y = barGraph.mainRect.y + barGraph.mainRect.height;
 				avgTextRect.width = barGraph.mainRect.width;
@@ -433,9 +433,9 @@ public class MMPageMultiSession : MMPageBase {
 	
 	void LayoutLoadingMessage() {
 		loadingText = (TeldeTix.Localization.String)"loading, please wait...";
-		UnityEngine.Vector2 s1 = suggestionTextStyle.CalcSize(new UnityEngine.GUIContent(loadingText.LocalizedValue));
-		loadingRect.width = s1.x;
-		loadingRect.height = s1.y;
+		UnityEngine.Vector2 textSize = suggestionTextStyle.CalcSize(new UnityEngine.GUIContent(loadingText.LocalizedValue));
+		loadingRect.width = textSize.x;
+		loadingRect.height = textSize.y;
 		loadingRect = TeldeTix.Mobile.Calc.AlignRectInRect(loadingRect, mainContentRect, TeldeTix.Mobile.Calc.Align.CenterCenter, new UnityEngine.Vector2(0, 0), true);
 	}
 
@@ -799,10 +799,9 @@ public class MMPageMultiSession : MMPageBase {
 
 		UnityEngine.Rect navBarFrame;
 		{
-			UnityEngine.Rect navBarFrame1 = this.navBar.Frame;
 			// The nav bar's Bounds are relative to its Frame, so they are shifted into screen
 			// space before the overlap test.
-			navBarFrame = new UnityEngine.Rect(navBarFrame1.x + this.navBar.Bounds.x, this.navBar.Frame.y + this.navBar.Bounds.y, this.navBar.Bounds.width, this.navBar.Bounds.height);
+			navBarFrame = new UnityEngine.Rect(this.navBar.Frame.x + this.navBar.Bounds.x, this.navBar.Frame.y + this.navBar.Bounds.y, this.navBar.Bounds.width, this.navBar.Bounds.height);
 		}
 
 		for (int i = 0; i < this.suggestionTextLines.Count; ++i) {

@@ -1365,12 +1365,12 @@ public class SRBarGraph : MonoBehaviour
 				break;
 			case SessionStatistics.StatisticType.SCLSTAverage:
 				{
-                    var scl2 = value.Value;
-                    if (scl2 < SCLSTTooLow)
+                    var sclstAverage = value.Value;
+                    if (sclstAverage < SCLSTTooLow)
                         bars[index].type = BarType.Unsatisfactory;
-                    else if (scl2 >= SCLSTTooLow && scl2 < SCLSTLow)
+                    else if (sclstAverage >= SCLSTTooLow && sclstAverage < SCLSTLow)
                         bars[index].type = BarType.Satisfactory;
-					else if (scl2 >= SCLSTLow)
+					else if (sclstAverage >= SCLSTLow)
 						bars[index].type = BarType.Good;
                 }
 				break;
@@ -1707,8 +1707,8 @@ public class SRBarGraph : MonoBehaviour
 				{
 					// Labels run downward from labelMax in steps of labelIncrement, matching the
 					// top-to-bottom placement in PlaceAxisYLabel.
-					var value3 = this.labelMax - (labelIncrement * i);
-					labelsAxisY[i] = value3.ToString() + " " + txt;
+					var labelValue = this.labelMax - (labelIncrement * i);
+					labelsAxisY[i] = labelValue.ToString() + " " + txt;
 				}
 			}
 		}

@@ -458,15 +458,15 @@ public partial class SVClient : Singleton<SVClient>,
 				}
 				var spectrumBinSize = Marshal.SizeOf( typeof( SVPrototypeApplicationSpectrumBin ) );
 				int count = 0;
-				IntPtr iter2 = entry.Spectrum;
+				IntPtr binIter = entry.Spectrum;
 				// Bins are NumBins times the marshalled bin size, e.g. 64 bins of 16 bytes span
 				// 1024 bytes.
-				IntPtr endIter2 = new IntPtr( entry.Spectrum.ToInt64() + entry.NumBins * spectrumBinSize);
-				while ( iter2 != endIter2 ) {
+				IntPtr binEnd = new IntPtr( entry.Spectrum.ToInt64() + entry.NumBins * spectrumBinSize);
+				while ( binIter != binEnd ) {
 					var spectrumBin = (SVPrototypeApplicationSpectrumBin)Marshal.PtrToStructure(
-						iter2, typeof( SVPrototypeApplicationSpectrumBin ) );
+						binIter, typeof( SVPrototypeApplicationSpectrumBin ) );
 					channel[count] = new Vector2( (float)spectrumBin.Frequency, (float)spectrumBin.Value );
-					iter2 = new IntPtr( iter2.ToInt64() + spectrumBinSize );
+					binIter = new IntPtr( binIter.ToInt64() + spectrumBinSize );
 					++count;
 				}
 				OnSpectralDataChannelUpdated( measurementId, channel );

@@ -183,7 +183,7 @@ public class ShowHideBottomGraphsButton : MonoBehaviour {
   {
     needsLayout = false;
     Rect r = new Rect();
-    Rect r2;
+    Rect vacantArea;
     // When the panel is hidden, the button sits in the bottom-right corner of the screen. Passing
     // the whole screen as the frame first lets Bounds report the button's natural size.
     if (BottomGraphsVisible == false) {
@@ -195,10 +195,10 @@ public class ShowHideBottomGraphsButton : MonoBehaviour {
       r.x = TeldeTix.Screen.Width - rightPadding - r.width;
       r.y = TeldeTix.Screen.Height - bottomPadding - r.height;
     } else {
-      r2 = bottomGraphsManager.SliderGraphVacantAreaScreenRect;
+      vacantArea = bottomGraphsManager.SliderGraphVacantAreaScreenRect;
       // Flips the rect from bottom-up to top-down screen coordinates. For example, with a height
       // of 1000 and a yMax of 300, y becomes 700.
-      r2.y = TeldeTix.Screen.Height - r2.yMax;
+      vacantArea.y = TeldeTix.Screen.Height - vacantArea.yMax;
 
       Rect guiRect = bottomGraphsManager.GUIRect;
       // The button's height is never less than 2.25 mm, even when the paddings eat up the free
@@ -207,12 +207,12 @@ public class ShowHideBottomGraphsButton : MonoBehaviour {
         guiRect.width - rightPadding,
         Mathf.Max(
           TeldeTix.Screen.MillimetersToPixels(2.25f),
-          r2.height - topPadding - bottomPadding));
+          vacantArea.height - topPadding - bottomPadding));
       toggleButton.Frame = r;
       r.width = toggleButton.Bounds.width;
       r.height = toggleButton.Bounds.height;
       r.x = bottomGraphsManager.GUIRect.xMax - rightPadding - r.width;
-      r.y = r2.y + topPadding;
+      r.y = vacantArea.y + topPadding;
     }
     toggleButton.Position = r.position;
   }
