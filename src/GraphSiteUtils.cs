@@ -109,7 +109,7 @@ public static class GraphSiteUtils
 		// Each label keeps a label's extent free on both sides.
 		int desired = Mathf.Clamp(Mathf.FloorToInt(length / (2f * extent + p.LabelExtraPixelSpacing + 1f)) + 1, 2, MaxLabels);
 		Calc.GraphAxis axis = Calc.GetGraphAxisParams(p.AxisMin, p.AxisMax, desired, 0f);
-		float smallestStep = Mathf.Pow(10f, -(float)Mathf.Max(0, p.LabelPrecision));
+		float smallestStep = Mathf.Pow(10f, -Mathf.Max(0, p.LabelPrecision));
 		if (axis.increment < smallestStep)
 			axis = Calc.GetGraphAxisParams(p.AxisMin, p.AxisMax, desired, smallestStep);
 		if (axis.increment <= 0f || axis.numLabels > 100 * MaxLabels)

@@ -86,7 +86,7 @@ public class MockConnection : Singleton<MockConnection> {
 		// client receives the handle's string form.
 		if (appHandle != IntPtr.Zero)
 		{
-			new BFBLibResult(SVPrototypeApplicationStartHeartRateSimulation((IntPtr)appHandle));
+			new BFBLibResult(SVPrototypeApplicationStartHeartRateSimulation(appHandle));
 			Singleton<SVClient>.Instance.Connect(appHandle.ToString());
 		}
 	}
@@ -104,7 +104,7 @@ public class MockConnection : Singleton<MockConnection> {
 			rng = new System.Random();
 			simHeartRate = simHeartRateLow + (float)rng.NextDouble() * (simHeartRateHigh - simHeartRateLow);
 
-			new BFBLibResult(SVPrototypeApplicationSetInstantHeartRate((IntPtr)appHandle, simHeartRate));
+			new BFBLibResult(SVPrototypeApplicationSetInstantHeartRate(appHandle, simHeartRate));
 		}
 		else
 		{
@@ -117,7 +117,7 @@ public class MockConnection : Singleton<MockConnection> {
 			// An IBI of 0.8 s reports 75 bpm.
 			simHeartRate = 60 / IBI;
 
-			new BFBLibResult(SVPrototypeApplicationSetInstantHeartRate((IntPtr)appHandle, simHeartRate));
+			new BFBLibResult(SVPrototypeApplicationSetInstantHeartRate(appHandle, simHeartRate));
 
 			// Restarts the timer from zero for the next beat.
 			simTimer.Start(0);
@@ -161,7 +161,7 @@ public class MockConnection : Singleton<MockConnection> {
 				var simErrorText = SVString.Alloc("SVClient simulated device error");
 				try
 				{
-					new BFBLibResult(SVPrototypeApplicationSetDeviceErrorMessage((IntPtr)appHandle, simErrorText));
+					new BFBLibResult(SVPrototypeApplicationSetDeviceErrorMessage(appHandle, simErrorText));
 				}
 				finally
 				{
@@ -171,7 +171,7 @@ public class MockConnection : Singleton<MockConnection> {
 			}
 			else
 			{
-				new BFBLibResult(SVPrototypeApplicationClearDeviceErrorMessage((IntPtr)appHandle));
+				new BFBLibResult(SVPrototypeApplicationClearDeviceErrorMessage(appHandle));
 			}
 		}
 		GUILayout.EndHorizontal();
@@ -233,7 +233,7 @@ public class MockConnection : Singleton<MockConnection> {
 
 		// Pumps the native app every frame while connected. A result that is not Ok is logged
 		// through BFBLibResult.
-		new BFBLibResult(SVPrototypeApplicationUpdate((IntPtr)appHandle));
+		new BFBLibResult(SVPrototypeApplicationUpdate(appHandle));
 	}
 
     private void OnApplicationQuit() {

@@ -210,8 +210,7 @@ public abstract class MutableSubSessionReview : SubSessionReview
 
 		public override int GetMeasurementIndex(string measurementID)
 		{
-			int result = this.measurementData.IndexOfKey(measurementID);
-			return result;
+			return this.measurementData.IndexOfKey(measurementID);
 		}
 
 		public class MutableMeasurement : SubSessionReview.SubSession.Measurement

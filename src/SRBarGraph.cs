@@ -394,9 +394,9 @@ public class SRBarGraph : MonoBehaviour
                     break;
 			}
 			
-			for (int y = 0; y < (int)canvas.height; y++)
+			for (int y = 0; y < canvas.height; y++)
 			{
-				for (int x = 0; x < (int)canvas.width; x++)
+				for (int x = 0; x < canvas.width; x++)
 				{
 					canvas.SetPixel(x, y, barColor);
 				}
@@ -404,9 +404,9 @@ public class SRBarGraph : MonoBehaviour
 			
 			this.barTexture[k] = canvas;
 			
-			for (int y = 0; y < (int)hoverCanvas.height; y++)
+			for (int y = 0; y < hoverCanvas.height; y++)
 			{
-				for (int x = 0; x < (int)hoverCanvas.width; x++)
+				for (int x = 0; x < hoverCanvas.width; x++)
 				{
 					hoverCanvas.SetPixel(x, y, hoverColor);
 				}
@@ -1547,8 +1547,8 @@ public class SRBarGraph : MonoBehaviour
 						this.labelMin -= labelRange * 0.05f;
 
 						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
-						this.labelMin = (float)p.min;
-						this.labelMax = (float)p.max;
+						this.labelMin = p.min;
+						this.labelMax = p.max;
 						this.numLabelsAxisY = p.numLabels;
 						labelIncrement = p.increment;
 						if (this.numLabelsAxisY > 0)
@@ -1580,8 +1580,8 @@ public class SRBarGraph : MonoBehaviour
 						this.labelMin -= labelRange * 0.05f;
 
 						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
-						this.labelMin = (float)p.min;
-						this.labelMax = (float)p.max;
+						this.labelMin = p.min;
+						this.labelMax = p.max;
 						this.numLabelsAxisY = p.numLabels;
 						labelIncrement = p.increment;
 						if (this.numLabelsAxisY > 0)
@@ -1609,8 +1609,8 @@ public class SRBarGraph : MonoBehaviour
 						this.labelMin -= labelRange * 0.05f;
 
 						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
-						this.labelMin = (float)p.min;
-						this.labelMax = (float)p.max;
+						this.labelMin = p.min;
+						this.labelMax = p.max;
 						this.numLabelsAxisY = p.numLabels;
 						labelIncrement = p.increment;
 						if (this.numLabelsAxisY > 0)
@@ -1638,8 +1638,8 @@ public class SRBarGraph : MonoBehaviour
 						this.labelMin -= labelRange * 0.05f;
 
 						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
-						this.labelMin = (float)p.min;
-						this.labelMax = (float)p.max;
+						this.labelMin = p.min;
+						this.labelMax = p.max;
 						this.numLabelsAxisY = p.numLabels;
 						labelIncrement = p.increment;
 						if (this.numLabelsAxisY > 0)
@@ -1667,8 +1667,8 @@ public class SRBarGraph : MonoBehaviour
 						this.labelMin -= labelRange * 0.05f;
 
 						var p = Mobile.Calc.GetGraphAxisParams(this.labelMin, this.labelMax, this.numLabelsAxisY);
-						this.labelMin = (float)p.min;
-						this.labelMax = (float)p.max;
+						this.labelMin = p.min;
+						this.labelMax = p.max;
 						this.numLabelsAxisY = p.numLabels;
 						labelIncrement = p.increment;
 						if (this.numLabelsAxisY > 0)

@@ -171,9 +171,7 @@ namespace TeldeTix.Mobile
 			// Minutes are not wrapped at an hour: 3725 seconds gives 62:05.
 			int m = seconds/60;
 			
-			string label = string.Format("{0:00}:{1:00}",m,s);
-			
-			return label;
+			return string.Format("{0:00}:{1:00}",m,s);
 		}
 		
 		public static string GetPrecisionString(int precision)
@@ -246,7 +244,7 @@ namespace TeldeTix.Mobile
 	    Vector2 mousePos = TeldeTix.Screen.Input.MousePosition;
 	    // Mouse y is measured from the bottom, so it is flipped to GUI space before the test.
 	    // Points on the border count as outside.
-	    mousePos.y = ((float)TeldeTix.Screen.Height)-mousePos.y;
+	    mousePos.y = TeldeTix.Screen.Height-mousePos.y;
 	    if(mousePos.x > inRect.x && mousePos.x < inRect.x + inRect.width && mousePos.y > inRect.y && mousePos.y < inRect.y + inRect.height)
 	    {
 	      return true;

@@ -51,9 +51,7 @@ namespace TeldeTix.Mobile
         /// <param name="fontSize">Desired font size, which may not be cached and would thus return a negative index.</param>
         protected int GetFontSizeIndex(int fontSize)
         {
-            int index = System.Array.BinarySearch(fontSizes, fontSize);
-
-            return index;
+            return System.Array.BinarySearch(fontSizes, fontSize);
         }
 
         /// <summary>

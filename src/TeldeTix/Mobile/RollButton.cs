@@ -436,9 +436,7 @@ namespace TeldeTix.Mobile {
 				// offset lets a caller shift the hit test, for example when rect is given in
 				// coordinates of an enclosing group while the mouse position is not.
 				Rect r = new Rect(rect.x + offset.x, rect.y + offset.y, rect.width, rect.height);
-				bool returnValue = r.Contains(Event.current.mousePosition);
-				
-				return returnValue;
+				return r.Contains(Event.current.mousePosition);
 			}
 			else
 			{
