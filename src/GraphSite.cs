@@ -25,8 +25,8 @@ public class GraphSite : MonoBehaviour, IGraphSite
     private Rect labelRect = new Rect(0, 0, 0, 0);
 	protected GUIStyle labelStyle = new GUIStyle();
 
-    private static readonly float dashedGridLineSegmentSize = 5.0f;
-    private static readonly float dashedGridLineSegmentSpacing = 3.0f;
+    protected static readonly float dashedGridLineSegmentSize = 5.0f;
+    protected static readonly float dashedGridLineSegmentSpacing = 3.0f;
     protected bool showXGrid = true;
     protected bool showYGrid = true;
     protected bool showAxisLabelsX = true;

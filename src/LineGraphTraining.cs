@@ -407,7 +407,7 @@ public class LineGraphTraining : GraphSite, IRunnableGraph
 			float x = graphRect.x + (comment.Time - AxisMin.x) / range * graphRect.width;
 			if (comment.IsPauseMarker)
 			{
-				DrawVerticalDashedLine(x, graphRect.y, graphRect.y + graphRect.height, 5f, 3f, pauseMarkerColor, false);
+				DrawVerticalDashedLine(x, graphRect.y, graphRect.y + graphRect.height, dashedGridLineSegmentSize, dashedGridLineSegmentSpacing, pauseMarkerColor, false);
 			}
 			else
 			{
