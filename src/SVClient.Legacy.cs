@@ -58,9 +58,9 @@ public partial class SVClient
         }
 
 
-    // From SVClient.NativeTypes.cs: the decompiled iterators: i is RequestSubSessionReviewData (SVClient.cs), q is DoRequestSummaries (SVClient.Summaries.cs).
+    // From SVClient.NativeTypes.cs: the decompiled iterators of RequestSubSessionReviewData (SVClient.cs) and DoRequestSummaries (SVClient.Summaries.cs).
 
-	private sealed partial class i : IEnumerator, IDisposable, IEnumerator<object>
+	private sealed partial class RequestSubSessionReviewDataIterator : IEnumerator, IDisposable, IEnumerator<object>
 	{
 		/// <summary>
 		/// Iterator state machine. State 0 yields null once, so the native query runs on the next
@@ -69,193 +69,193 @@ public partial class SVClient
 		/// </summary>
 		public bool MoveNext()
 		{
-			uint num = (uint)this.es;
-			this.es = -1;
+			uint num = (uint)this.state;
+			this.state = -1;
 			switch (num)
 			{
 			case 0U:
 			{
-				this.et = null;
-				this.es = 1;
+				this.current = null;
+				this.state = 1;
 				return true;
 			}
 			case 1U:
 			{
 				// The review must already be registered under this session file name. Results for
 				// unknown sessions are dropped.
-				if (!this.ey.subSessionReviews.TryGetValue(this.sessionFileName, out this.dm))
+				if (!this.client.subSessionReviews.TryGetValue(this.sessionFileName, out this.review))
 				{
 					UnityEngine.Debug.LogError("Unknown session filename detected while processing subsession review (" + this.sessionFileName + ")");
 					break;
 				}
 				// Handles start out empty so that FreeNativeResources, run from finally, only
 				// releases what was actually allocated.
-				this.dn = IntPtr.Zero;
-				this.dp = default(SVString);
-				this.dq = default(SVString);
-				this.dr = default(SVString);
+				this.list = IntPtr.Zero;
+				this.userName = default(SVString);
+				this.fileName = default(SVString);
+				this.id = default(SVString);
 				try
 				{
-					this.dp = SVString.Alloc(ActiveUser.instance.GetName());
-					this.dq = SVString.Alloc(this.sessionFileName);
-					// An empty measurementId leaves dr as the default SVString. In the same way,
+					this.userName = SVString.Alloc(ActiveUser.instance.GetName());
+					this.fileName = SVString.Alloc(this.sessionFileName);
+					// An empty measurementId leaves id as the default SVString. In the same way,
 					// the fourth argument is always passed as an empty SVString.
 					if (!string.IsNullOrEmpty(this.measurementId))
 					{
-						this.dr = SVString.Alloc(this.measurementId);
+						this.id = SVString.Alloc(this.measurementId);
 					}
-					this.ds = (BFBLibResult)SVClient.SVPrototypeApplicationGetSubsessionList(this.ey.appHandle, this.dp, this.dq, default(SVString), this.dr, this.subsessionStartIndex, this.subsessionCount, out this.dn);
-					if (!(bool)this.ds)
+					this.result = (BFBLibResult)SVClient.SVPrototypeApplicationGetSubsessionList(this.client.appHandle, this.userName, this.fileName, default(SVString), this.id, this.subsessionStartIndex, this.subsessionCount, out this.list);
+					if (!(bool)this.result)
 					{
 						break;
 					}
-					if (this.dn == IntPtr.Zero)
+					if (this.list == IntPtr.Zero)
 					{
 						break;
 					}
-					this.dt = (SVClient.SVPrototypeApplicationSubsessionList)Marshal.PtrToStructure(this.dn, typeof(SVClient.SVPrototypeApplicationSubsessionList));
-					this.du = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationSubsession));
-					this.dv = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationMeasurementStatisticList));
-					this.dw = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationMeasurementStatisticData));
-					this.dx = this.dt.Entries;
+					this.subsessions = (SVClient.SVPrototypeApplicationSubsessionList)Marshal.PtrToStructure(this.list, typeof(SVClient.SVPrototypeApplicationSubsessionList));
+					this.subsessionSize = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationSubsession));
+					this.statisticListSize = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationMeasurementStatisticList));
+					this.statisticSize = Marshal.SizeOf(typeof(SVClient.SVPrototypeApplicationMeasurementStatisticData));
+					this.iter = this.subsessions.Entries;
 					// End pointer = start + Size * entry size. For example, 3 entries of 40 bytes
 					// starting at 0x1000 end at 0x1078. The loop walks by the entry size until it
 					// reaches this address, so Size 0 runs no iterations.
-					this.dy = new IntPtr(this.dt.Entries.ToInt64() + (long)this.dt.Size * (long)this.du);
-					while (this.dx != this.dy)
+					this.endIter = new IntPtr(this.subsessions.Entries.ToInt64() + (long)this.subsessions.Size * (long)this.subsessionSize);
+					while (this.iter != this.endIter)
 					{
-						this.dz = (SVClient.SVPrototypeApplicationSubsession)Marshal.PtrToStructure(this.dx, typeof(SVClient.SVPrototypeApplicationSubsession));
-						this.ea = (string)((SVString)Marshal.PtrToStructure(this.dz.Name, typeof(SVString)));
+						this.entry = (SVClient.SVPrototypeApplicationSubsession)Marshal.PtrToStructure(this.iter, typeof(SVClient.SVPrototypeApplicationSubsession));
+						this.name = (string)((SVString)Marshal.PtrToStructure(this.entry.Name, typeof(SVString)));
 						// Subsessions are created lazily by their index within the session.
 						// PutSubSession grows the array if the index is past its current length.
-						if (this.dm[this.dz.IndexWithinSession] == null)
+						if (this.review[this.entry.IndexWithinSession] == null)
 						{
-							this.eb = new MutableSubSessionReview.MutableSubSession(this.ea);
-							this.dm.PutSubSession(this.dz.IndexWithinSession, this.eb);
+							this.subsession = new MutableSubSessionReview.MutableSubSession(this.name);
+							this.review.PutSubSession(this.entry.IndexWithinSession, this.subsession);
 						}
 						else
 						{
-							this.eb = (this.dm[this.dz.IndexWithinSession] as MutableSubSessionReview.MutableSubSession);
+							this.subsession = (this.review[this.entry.IndexWithinSession] as MutableSubSessionReview.MutableSubSession);
 						}
 						// Name and times are overwritten only while the subsession is still
 						// pending. Once it is complete or partially complete, its metadata stays
 						// fixed.
-						if (this.eb.CurrentState == SubSessionReview.SubSession.State.Pending || this.eb.CurrentState == SubSessionReview.SubSession.State.PendingPartialCompletion)
+						if (this.subsession.CurrentState == SubSessionReview.SubSession.State.Pending || this.subsession.CurrentState == SubSessionReview.SubSession.State.PendingPartialCompletion)
 						{
-							this.eb.StartTime = (float)this.dz.StartTime;
-							this.eb.EndTime = (float)this.dz.EndTime;
-							this.eb.Name = this.ea;
+							this.subsession.StartTime = (float)this.entry.StartTime;
+							this.subsession.EndTime = (float)this.entry.EndTime;
+							this.subsession.Name = this.name;
 						}
-						// ec counts the measurements reported for this subsession. Entries with an
+						// measurementCount counts the measurements reported for this subsession. Entries with an
 						// empty ID are not counted. It is compared with CompletedMeasurementsCount
 						// afterwards to decide completeness.
-						this.ec = 0;
-						this.ed = this.dz.StatisticTable.Entries;
-						this.ee = new IntPtr(this.dz.StatisticTable.Entries.ToInt64() + (long)this.dz.StatisticTable.Size * (long)this.dv);
-						while (this.ed != this.ee)
+						this.measurementCount = 0;
+						this.statisticListIter = this.entry.StatisticTable.Entries;
+						this.statisticListEnd = new IntPtr(this.entry.StatisticTable.Entries.ToInt64() + (long)this.entry.StatisticTable.Size * (long)this.statisticListSize);
+						while (this.statisticListIter != this.statisticListEnd)
 						{
-							this.ef = (SVClient.SVPrototypeApplicationMeasurementStatisticList)Marshal.PtrToStructure(this.ed, typeof(SVClient.SVPrototypeApplicationMeasurementStatisticList));
-							this.eg = (string)this.ef.MeasurementId;
-							if (!string.IsNullOrEmpty(this.eg))
+							this.statisticList = (SVClient.SVPrototypeApplicationMeasurementStatisticList)Marshal.PtrToStructure(this.statisticListIter, typeof(SVClient.SVPrototypeApplicationMeasurementStatisticList));
+							this.statisticMeasurementId = (string)this.statisticList.MeasurementId;
+							if (!string.IsNullOrEmpty(this.statisticMeasurementId))
 							{
-								if (this.eb[this.eg] == null)
+								if (this.subsession[this.statisticMeasurementId] == null)
 								{
-									this.eh = new MutableSubSessionReview.MutableSubSession.MutableMeasurement(this.eg);
-									this.eh.CurrentState = SubSessionReview.SubSession.Measurement.State.Existent;
-									this.eb.AddMeasurement(this.eh);
+									this.measurement = new MutableSubSessionReview.MutableSubSession.MutableMeasurement(this.statisticMeasurementId);
+									this.measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.Existent;
+									this.subsession.AddMeasurement(this.measurement);
 								}
 								else
 								{
-									this.eh = (this.eb[this.eg] as MutableSubSessionReview.MutableSubSession.MutableMeasurement);
-									if (this.eh.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
+									this.measurement = (this.subsession[this.statisticMeasurementId] as MutableSubSessionReview.MutableSubSession.MutableMeasurement);
+									if (this.measurement.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
 									{
-										this.eh.CurrentState = SubSessionReview.SubSession.Measurement.State.PendingExistent;
+										this.measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.PendingExistent;
 									}
 								}
-								this.ec++;
+								this.measurementCount++;
 								// A measurement with no statistic entries is recorded as existing
 								// but not Ready. The subsession then stays partially complete.
-								if (this.ef.Entries != IntPtr.Zero && this.ef.Size != 0)
+								if (this.statisticList.Entries != IntPtr.Zero && this.statisticList.Size != 0)
 								{
 									// The Ready guard makes each measurement add to the completion
 									// counters only once, even when the same subsession is
 									// reported again.
-									if (this.eh.CurrentState != SubSessionReview.SubSession.Measurement.State.Ready)
+									if (this.measurement.CurrentState != SubSessionReview.SubSession.Measurement.State.Ready)
 									{
-										this.eh.CurrentState = SubSessionReview.SubSession.Measurement.State.Ready;
-										this.eb.CompletedMeasurementsCount = this.eb.CompletedMeasurementsCount + 1;
-										this.dm.IncrementMeasurementCounter(this.eg);
+										this.measurement.CurrentState = SubSessionReview.SubSession.Measurement.State.Ready;
+										this.subsession.CompletedMeasurementsCount = this.subsession.CompletedMeasurementsCount + 1;
+										this.review.IncrementMeasurementCounter(this.statisticMeasurementId);
 									}
-									this.ei = this.ef.Entries;
-									this.ej = new IntPtr(this.ef.Entries.ToInt64() + (long)this.ef.Size * (long)this.dw);
-									while (this.ei != this.ej)
+									this.statisticIter = this.statisticList.Entries;
+									this.statisticEnd = new IntPtr(this.statisticList.Entries.ToInt64() + (long)this.statisticList.Size * (long)this.statisticSize);
+									while (this.statisticIter != this.statisticEnd)
 									{
-										this.ek = (SVClient.SVPrototypeApplicationMeasurementStatisticData)Marshal.PtrToStructure(this.ei, typeof(SVClient.SVPrototypeApplicationMeasurementStatisticData));
-										this.el = (string)this.ek.StatisticType;
-										if (!string.IsNullOrEmpty(this.el))
+										this.statistic = (SVClient.SVPrototypeApplicationMeasurementStatisticData)Marshal.PtrToStructure(this.statisticIter, typeof(SVClient.SVPrototypeApplicationMeasurementStatisticData));
+										this.statisticType = (string)this.statistic.StatisticType;
+										if (!string.IsNullOrEmpty(this.statisticType))
 										{
-											this.em = SVClient.GetSubSessionMeasurementStatisticFromString(this.el);
+											this.statisticKind = SVClient.GetSubSessionMeasurementStatisticFromString(this.statisticType);
 											// Count acts as the "unrecognised type" marker
 											// returned by the parser. Such statistics are skipped.
-											if (this.em != SubSessionReview.SubSession.Measurement.Statistic.Count)
+											if (this.statisticKind != SubSessionReview.SubSession.Measurement.Statistic.Count)
 											{
-												this.eh[this.em] = (float)this.ek.StatisticValue;
+												this.measurement[this.statisticKind] = (float)this.statistic.StatisticValue;
 											}
 										}
-										this.ei = new IntPtr(this.ei.ToInt64() + (long)this.dw);
+										this.statisticIter = new IntPtr(this.statisticIter.ToInt64() + (long)this.statisticSize);
 									}
 									// If the engine did not supply Change, it is derived as End
 									// minus Start. A missing Start or End counts as 0; for
 									// example, Start 62 and End 70 gives 8.
-									this.en = 0f;
-									if (!this.eh.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Change, out this.en))
+									this.change = 0f;
+									if (!this.measurement.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Change, out this.change))
 									{
-										this.eo = 0f;
-										this.ep = 0f;
-										this.eh.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Start, out this.eo);
-										this.eh.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.End, out this.ep);
-										this.eh[SubSessionReview.SubSession.Measurement.Statistic.Change] = this.ep - this.eo;
+										this.start = 0f;
+										this.end = 0f;
+										this.measurement.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.Start, out this.start);
+										this.measurement.TryGetValue(SubSessionReview.SubSession.Measurement.Statistic.End, out this.end);
+										this.measurement[SubSessionReview.SubSession.Measurement.Statistic.Change] = this.end - this.start;
 									}
 								}
 							}
-							this.ed = new IntPtr(this.ed.ToInt64() + (long)this.dv);
+							this.statisticListIter = new IntPtr(this.statisticListIter.ToInt64() + (long)this.statisticListSize);
 						}
 						// Measurements still Pending after this pass were not in the engine's
 						// reply, so they are marked NonExistent.
-						this.eq = 0;
-						while (this.eq < this.eb.MeasurementCount)
+						this.measurementIndex = 0;
+						while (this.measurementIndex < this.subsession.MeasurementCount)
 						{
-							this.er = (this.eb[this.eq] as MutableSubSessionReview.MutableSubSession.MutableMeasurement);
-							if (this.er.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
+							this.measurementAtIndex = (this.subsession[this.measurementIndex] as MutableSubSessionReview.MutableSubSession.MutableMeasurement);
+							if (this.measurementAtIndex.CurrentState == SubSessionReview.SubSession.Measurement.State.Pending)
 							{
-								this.er.CurrentState = SubSessionReview.SubSession.Measurement.State.NonExistent;
+								this.measurementAtIndex.CurrentState = SubSessionReview.SubSession.Measurement.State.NonExistent;
 							}
-							this.eq++;
+							this.measurementIndex++;
 						}
 						// The subsession is complete once every reported measurement is Ready. The
 						// review as a whole becomes complete when the number of completed
 						// subsessions reaches SubSessionCount. The state guard keeps a subsession
 						// from being counted twice.
-						if (this.eb.CompletedMeasurementsCount >= this.ec)
+						if (this.subsession.CompletedMeasurementsCount >= this.measurementCount)
 						{
-							if (this.eb.CurrentState != SubSessionReview.SubSession.State.Complete)
+							if (this.subsession.CurrentState != SubSessionReview.SubSession.State.Complete)
 							{
-								this.eb.CurrentState = SubSessionReview.SubSession.State.Complete;
-								this.dm.CompletedSubSessionsCount = this.dm.CompletedSubSessionsCount + 1;
-								if (this.dm.CompletedSubSessionsCount >= this.dm.SubSessionCount)
+								this.subsession.CurrentState = SubSessionReview.SubSession.State.Complete;
+								this.review.CompletedSubSessionsCount = this.review.CompletedSubSessionsCount + 1;
+								if (this.review.CompletedSubSessionsCount >= this.review.SubSessionCount)
 								{
-									this.dm.CurrentState = SVClient.AdvancedMutableSubSessionReview.State.Complete;
+									this.review.CurrentState = SVClient.AdvancedMutableSubSessionReview.State.Complete;
 								}
 							}
 						}
 						else
 						{
-							this.eb.CurrentState = SubSessionReview.SubSession.State.PartiallyComplete;
+							this.subsession.CurrentState = SubSessionReview.SubSession.State.PartiallyComplete;
 						}
 						// Runs after each subsession so that waiting result sets can pick up the
 						// statistics that just arrived.
-						this.dm.CheckPendingResultSets();
-						this.dx = new IntPtr(this.dx.ToInt64() + (long)this.du);
+						this.review.CheckPendingResultSets();
+						this.iter = new IntPtr(this.iter.ToInt64() + (long)this.subsessionSize);
 					}
 				}
 				finally
@@ -264,7 +264,7 @@ public partial class SVClient
 					// strings and the list are always released.
 					this.FreeNativeResources();
 				}
-				this.es = -1;
+				this.state = -1;
 				break;
 			}
 			}
@@ -274,7 +274,7 @@ public partial class SVClient
 		[DebuggerHidden]
 		public void Dispose()
 		{
-			this.es = -1;
+			this.state = -1;
 		}
 
 		[DebuggerHidden]
@@ -289,49 +289,49 @@ public partial class SVClient
 		/// </summary>
 		private void FreeNativeResources()
 		{
-			SVString.TryFree(ref this.dp);
-			SVString.TryFree(ref this.dq);
-			SVString.TryFree(ref this.dr);
-			if (this.dn != IntPtr.Zero)
+			SVString.TryFree(ref this.userName);
+			SVString.TryFree(ref this.fileName);
+			SVString.TryFree(ref this.id);
+			if (this.list != IntPtr.Zero)
 			{
-				SVClient.SVPrototypeApplicationReleaseSubsessionList(this.ey.appHandle, ref this.dn);
+				SVClient.SVPrototypeApplicationReleaseSubsessionList(this.client.appHandle, ref this.list);
 			}
 		}
 	}
 
-	private sealed partial class q : IEnumerator, IDisposable, IEnumerator<object>
+	private sealed partial class DoRequestSummariesIterator : IEnumerator, IDisposable, IEnumerator<object>
 	{
-		internal SVString fp;
+		internal SVString userName;
 
-		internal SVClient.SVPrototypeApplicationSessionFilterBasicParameters fq;
+		internal SVClient.SVPrototypeApplicationSessionFilterBasicParameters basicParameters;
 
-		internal SVClient.SVPrototypeApplicationSessionFilterTrainingCategory fr;
+		internal SVClient.SVPrototypeApplicationSessionFilterTrainingCategory convertedTrainingCategoryFilter;
 
-		internal IntPtr fs;
+		internal IntPtr summaryListHandle;
 
 		internal TeldeTix.SessionReview.FilteringParameters filteringParameters;
 
-		internal BFBLibResult ft;
+		internal BFBLibResult result;
 
-		internal SVClient.SVPrototypeApplicationSessionSummaryList fu;
+		internal SVClient.SVPrototypeApplicationSessionSummaryList summaryList;
 
-		internal int fv;
+		internal int summarySize;
 
-		internal int fw;
+		internal int attributeSize;
 
-		internal Dictionary<string, string> fx;
+		internal Dictionary<string, string> summaryAttributes;
 
-		internal IntPtr fy;
+		internal IntPtr iter;
 
-		internal IntPtr fz;
+		internal IntPtr endIter;
 
-		internal SVClient.SVPrototypeApplicationSessionSummary ga;
+		internal SVClient.SVPrototypeApplicationSessionSummary summary;
 
-		internal IntPtr gb;
+		internal IntPtr attributeIter;
 
-		internal IntPtr gc;
+		internal IntPtr attributeEnd;
 
-		internal SVClient.SVPrototypeApplicationSessionSummaryAttribute gf;
+		internal SVClient.SVPrototypeApplicationSessionSummaryAttribute attribute;
 
 		internal string gg;
 
@@ -339,20 +339,20 @@ public partial class SVClient
 
 		internal string gi;
 
-		internal int gj;
+		internal int state;
 
-		internal object gk;
+		internal object current;
 
-		internal TeldeTix.SessionReview.FilteringParameters gl;
+		internal TeldeTix.SessionReview.FilteringParameters initialFilteringParameters;
 
-		internal SVClient gm;
+		internal SVClient client;
 
 		object IEnumerator<object>.Current
 		{
 			[DebuggerHidden]
 			get
 			{
-				return this.gk;
+				return this.current;
 			}
 		}
 
@@ -361,7 +361,7 @@ public partial class SVClient
 			[DebuggerHidden]
 			get
 			{
-				return this.gk;
+				return this.current;
 			}
 		}
 
@@ -370,8 +370,8 @@ public partial class SVClient
 		{
 			// Native resources are released only when the enumerator is disposed while suspended
 			// in state 1. In any other state there is nothing held.
-			uint num = (uint)this.gj;
-			this.gj = -1;
+			uint num = (uint)this.state;
+			this.state = -1;
 			if (num == 1U)
 			{
 				try
@@ -379,7 +379,7 @@ public partial class SVClient
 				}
 				finally
 				{
-					this.gn();
+					this.FreeNativeResources();
 				}
 			}
 		}
@@ -390,16 +390,16 @@ public partial class SVClient
 			throw new NotSupportedException();
 		}
 
-		private void gn()
+		private void FreeNativeResources()
 		{
-			SVString.TryFree(ref this.fp);
-			SVString.TryFree(ref this.fq.SessionFeedbackClassName);
-			SVString.TryFree(ref this.fq.StatisticFeedbackClassName);
-			SVString.TryFree(ref this.fr.TrainingCategoryName);
-			SVString.TryFree(ref this.fr.TrainingCategoryItemName);
-			if (this.fs != IntPtr.Zero)
+			SVString.TryFree(ref this.userName);
+			SVString.TryFree(ref this.basicParameters.SessionFeedbackClassName);
+			SVString.TryFree(ref this.basicParameters.StatisticFeedbackClassName);
+			SVString.TryFree(ref this.convertedTrainingCategoryFilter.TrainingCategoryName);
+			SVString.TryFree(ref this.convertedTrainingCategoryFilter.TrainingCategoryItemName);
+			if (this.summaryListHandle != IntPtr.Zero)
 			{
-				SVClient.SVPrototypeApplicationReleaseSessionSummaryList(this.gm.appHandle, ref this.fs);
+				SVClient.SVPrototypeApplicationReleaseSessionSummaryList(this.client.appHandle, ref this.summaryListHandle);
 			}
 		}
 	}
