@@ -212,9 +212,9 @@ static char *xattr(const char *tag, const char *name) /* attribute of the elemen
 		}
 	return NULL;
 }
-static locale_t g_cloc; /* numbers in files and summaries always use '.' */
-#define CLOC locale_t old_loc = uselocale(g_cloc)
-#define CLOC_END uselocale(old_loc)
+static locale_t g_c_locale; /* numbers in files and summaries always use '.' */
+#define C_LOCALE_BEGIN locale_t old_loc = uselocale(g_c_locale)
+#define C_LOCALE_END uselocale(old_loc)
 
 /* ---- measurement registry ---- */
 enum { M_HBM, M_HR, M_HRS, M_HRA, M_HRR, M_HRAR, M_HRPA, M_HRVLFP, M_HRVLFPABS, M_HRVLFPRANGED, M_SIMPLEHRV,
@@ -330,7 +330,7 @@ enum { A_TYPE, A_SUBTYPE, A_CAT, A_ITEM, A_START, A_FEEDBACK, A_CLASSES, A_DIFF,
 static const char *SATTR[A_N] = { "Type", "Subtype", "Category", "SubCategory", "Start", "FeedbackType", "FeedbackClasses", "DifficultyLevels" };
 typedef struct { int number; char *file, *a[A_N]; double length, breath; Series ser[M_COUNT]; Comment *com; int ncom; } Sess;
 
-typedef struct { double base, hr, hrs, hra, hrr, lo, hi, s, s2, breath, bphase, beat, lastBeat, ibi, scl, sclEma; int beats; } Person;
+typedef struct { double base, hr, hrs, hra, hrr, lo, hi, smooth, smoothSlow, breath, bphase, beat, lastBeat, ibi, scl, sclEma; int beats; } Person;
 #define BUFCAP 2048
 typedef struct Buf { struct Buf *next; int r, head, n; SVBufferSample s[BUFCAP]; } Buf;
 typedef struct Pause { struct Pause *next; } Pause;
@@ -340,7 +340,7 @@ typedef struct App {
 	double clock, last, smoothMul, step; /* step: BFBLIB_CLOCK_STEP, seconds the clock advances each update (0: real time) */
 	int sim, berrymed;
 	Person p[2];
-	double T, holdIn, holdOut, phase, pacer; /* breath pacer */
+	double breathTime, holdIn, holdOut, phase, pacer; /* breath pacer */
 	int useTotal, adaptive;
 	int loaded[16], nloaded, primary;
 	Buf *bufs;
@@ -350,9 +350,9 @@ typedef struct App {
 	char *ctype, *csub, *cstart; /* the current (or last) session's attributes */
 	int cnum;
 	double clength;
-	char *cuser; /* sessions of cuser, loaded from disk, by number */
-	Sess **cs;
-	int ncs;
+	char *cacheUser; /* sessions of cacheUser, loaded from disk, by number */
+	Sess **cache;
+	int ncache;
 } App;
 static App *g_apps;
 static App *getapp(SVApp h, const char *fn)
@@ -368,13 +368,13 @@ static App *getapp(SVApp h, const char *fn)
 #define RESONANT 10.0 /* breath time (s) at which the simulated heart rhythm is smoothest */
 static void pacer_step(App *a, double dt)
 {
-	double T = a->T, hin = a->holdIn * T, hout = a->holdOut * T, br = a->useTotal ? T - hin - hout : T;
+	double T = a->breathTime, hin = a->holdIn * T, hout = a->holdOut * T, br = a->useTotal ? T - hin - hout : T;
 	if (br < 0.5) br = 0.5;
 	double cyc = br + hin + hout, in = br / 2, x;
 	a->phase += dt / cyc;
 	if (a->phase >= 1) {
 		a->phase -= floor(a->phase);
-		if (a->adaptive) a->T += clampd(RESONANT - a->T, -0.1, 0.1);
+		if (a->adaptive) a->breathTime += clampd(RESONANT - a->breathTime, -0.1, 0.1);
 	}
 	x = a->phase * cyc;
 	a->pacer = x < in ? (1 - cos(M_PI * x / in)) / 2 : x < in + hin ? 1 : x < 2 * in + hin ? (1 + cos(M_PI * (x - in - hin) / in)) / 2 : 0;
@@ -387,20 +387,20 @@ static void push(Buf *b, double t, double v)
 }
 static void person_step(App *a, Person *p, int who, double dt)
 {
-	double t = a->clock, T = who ? 9.0 : a->T, prev = p->bphase;
+	double t = a->clock, T = who ? 9.0 : a->breathTime, prev = p->bphase;
 	if (who) { p->bphase = fmod(p->bphase + dt / T, 1); p->breath = (1 - cos(TAU * p->bphase)) / 2; }
 	else { p->breath += (a->pacer - p->breath) * fmin(1, dt / 0.8); p->bphase = a->phase; }
 	double target = a->sim ? clampd(0.1 + 0.8 * exp(-sq((T - RESONANT) / 3.5)) + 0.08 * sin(TAU * t / 97 + who), 0, 1) : 0.05;
-	p->s += (target - p->s) * dt / 15;
-	p->s2 += (p->s - p->s2) * dt / 5;
-	double amp = a->sim ? 1.5 + 8 * p->s : 0, drift = a->sim ? 1.5 * sin(TAU * t / 61 + who) : 0;
+	p->smooth += (target - p->smooth) * dt / 15;
+	p->smoothSlow += (p->smooth - p->smoothSlow) * dt / 5;
+	double amp = a->sim ? 1.5 + 8 * p->smooth : 0, drift = a->sim ? 1.5 * sin(TAU * t / 61 + who) : 0;
 	p->hr = clampd(p->base + amp * (2 * p->breath - 1) + drift, 40, 140);
 	p->hrs += (p->hr - p->hrs) * dt / 2;
 	p->hra += (p->hr - p->hra) * dt / 30;
 	p->lo = fmin(p->lo, p->hr);
 	p->hi = fmax(p->hi, p->hr);
 	if (p->bphase < prev) { p->hrr = p->hi - p->lo; p->lo = p->hi = p->hr; }
-	p->scl = 3 + 0.6 * sin(TAU * t / 180 + who) + 0.3 * (0.5 - p->s);
+	p->scl = 3 + 0.6 * sin(TAU * t / 180 + who) + 0.3 * (0.5 - p->smooth);
 	p->sclEma += (p->scl - p->sclEma) * dt / 20;
 	p->beat += dt * p->hr / 60;
 	if (p->beat >= 1) {
@@ -416,8 +416,8 @@ static double mval(App *a, int r)
 {
 	int k = REG[r].base, w = REG[r].who;
 	Person *p = &a->p[w];
-	double t = a->clock, s = p->s, v = 0, val = 0.2 + 0.7 * s, aro = clampd((p->hra - 55) / 35, 0, 1);
-	double stab = clampd(1 - 2 * fabs(p->scl - p->sclEma), 0, 1), amp = 250 + 150 * s + 50 * sin(TAU * t / 75 + w);
+	double t = a->clock, smooth = p->smooth, v = 0, val = 0.2 + 0.7 * smooth, aro = clampd((p->hra - 55) / 35, 0, 1);
+	double stab = clampd(1 - 2 * fabs(p->scl - p->sclEma), 0, 1), amp = 250 + 150 * smooth + 50 * sin(TAU * t / 75 + w);
 	switch (k) {
 	case M_HBM: v = p->ibi; break;
 	case M_HR: v = p->hr; break;
@@ -426,11 +426,11 @@ static double mval(App *a, int r)
 	case M_HRR: v = p->hrr; break;
 	case M_HRAR: v = (p->hra - 50) / 50; break;
 	case M_HRPA: v = p->hrr / 2; break;
-	case M_HRVLFP: case M_HRVLFPRANGED: case M_Z26: case M_Z33: v = s; break;
-	case M_HRVLFPABS: v = 0.1 + 0.8 * s; break;
-	case M_SIMPLEHRV: v = p->s2 * a->smoothMul; break;
+	case M_HRVLFP: case M_HRVLFPRANGED: case M_Z26: case M_Z33: v = smooth; break;
+	case M_HRVLFPABS: v = 0.1 + 0.8 * smooth; break;
+	case M_SIMPLEHRV: v = p->smoothSlow * a->smoothMul; break;
 	case M_Z41: case M_BVPERROR: v = a->devErr != NULL; break;
-	case M_Z42: v = (0.05 + s) / (0.05 + 0.3 * (1 - s)); break;
+	case M_Z42: v = (0.05 + smooth) / (0.05 + 0.3 * (1 - smooth)); break;
 	case M_BVP: v = 347500 + 350 * (exp(-sq((p->beat - 0.25) / 0.08)) + 0.35 * exp(-sq((p->beat - 0.55) / 0.1)) - 0.3); break;
 	case M_Z17: v = amp; break;
 	case M_Z28: v = (amp - 200) / 300; break;
@@ -447,11 +447,11 @@ static double mval(App *a, int r)
 	case M_AROUSALEXC: v = 0.5 * aro + 0.5 * (1 - stab); break;
 	case M_Z23: v = 1 - (p->hr - 40) / 100; break;
 	case M_Z32: v = p->hrr / 15; break;
-	case M_Z34: v = 0.05 + 0.3 * (1 - s); break;
-	case M_Z35: v = s > 0.5; break;
+	case M_Z34: v = 0.05 + 0.3 * (1 - smooth); break;
+	case M_Z35: v = smooth > 0.5; break;
 	case M_PACER: v = a->pacer; break;
 	case M_REALPACER: v = p->breath; break;
-	case M_BREATHTIME: v = a->T; break;
+	case M_BREATHTIME: v = a->breathTime; break;
 	case M_GP8TEMP: v = 80 + 3 * sin(TAU * t / 300 + w); break;
 	case M_GP8TEMPR: v = 0.5 + 0.5 * sin(TAU * t / 300 + w); break;
 	case M_GP8EMGS: v = 200 + 30 * sin(TAU * t / 23 + w); break;
@@ -462,10 +462,10 @@ static double mval(App *a, int r)
 static int rstatus(App *a, int r) { return a->devErr ? 2 : REG[r].base == M_HBM && a->p[0].ibi <= 0 ? 1 : 0; }
 static void spectrum(App *a, SVSpectrumBin *b)
 {
-	double fp = 1 / a->T, s = a->p[0].s;
+	double fp = 1 / a->breathTime, smooth = a->p[0].smooth;
 	for (int k = 0; k < NBINS; k++) {
 		double f = k * 0.5 / (NBINS - 1);
-		b[k] = (SVSpectrumBin){ f, clampd(s * exp(-sq((f - fp) / 0.012)) + 0.3 * (1 - s) * exp(-sq((f - 0.25) / 0.05)) + 0.02, 0, 1) };
+		b[k] = (SVSpectrumBin){ f, clampd(smooth * exp(-sq((f - fp) / 0.012)) + 0.3 * (1 - smooth) * exp(-sq((f - 0.25) / 0.05)) + 0.02, 0, 1) };
 	}
 }
 static void ser_push(Series *sr, double t, double v)
@@ -494,7 +494,7 @@ static void step(App *a, double dt)
 		if (REG[b->r].base != M_HBM) push(b, a->clock, mval(a, b->r));
 	if (a->live && !a->pauses) {
 		a->live->length += dt;
-		a->breathSum += a->T * dt;
+		a->breathSum += a->breathTime * dt;
 		if (a->live->length >= a->nextSample - 1e-9) { record(a); a->nextSample += 1; }
 	}
 }
@@ -516,10 +516,10 @@ static bool user_load(App *a, const char *u, Settings *st)
 	char *p = pathf("%s/%s/Settings.xml", a->root, u), *x = slurp(p), *t = x ? strstr(x, "<User ") : NULL, *o;
 	free(p);
 	if (!t) { free(x); return false; }
-	CLOC;
+	C_LOCALE_BEGIN;
 	o = xattr(t, "OptimalSecondsPerBreath");
 	st->osb = o ? strtod(o, NULL) : 0;
-	CLOC_END;
+	C_LOCALE_END;
 	free(o);
 	for (int i = 0; i < 4; i++) if (!(st->v[i] = xattr(t, SKEY[i]))) st->v[i] = strdup("");
 	free(x);
@@ -531,9 +531,9 @@ static bool user_save(App *a, const char *u, const Settings *st)
 	FILE *f = fopen(p, "w");
 	free(p);
 	if (!f) return false;
-	CLOC;
+	C_LOCALE_BEGIN;
 	fprintf(f, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<User OptimalSecondsPerBreath=\"%.3f\"", st->osb);
-	CLOC_END;
+	C_LOCALE_END;
 	for (int i = 0; i < 4; i++) { fprintf(f, " %s=\"", SKEY[i]); esc(f, st->v[i]); fputc('"', f); }
 	fputs("/>\n", f);
 	return fclose(f) == 0;
@@ -561,7 +561,7 @@ static bool sess_write(App *a, Sess *s, const char *user)
 	FILE *f = fopen(p, "w");
 	free(p);
 	if (!f) return false;
-	CLOC;
+	C_LOCALE_BEGIN;
 	fprintf(f, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<Session Number=\"%d\"", s->number);
 	for (int i = 0; i < A_N; i++) { fprintf(f, " %s=\"", SATTR[i]); esc(f, s->a[i]); fputc('"', f); }
 	fprintf(f, " Duration=\"%.3f\" BreathTime=\"%.3f\">\n", s->length, s->breath);
@@ -579,14 +579,14 @@ static bool sess_write(App *a, Sess *s, const char *user)
 		fputs("</Comment>\n", f);
 	}
 	fputs("</Session>\n", f);
-	CLOC_END;
+	C_LOCALE_END;
 	return fclose(f) == 0;
 }
 static Sess *sess_load(const char *path, const char *file)
 {
 	char *x = slurp(path), *t = x ? strstr(x, "<Session ") : NULL, *v, *m, *e;
 	if (!t) { free(x); return NULL; }
-	CLOC;
+	C_LOCALE_BEGIN;
 	Sess *s = calloc(1, sizeof *s);
 	s->file = strdup(file);
 	v = xattr(t, "Number"); s->number = v ? atoi(v) : 0; free(v);
@@ -616,25 +616,25 @@ static Sess *sess_load(const char *path, const char *file)
 		s->com[s->ncom++] = (Comment){ v ? strtod(v, NULL) : 0, unesc(b, end - b) };
 		free(v);
 	}
-	CLOC_END;
+	C_LOCALE_END;
 	free(x);
 	return s;
 }
 static int sesscmp(const void *x, const void *y) { return (*(Sess *const *)x)->number - (*(Sess *const *)y)->number; }
 static void cache_drop(App *a)
 {
-	for (int i = 0; i < a->ncs; i++) sess_free(a->cs[i]);
-	free(a->cs);
-	free(a->cuser);
-	a->cs = NULL;
-	a->ncs = 0;
-	a->cuser = NULL;
+	for (int i = 0; i < a->ncache; i++) sess_free(a->cache[i]);
+	free(a->cache);
+	free(a->cacheUser);
+	a->cache = NULL;
+	a->ncache = 0;
+	a->cacheUser = NULL;
 }
 static void cache_load(App *a, const char *u)
 {
-	if (a->cuser && !strcmp(a->cuser, u)) return;
+	if (a->cacheUser && !strcmp(a->cacheUser, u)) return;
 	cache_drop(a);
-	a->cuser = strdup(u);
+	a->cacheUser = strdup(u);
 	char *dp = pathf("%s/%s", a->root, u), tail[8];
 	DIR *d = opendir(dp);
 	struct dirent *e;
@@ -645,12 +645,12 @@ static void cache_load(App *a, const char *u)
 			Sess *s = sess_load(p, e->d_name);
 			free(p);
 			if (!s) continue;
-			a->cs = realloc(a->cs, (a->ncs + 1) * sizeof *a->cs);
-			a->cs[a->ncs++] = s;
+			a->cache = realloc(a->cache, (a->ncache + 1) * sizeof *a->cache);
+			a->cache[a->ncache++] = s;
 		}
 	if (d) closedir(d);
 	free(dp);
-	if (a->ncs) qsort(a->cs, a->ncs, sizeof *a->cs, sesscmp);
+	if (a->ncache) qsort(a->cache, a->ncache, sizeof *a->cache, sesscmp);
 }
 
 /* ---- statistics ---- */
@@ -728,9 +728,9 @@ static SVResult statistic(SVApp app, SVString user, SVString method, SVString ty
 	if (lim && ((!sveq(lim->orderModifier, "First") && !sveq(lim->orderModifier, "Last")) || lim->value < 0))
 		return fail(INVALID, fn, "invalid statistic limit '%s' %d", S(lim->orderModifier), lim->value);
 	cache_load(a, u);
-	double *v = malloc((a->ncs + 1) * sizeof *v), *w = malloc((a->ncs + 1) * sizeof *w), r = 0, ws = 0, x;
-	for (int i = 0; i < a->ncs; i++)
-		if (match(a->cs[i], f) && sess_value(a->cs[i], ti, sfb, &x)) { v[n] = x; w[n++] = a->cs[i]->length; }
+	double *v = malloc((a->ncache + 1) * sizeof *v), *w = malloc((a->ncache + 1) * sizeof *w), r = 0, ws = 0, x;
+	for (int i = 0; i < a->ncache; i++)
+		if (match(a->cache[i], f) && sess_value(a->cache[i], ti, sfb, &x)) { v[n] = x; w[n++] = a->cache[i]->length; }
 	from = 0;
 	to = n;
 	if (lim) {
@@ -812,7 +812,7 @@ API SVResult SVPrototypeApplicationCreate(SVString dataDirectory, SVApp *app, SV
 	char *root;
 	if (err) *err = NULL;
 	if (!NREG) {
-		g_cloc = newlocale(LC_ALL_MASK, "C", (locale_t)0);
+		g_c_locale = newlocale(LC_ALL_MASK, "C", (locale_t)0);
 		for (int k = 0; k < M_COUNT; k++)
 			for (int w = 0; w <= MD[k].d2; w++, NREG++) {
 				snprintf(REG[NREG].id, sizeof REG[NREG].id, "%s%s", MD[k].id, w ? "_D2" : "");
@@ -829,7 +829,7 @@ API SVResult SVPrototypeApplicationCreate(SVString dataDirectory, SVApp *app, SV
 	else {
 		App *a = calloc(1, sizeof *a);
 		a->root = root;
-		a->T = 7;
+		a->breathTime = 7;
 		a->useTotal = 1;
 		a->sim = 1;
 		a->smoothMul = 1;
@@ -839,7 +839,7 @@ API SVResult SVPrototypeApplicationCreate(SVString dataDirectory, SVApp *app, SV
 			Person *p = &a->p[w];
 			p->base = p->hr = p->hrs = p->hra = p->lo = p->hi = 70 - 6 * w;
 			p->hrr = 6;
-			p->s = p->s2 = 0.3;
+			p->smooth = p->smoothSlow = 0.3;
 			p->scl = p->sclEma = 3;
 		}
 		a->next = g_apps;
@@ -1124,7 +1124,7 @@ API SVResult SVPrototypeApplicationRemoveUser(SVApp app, SVString name)
 	if (d) closedir(d);
 	int r = rmdir(dp);
 	free(dp);
-	if (a->cuser && !strcmp(a->cuser, u)) cache_drop(a);
+	if (a->cacheUser && !strcmp(a->cacheUser, u)) cache_drop(a);
 	if (a->user && !strcmp(a->user, u)) { free(a->user); a->user = NULL; }
 	return r ? FAIL(GENERIC, "cannot remove user '%s': %s", u, strerror(errno)) : OK;
 }
@@ -1141,7 +1141,7 @@ API SVResult SVPrototypeApplicationRenameUser(SVApp app, SVString oldName, SVStr
 	free(po);
 	free(pn);
 	if (r) return FAIL(GENERIC, "cannot rename user '%s': %s", o, strerror(errno));
-	if (a->cuser && !strcmp(a->cuser, o)) cache_drop(a);
+	if (a->cacheUser && !strcmp(a->cacheUser, o)) cache_drop(a);
 	if (a->user && !strcmp(a->user, o)) { free(a->user); a->user = strdup(n); }
 	return OK;
 }
@@ -1226,15 +1226,15 @@ API SVResult SVPrototypeApplicationSetBreathPacerBreathTime(SVApp app, double s)
 {
 	APP;
 	if (!(s >= 2 && s <= 30)) return FAIL(INVALID, "breath time %g s is out of range 2..30", s);
-	a->T = s;
+	a->breathTime = s;
 	return OK;
 }
-API SVResult SVPrototypeApplicationGetBreathPacerBreathTime(SVApp app, double *s) { APP; OUT(s); *s = a->T; return OK; }
+API SVResult SVPrototypeApplicationGetBreathPacerBreathTime(SVApp app, double *s) { APP; OUT(s); *s = a->breathTime; return OK; }
 static SVResult pacer_inc(SVApp app, int32_t bpm, double dir, const char *fn)
 {
 	App *a = getapp(app, fn);
 	if (!a) return INVALID;
-	a->T = clampd(bpm ? 60 / fmax(60 / a->T - dir * 0.5, 2) : a->T + dir * 0.5, 2, 30);
+	a->breathTime = clampd(bpm ? 60 / fmax(60 / a->breathTime - dir * 0.5, 2) : a->breathTime + dir * 0.5, 2, 30);
 	return OK;
 }
 API SVResult SVPrototypeApplicationBreathPacerIncrementBreathTime(SVApp app, int32_t bpm) { return pacer_inc(app, bpm, 1, __func__); }
@@ -1313,7 +1313,7 @@ API SVResult SVPrototypeApplicationStartSession(SVApp app, SVString type, SVStri
 	cache_load(a, a->user);
 	while (c < nc && (strcmp(TC[c][0], ty) || strcmp(TC[c][1], st))) c++;
 	Sess *s = a->live = calloc(1, sizeof *s);
-	s->number = a->ncs ? a->cs[a->ncs - 1]->number + 1 : 1;
+	s->number = a->ncache ? a->cache[a->ncache - 1]->number + 1 : 1;
 	s->file = pathf("Session%04d.xml", s->number);
 	s->a[A_TYPE] = strdup(ty);
 	s->a[A_SUBTYPE] = strdup(st);
@@ -1336,14 +1336,14 @@ static SVResult stop_session(App *a, const char *fn)
 {
 	Sess *s = a->live;
 	if (!s) return fail(GENERIC, fn, "no session is running");
-	s->breath = s->length > 0 ? a->breathSum / s->length : a->T;
+	s->breath = s->length > 0 ? a->breathSum / s->length : a->breathTime;
 	a->live = NULL;
 	a->clength = s->length;
 	bool ok = sess_write(a, s, a->user);
 	int err = errno;
-	if (ok && a->cuser && !strcmp(a->cuser, a->user)) {
-		a->cs = realloc(a->cs, (a->ncs + 1) * sizeof *a->cs);
-		a->cs[a->ncs++] = s;
+	if (ok && a->cacheUser && !strcmp(a->cacheUser, a->user)) {
+		a->cache = realloc(a->cache, (a->ncache + 1) * sizeof *a->cache);
+		a->cache[a->ncache++] = s;
 	} else sess_free(s);
 	return ok ? OK : fail(GENERIC, fn, "cannot write the session file: %s", strerror(err));
 }
@@ -1398,7 +1398,7 @@ API SVResult SVPrototypeApplicationGetSecondsTrainedToday(SVApp app, int32_t *se
 	char *today = iso_now();
 	if (a->user) {
 		cache_load(a, a->user);
-		for (int i = 0; i < a->ncs; i++) if (!strncmp(a->cs[i]->a[A_START], today, 10)) t += a->cs[i]->length;
+		for (int i = 0; i < a->ncache; i++) if (!strncmp(a->cache[i]->a[A_START], today, 10)) t += a->cache[i]->length;
 	}
 	free(today);
 	*secs = (int32_t)t;
@@ -1417,16 +1417,16 @@ API SVResult SVPrototypeApplicationGetSessionSummaryList(SVApp app, SVString use
 	if (start < 0) return FAIL(INVALID, "negative start index");
 	cache_load(a, u);
 	SVList *l = bag_new(sizeof *l);
-	SVSessionSummary *e = bag_alloc(l, (a->ncs + 1) * sizeof *e);
+	SVSessionSummary *e = bag_alloc(l, (a->ncache + 1) * sizeof *e);
 	int n = 0, idx = 0, skip = start;
 	char b[64];
-	CLOC;
-	for (int i = 0; i < a->ncs && (count <= 0 || n < count); i++) {
-		Sess *s = a->cs[i];
+	C_LOCALE_BEGIN;
+	for (int i = 0; i < a->ncache && (count <= 0 || n < count); i++) {
+		Sess *s = a->cache[i];
 		int wc = 0, wi = 0, na = 0;
 		if (!match(s, &fb)) continue;
 		for (int j = 0; j < i; j++)
-			if (match(a->cs[j], &fb) && !strcmp(a->cs[j]->a[A_CAT], s->a[A_CAT])) { wc++; wi += !strcmp(a->cs[j]->a[A_ITEM], s->a[A_ITEM]); }
+			if (match(a->cache[j], &fb) && !strcmp(a->cache[j]->a[A_CAT], s->a[A_CAT])) { wc++; wi += !strcmp(a->cache[j]->a[A_ITEM], s->a[A_ITEM]); }
 		idx++;
 		if (!match(s, &fc) || skip-- > 0) continue;
 		SVSummaryAttribute *at = bag_alloc(l, (16 + NST) * sizeof *at);
@@ -1453,7 +1453,7 @@ API SVResult SVPrototypeApplicationGetSessionSummaryList(SVApp app, SVString use
 		}
 		e[n++] = (SVSessionSummary){ na, at };
 	}
-	CLOC_END;
+	C_LOCALE_END;
 	*l = (SVList){ n, e };
 	*out = l;
 	return OK;
@@ -1472,7 +1472,7 @@ API SVResult SVPrototypeApplicationGetSubsessionList(SVApp app, SVString user, S
 	if (*mid && ((mk = reg_find(mid)) < 0 || REG[mk].who || REG[mk].base == M_HRSPECTRAL)) return FAIL(INVALID, "no recorded measurement '%s'", mid);
 	if (mk >= 0) mk = REG[mk].base;
 	cache_load(a, u);
-	for (int i = 0; i < a->ncs && !s; i++) if (!strcmp(a->cs[i]->file, fname)) s = a->cs[i];
+	for (int i = 0; i < a->ncache && !s; i++) if (!strcmp(a->cache[i]->file, fname)) s = a->cache[i];
 	if (!s) return FAIL(INVALID, "unknown session file '%s'", fname);
 	SVList *l = bag_new(sizeof *l);
 	SVSubsession *e = bag_alloc(l, (s->ncom + 1) * sizeof *e);
@@ -1503,16 +1503,16 @@ API SVResult SVPrototypeApplicationGetSubsessionList(SVApp app, SVString user, S
 	return OK;
 }
 
-/* GetSessionStatistic*: U = app, user, method, type */
-#define U SVApp app, SVString user, SVString method, SVString type
+/* GetSessionStatistic*: STAT_QUERY_PARAMS = app, user, method, type */
+#define STAT_QUERY_PARAMS SVApp app, SVString user, SVString method, SVString type
 #define STAT(lim, ...) Filter f = { __VA_ARGS__ }; return statistic(app, user, method, type, lim, &f, out, __func__)
-API SVResult SVPrototypeApplicationGetSessionStatisticNoFilter(U, SVStatData *out) { STAT(NULL, 0); }
-API SVResult SVPrototypeApplicationGetSessionStatisticNoFilterWithLimit(U, SVStatLimit lim, SVStatData *out) { STAT(&lim, 0); }
-API SVResult SVPrototypeApplicationGetSessionStatistic(U, SVFilterBasic b, SVStatData *out) { STAT(NULL, .b = &b); }
-API SVResult SVPrototypeApplicationGetSessionStatisticWithLimit(U, SVStatLimit lim, SVFilterBasic b, SVStatData *out) { STAT(&lim, .b = &b); }
-API SVResult SVPrototypeApplicationGetSessionStatisticByTrainingCategory(U, SVFilterBasic b, SVFilterCategory c, SVStatData *out) { STAT(NULL, .b = &b, .c = &c, .nc = 1); }
-API SVResult SVPrototypeApplicationGetSessionStatisticByTrainingCategoryWithLimit(U, SVStatLimit lim, SVFilterBasic b, SVFilterCategory c, SVStatData *out) { STAT(&lim, .b = &b, .c = &c, .nc = 1); }
-API SVResult SVPrototypeApplicationGetSessionStatisticBySessionTypeSubtype(U, SVFilterBasic b, SVFilterTypeSubtype ts, SVStatData *out) { STAT(NULL, .b = &b, .ts = &ts); }
-API SVResult SVPrototypeApplicationGetSessionStatisticBySessionTypeSubtypeWithLimit(U, SVStatLimit lim, SVFilterBasic b, SVFilterTypeSubtype ts, SVStatData *out) { STAT(&lim, .b = &b, .ts = &ts); }
-API SVResult SVPrototypeApplicationGetSessionStatisticByComplexTrainingCategory(U, SVFilterBasic b, const SVFilterCategory *c, int32_t n, SVStatData *out) { STAT(NULL, .b = &b, .c = c, .nc = n, .complex = 1); }
-API SVResult SVPrototypeApplicationGetSessionStatisticByComplexTrainingCategoryWithLimit(U, SVStatLimit lim, SVFilterBasic b, const SVFilterCategory *c, int32_t n, SVStatData *out) { STAT(&lim, .b = &b, .c = c, .nc = n, .complex = 1); }
+API SVResult SVPrototypeApplicationGetSessionStatisticNoFilter(STAT_QUERY_PARAMS, SVStatData *out) { STAT(NULL, 0); }
+API SVResult SVPrototypeApplicationGetSessionStatisticNoFilterWithLimit(STAT_QUERY_PARAMS, SVStatLimit lim, SVStatData *out) { STAT(&lim, 0); }
+API SVResult SVPrototypeApplicationGetSessionStatistic(STAT_QUERY_PARAMS, SVFilterBasic b, SVStatData *out) { STAT(NULL, .b = &b); }
+API SVResult SVPrototypeApplicationGetSessionStatisticWithLimit(STAT_QUERY_PARAMS, SVStatLimit lim, SVFilterBasic b, SVStatData *out) { STAT(&lim, .b = &b); }
+API SVResult SVPrototypeApplicationGetSessionStatisticByTrainingCategory(STAT_QUERY_PARAMS, SVFilterBasic b, SVFilterCategory c, SVStatData *out) { STAT(NULL, .b = &b, .c = &c, .nc = 1); }
+API SVResult SVPrototypeApplicationGetSessionStatisticByTrainingCategoryWithLimit(STAT_QUERY_PARAMS, SVStatLimit lim, SVFilterBasic b, SVFilterCategory c, SVStatData *out) { STAT(&lim, .b = &b, .c = &c, .nc = 1); }
+API SVResult SVPrototypeApplicationGetSessionStatisticBySessionTypeSubtype(STAT_QUERY_PARAMS, SVFilterBasic b, SVFilterTypeSubtype ts, SVStatData *out) { STAT(NULL, .b = &b, .ts = &ts); }
+API SVResult SVPrototypeApplicationGetSessionStatisticBySessionTypeSubtypeWithLimit(STAT_QUERY_PARAMS, SVStatLimit lim, SVFilterBasic b, SVFilterTypeSubtype ts, SVStatData *out) { STAT(&lim, .b = &b, .ts = &ts); }
+API SVResult SVPrototypeApplicationGetSessionStatisticByComplexTrainingCategory(STAT_QUERY_PARAMS, SVFilterBasic b, const SVFilterCategory *c, int32_t n, SVStatData *out) { STAT(NULL, .b = &b, .c = c, .nc = n, .complex = 1); }
+API SVResult SVPrototypeApplicationGetSessionStatisticByComplexTrainingCategoryWithLimit(STAT_QUERY_PARAMS, SVStatLimit lim, SVFilterBasic b, const SVFilterCategory *c, int32_t n, SVStatData *out) { STAT(&lim, .b = &b, .c = c, .nc = n, .complex = 1); }

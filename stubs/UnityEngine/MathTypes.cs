@@ -36,8 +36,8 @@ namespace UnityEngine
 
         public override bool Equals(object other) { return other is Vector2 && this == (Vector2)other; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
-        public override string ToString() { return "(" + F(x) + ", " + F(y) + ")"; }
-        internal static string F(float f) { return f.ToString("0.0", CultureInfo.InvariantCulture); }
+        public override string ToString() { return "(" + FormatOneDecimal(x) + ", " + FormatOneDecimal(y) + ")"; }
+        internal static string FormatOneDecimal(float f) { return f.ToString("0.0", CultureInfo.InvariantCulture); }
     }
 
     public struct Vector3
@@ -82,7 +82,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) { return other is Vector3 && this == (Vector3)other; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
-        public override string ToString() { return "(" + Vector2.F(x) + ", " + Vector2.F(y) + ", " + Vector2.F(z) + ")"; }
+        public override string ToString() { return "(" + Vector2.FormatOneDecimal(x) + ", " + Vector2.FormatOneDecimal(y) + ", " + Vector2.FormatOneDecimal(z) + ")"; }
     }
 
     public struct Rect
@@ -128,7 +128,7 @@ namespace UnityEngine
         public override int GetHashCode() { return m_x.GetHashCode() ^ (m_w.GetHashCode() << 2) ^ (m_y.GetHashCode() >> 2) ^ (m_h.GetHashCode() >> 1); }
         public override string ToString()
         {
-            return "(x:" + Vector2.F(m_x) + ", y:" + Vector2.F(m_y) + ", width:" + Vector2.F(m_w) + ", height:" + Vector2.F(m_h) + ")";
+            return "(x:" + Vector2.FormatOneDecimal(m_x) + ", y:" + Vector2.FormatOneDecimal(m_y) + ", width:" + Vector2.FormatOneDecimal(m_w) + ", height:" + Vector2.FormatOneDecimal(m_h) + ")";
         }
     }
 

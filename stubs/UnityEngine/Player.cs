@@ -144,12 +144,12 @@ namespace UnityEngine
             foreach (DrawCall d in lastDraws)
             {
                 string text = d.text.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r");
-                Console.Out.WriteLine(d.kind + " " + N(d.rect.x) + "," + N(d.rect.y) + "," + N(d.rect.width) + "," + N(d.rect.height) + " " + text);
+                Console.Out.WriteLine(d.kind + " " + FormatNumber(d.rect.x) + "," + FormatNumber(d.rect.y) + "," + FormatNumber(d.rect.width) + "," + FormatNumber(d.rect.height) + " " + text);
             }
             Console.Out.Flush();
         }
 
-        private static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
+        private static string FormatNumber(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 
         private static void Reset()
         {
