@@ -536,7 +536,6 @@ public class AudioPlayer : MonoBehaviour
 		if (audioPlayerSource.clip.isReadyToPlay == false)
 		{
 			GUI.enabled = false;
-			waitingForClip = true;
 		}
 		else if (waitingForClip)
 		{
