@@ -347,7 +347,7 @@ public class MMPageSessionReview : MMPageBase
 
 	/// <summary>
 	/// This rebuilds the coaching lines from the session's average, its first 15 value and its last
-	/// third value. The lines are cleared first, so when any summary statistic is missing the
+	/// third value. The lines are cleared first, so when any of the three values is missing the
 	/// method returns with no lines and nothing is drawn under the graph.
 	/// </summary>
 	private void GetTotalsSuggestion()
@@ -399,6 +399,10 @@ public class MMPageSessionReview : MMPageBase
 				avg = session.GetTrendValue(feedbackClass.PrimaryMeasurementID, "Avg");
 				first = session.GetTrendValue(feedbackClass.PrimaryMeasurementID, "First15");
 				end = session.GetTrendValue(feedbackClass.PrimaryMeasurementID, "LastThird");
+				if (avg == null || first == null || end == null)
+				{
+					return;
+				}
 			}
 
 			string feedbackCharacteristic = feedbackClass.ShortCharacteristic;

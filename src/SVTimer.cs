@@ -19,18 +19,21 @@ public class SVTimer : MonoBehaviour
 		private float interval;
 		private TimerEventHandler eventHandler;
 		private float timer;
+		private object handle;
 		
 		public Subscriber(float _interval, TimerEventHandler _eventHandler)
 		{
 			interval = _interval;
 			eventHandler = _eventHandler;
 			timer = 0;
+			handle = new object();
 		}
 		
 		public bool Valid { get {return interval > 0 && eventHandler != null;} private set {} }
 		public float Interval { get {return interval;} set {interval = value;} }
 		public TimerEventHandler EventHandler { get {return eventHandler;} set {eventHandler = value;} }
 		public float Timer { get {return timer;} set {timer = value;} }
+		public object Handle { get {return handle;} }
 	};
 
 	private List<Subscriber> subscribers = new List<Subscriber>();
@@ -108,8 +111,8 @@ public class SVTimer : MonoBehaviour
 	
 
 	/// <summary>
-	/// Returns the list index as a handle, or null when the interval is not positive or the handler
-	/// is null. Indices shift whenever an earlier subscriber is removed.
+	/// Returns the subscriber's own handle, or null when the interval is not positive or the handler
+	/// is null. The handle stays valid when an earlier subscriber is removed.
 	/// </summary>
 	public object AddSubscriber(float interval, TimerEventHandler eventHandler)
 	{
@@ -119,7 +122,7 @@ public class SVTimer : MonoBehaviour
 		if (subscriber.Valid)
 		{
 			subscribers.Add(subscriber);
-			result = subscribers.Count - 1;
+			result = subscriber.Handle;
 		}
 
 		return result;
@@ -127,11 +130,11 @@ public class SVTimer : MonoBehaviour
 
 	public void RemoveSubscriber(object subscriber)
 	{
-		if (subscriber != null && subscriber is int)
+		if (subscriber != null)
 		{
-			int index = (int) subscriber;
+			int index = subscribers.FindIndex(s => s.Handle == subscriber);
 
-			if (index >= 0 && index < subscribers.Count)
+			if (index >= 0)
 			{
 				if (index < updatingIndex)
 				{

@@ -60,6 +60,29 @@ public class ReviewTests
         }
     }
 
+    /// <summary>Records one session of half a second, with HRV feedback loaded.</summary>
+    private class ShortSessionRecorder : MonoBehaviour
+    {
+        private int frame;
+
+        private void Update()
+        {
+            var client = SVClient.instance;
+            if (++frame == 1)
+            {
+                client.SVAddUser("Tester", null);
+                client.SVSetUser("Tester");
+                client.SVSetSessionType("Techniques", "Graph Training");
+                client.LoadFeedbackChannelSet(new TeldeTix.FeedbackChannelHandleSet(new TeldeTix.FeedbackChannelHandle("HRV")));
+                client.SVSessionStart();
+            }
+            else if (frame == 16)
+            {
+                client.SVSessionStop();
+            }
+        }
+    }
+
     private static void RecordTwoSessions(bool review)
     {
         SessionRecorder.Review = review;
@@ -132,5 +155,28 @@ public class ReviewTests
 
         Assert.Contains("Button 583.2,37.66,459.2,71.24 progress review", Page(printed, "MainMenu", 1));
         Assert.DoesNotContain("Exception", PlayerRun.Errors);
+    }
+
+    /// <summary>
+    /// A session recorded with another feedback class than the review's statistic: its page
+    /// reads the session's own trend values.
+    /// </summary>
+    [Fact]
+    public void SessionPageOfAShortSessionWithOtherFeedbackShowsNoSuggestion()
+    {
+        PlayerRun.Run("frames 2\nclick 10 10\nframes 40\n", scenes: () => Player.RegisterScene("MainMenu", () => new GameObject("Recorder").AddComponent<ShortSessionRecorder>()));
+        ActiveUser.instance.Reset();
+        string printed = PlayerRun.Run(string.Join("\n",
+            "frames 2", "click 10 10", "frames 30",
+            "click 1000 390", "frames 5", "click 600 100", "frames 60", // dismiss the welcome, choose Tester
+            "click 700 70", "frames 90",                              // main menu: progress review
+            "click 548 370", "frames 60", "screen"),                  // the session's bar
+            keepData: true);
+
+        // The session's own trend values lack its last third: the page shows without a suggestion.
+        string session = Page(printed, "SessionReview");
+        Assert.Contains("Graph Training - Avg. Smoothness: ", session);
+        Assert.DoesNotContain("You're doing", session);
+        Assert.DoesNotContain("Exception", printed);
     }
 }

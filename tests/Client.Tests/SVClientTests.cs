@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using TeldeTix.Links;
 using TeldeTix.Mobile;
 using TeldeTix.Session;
 using TeldeTix.SessionStatistics;
@@ -90,5 +92,58 @@ public class SVClientTests
         Assert.Equal(new[] { false, false, false }, Refusals.Results);
         Assert.Equal(7f, Refusals.BreathTime);
         Assert.Contains("out of range", PlayerRun.Errors);
+    }
+
+    /// <summary>
+    /// Follows the device's measurements through a link provider of its own, as the client's
+    /// feedback providers do: two links on the heart rate, one of them moved to another
+    /// measurement, a smoothed link, and a smoothed link added while already in use.
+    /// </summary>
+    private class LinkFollower : MonoBehaviour
+    {
+        public static ConcreteLinkPropertyProvider<string> Provider;
+        public static Dictionary<string, int> Updates;
+        public static ILinkProperty LastSmoothed;
+        private int frame;
+
+        private void Update()
+        {
+            if (++frame == 1)
+            {
+                Updates = new Dictionary<string, int> { { "a", 0 }, { "b", 0 }, { "smooth", 0 }, { "late", 0 } };
+                Provider = new ConcreteLinkPropertyProvider<string>(SVClient.instance.GenericDevice, SVClient.instance, new Dictionary<string, LinkPropertyConfigurationSettings>
+                {
+                    { "a", new LinkPropertyConfigurationSettings { MeasurementId = "WDHR" } },
+                    { "b", new LinkPropertyConfigurationSettings { MeasurementId = "WDHR" } },
+                    { "smooth", new LinkPropertyConfigurationSettings { MeasurementId = "WDHRS", SmoothAmount = 1 } },
+                });
+                foreach (string link in Updates.Keys)
+                    Provider.Events[link].LinkPropertyUpdated += (key, property, flags) =>
+                    {
+                        Updates[key]++;
+                        if (key == "smooth")
+                            LastSmoothed = property;
+                    };
+                Provider.SetLinkPropertyConfigurationSettings("late", new LinkPropertyConfigurationSettings { MeasurementId = "WDHRA", SmoothAmount = 1 });
+            }
+            else if (frame == 10)
+            {
+                Provider.SetLinkPropertyConfigurationSettings("a", new LinkPropertyConfigurationSettings { MeasurementId = "WDHRA" });
+                foreach (string link in new List<string>(Updates.Keys))
+                    Updates[link] = 0;
+            }
+        }
+    }
+
+    [Fact]
+    public void LinkPropertiesFollowTheirMeasurements()
+    {
+        PlayerRun.Run("frames 2\nclick 10 10\nframes 40", scenes: () =>
+            Player.RegisterScene("MainMenu", () => new GameObject("Main Menu").AddComponent<LinkFollower>()));
+
+        // Each link is updated after the move, the one left behind on the heart rate too.
+        Assert.All(LinkFollower.Updates.Values, count => Assert.InRange(count, 10, 100));
+        // A smoothed link keeps the one property that its listeners are given.
+        Assert.Same(LinkFollower.Provider.FindLinkProperty("smooth"), LinkFollower.LastSmoothed);
     }
 }

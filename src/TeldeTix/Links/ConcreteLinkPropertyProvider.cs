@@ -125,12 +125,14 @@ namespace TeldeTix.Links
 				
 				// If the link's events are already in use, the device subscription and any
 				// smoothing coroutine must be set up now rather than waiting for a use-state
-				// change.
+				// change. The link is added first, as the coroutine stops at once for a link that
+				// is not in the dictionary.
+				linkData.Add(link, data);
 				var events = linkPropertyProviderEvents[link];
 				if (events.IsInUse) OnLinkPropertyEventsUseStateChanged(events, ref data);
 				
 				// We are not in a structure any longer so we need to put it back.
-				linkData.Add(link, data);
+				linkData[link] = data;
 				
 				return;
 			}
@@ -152,7 +154,8 @@ namespace TeldeTix.Links
 					{
 						if (EqualityComparer<T>.Default.Equals(links[i], link))
 						{
-							links.RemoveAt(i);
+							// The index steps back so the link that moves into this slot is still checked.
+							links.RemoveAt(i--);
 							
 							// When the removed link is not in use, it holds no subscription of its
 							// own, so the handler must stay subscribed and the loop can stop.
@@ -421,6 +424,9 @@ namespace TeldeTix.Links
 				// Reads the channel directly instead of waiting for its event, which spaces
 				// smoothed updates evenly.
 				Update(key, ref data);
+				
+				// We are not in a structure any longer so we need to put it back.
+				linkData[key] = data;
 				
 				yield return new WaitForSeconds(0.03f);
 			}

@@ -33,6 +33,7 @@ namespace TeldeTix.Mobile
 			First,
 			Second,
 			Third,
+			Fourth,
 			DontShowAgain,
 			MainMenu,
 			// Other names the callers use for "no button pressed yet".
@@ -656,8 +657,6 @@ namespace TeldeTix.Mobile
 						break;
 				}
 			} else if (dialogType == Type.CustomButtons) {
-				// A fourth custom button has no case, so its press leaves the result Unknown and
-				// the dialog stays open.
 				switch (buttonIndex) {
 					case 0:
 						pressedButton = ButtonType.First;
@@ -667,6 +666,9 @@ namespace TeldeTix.Mobile
 						break;
 					case 2:
 						pressedButton = ButtonType.Third;
+						break;
+					case 3:
+						pressedButton = ButtonType.Fourth;
 						break;
 					default:
 						break;

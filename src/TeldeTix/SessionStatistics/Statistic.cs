@@ -25,9 +25,9 @@ namespace TeldeTix.SessionStatistics
 		public Statistic (StatisticParameter parameter)
 		{
 			this.Parameter = parameter;
-			// IsSet on this data is true, so the whole statistic counts as set whenever Parameter
-			// is set, with Value 0 and SampleCount 0.
-			this.Data = new StatisticData (0f, 0);
+			// The data is left unset, so IsSet stays false until a statistic with data replaces
+			// this one.
+			this.Data = default(StatisticData);
 		}
 
 		/// <summary>

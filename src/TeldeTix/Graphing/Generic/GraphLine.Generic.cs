@@ -222,18 +222,15 @@ namespace TeldeTix.Graphing.Generic
             points.RemoveAt(index);
 
             // Flag to recalculate mins/maxs if we just removed one on the edge.
-            if (points.Count > 1)
+            // Only a removed point that sat on or beyond an edge can shrink the bounds, so only
+            // then is a recount needed, however few points are left: points added later only
+            // widen the bounds they find.
+            if (point.X <= axisMin.x ||
+                point.Y <= axisMin.y ||
+                point.X >= axisMax.x ||
+                point.Y >= axisMax.y)
             {
-                // Only a removed point that sat on or beyond an edge can shrink the bounds, so
-                // only then is a recount needed. With one or no points left nothing is flagged,
-                // but the Min and Max properties return null below two points anyway.
-                if (point.X <= axisMin.x ||
-                    point.Y <= axisMin.y ||
-                    point.X >= axisMax.x ||
-                    point.Y >= axisMax.y)
-                {
-                    calcFlags |= CalcFlags.AxisRanges;
-                }
+                calcFlags |= CalcFlags.AxisRanges;
             }
 
             return point;
