@@ -103,13 +103,14 @@ public class SVClientTests
     {
         public static ConcreteLinkPropertyProvider<string> Provider;
         public static Dictionary<string, int> Updates;
-        public static ILinkProperty LastSmoothed;
+        public static HashSet<ILinkProperty> Smoothed;
         private int frame;
 
         private void Update()
         {
             if (++frame == 1)
             {
+                Smoothed = new HashSet<ILinkProperty>();
                 Updates = new Dictionary<string, int> { { "a", 0 }, { "b", 0 }, { "smooth", 0 }, { "late", 0 } };
                 Provider = new ConcreteLinkPropertyProvider<string>(SVClient.instance.GenericDevice, SVClient.instance, new Dictionary<string, LinkPropertyConfigurationSettings>
                 {
@@ -122,7 +123,7 @@ public class SVClientTests
                     {
                         Updates[key]++;
                         if (key == "smooth")
-                            LastSmoothed = property;
+                            Smoothed.Add(property);
                     };
                 Provider.SetLinkPropertyConfigurationSettings("late", new LinkPropertyConfigurationSettings { MeasurementId = "WDHRA", SmoothAmount = 1 });
             }
@@ -144,6 +145,6 @@ public class SVClientTests
         // Each link is updated after the move, the one left behind on the heart rate too.
         Assert.All(LinkFollower.Updates.Values, count => Assert.InRange(count, 10, 100));
         // A smoothed link keeps the one property that its listeners are given.
-        Assert.Same(LinkFollower.Provider.FindLinkProperty("smooth"), LinkFollower.LastSmoothed);
+        Assert.Same(LinkFollower.Provider.FindLinkProperty("smooth"), Assert.Single(LinkFollower.Smoothed));
     }
 }

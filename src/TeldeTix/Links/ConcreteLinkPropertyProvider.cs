@@ -346,6 +346,8 @@ namespace TeldeTix.Links
 					{
 						data.UpdateCoroutine = UpdateCoroutine(events.Link);
 						HelperBehaviour.StartCoroutine(data.UpdateCoroutine);
+						// The coroutine's first tick runs at once and may have stored a new property.
+						data.LinkProperty = linkData[events.Link].LinkProperty;
 					}
 				}
 			}
